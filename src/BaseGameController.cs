@@ -381,3 +381,9 @@ public class BaseGameController : MonoBehaviour
     }
 
 }
+
+public enum GameMode
+{
+    Normal,
+    Endless
+}

@@ -139,7 +139,7 @@ public class DownloadManager
                     {
                         Name = info.Name,
                         Hash = info.Hash,
-                        Uri = "file://" + targetFile,
+                        Uri = targetFile,
                         Crc = info.Crc,
                         Size = info.Size
                     };

@@ -9,10 +9,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using DG.Tweening;
-using ElreRel.Audio;
 using Object = System.Object;
 using Random = System.Random;
-using VectorUtil = ElreRel.VectorUtil;
 
 /// <summary>
 /// A read-only view over ConfigManager.Instance.BaseConfig. Every getter reads the config afresh on

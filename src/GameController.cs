@@ -263,7 +263,7 @@ public class GameController : BaseGameController
             Success();
         }
 
-        if(gameMode == GameMode.GameNromal)
+        if(gameMode == GameMode.Normal)
             gameUIController.UpdateSubLevel();
     }
     public override void Success()

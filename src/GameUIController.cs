@@ -351,7 +351,7 @@ public class GameUIController : MonoBehaviour
     /// </summary>
     public Task<bool> ShowTutorial()
     {
-        if (GameConst.Instance.TutorialState && firstPlay && GameLevelManager.Instance.fakeLevelID == 1 && (GameLevelManager.Instance.smallLevel == 0)&& gameController.gameMode == GameMode.GameLevel)
+        if (GameConst.Instance.TutorialState && firstPlay && GameLevelManager.Instance.fakeLevelID == 1 && (GameLevelManager.Instance.smallLevel == 0)&& gameController.gameMode == GameMode.Normal)
         {
             firstPlay = false;
             var tutorialTaskCompletionSource = new TaskCompletionSource<bool>();
@@ -564,7 +564,7 @@ public class GameUIController : MonoBehaviour
 
     public void UpdateLevelText()
     {
-        if (gameController.gameMode == GameMode.GameLevel)
+        if (gameController.gameMode == GameMode.Normal)
         {
             levelText.text = string.Format("第{0}关", GameLevelManager.Instance.fakeLevelID);
         }
@@ -735,7 +735,7 @@ public class GameUIController : MonoBehaviour
         }
 
         // Sub-level progress is shown only for normal, non-boss levels.
-        if (gameController.gameMode == GameMode.GameLevel && !GameLevelManager.Instance.currentLevelConfig.IsBossLevel)
+        if (gameController.gameMode == GameMode.Normal && !GameLevelManager.Instance.currentLevelConfig.IsBossLevel)
         {
             SubLevelsBlock.SetActive(true);
         }

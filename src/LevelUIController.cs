@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Serialization;
 using DG.Tweening;
-using LevelConfig = CoreConfig.LevelConfig;
 
 /// <summary>
 /// 当前Chapter内的关卡数目和状态

@@ -140,10 +140,29 @@ public class Main : MonoBehaviour
         });
     }
 
-    private void _checkBundle()
+    private async void _checkBundle()
     {
         DownloadManager.Instance.Init();
-        _loadConfig();
+        var remoteInfo = await AssetBundlesManager.Instance.InitRemoteInfo();
+        var downloadDict = await AssetBundlesManager.Instance.CalculateDownload(remoteInfo);
+        if (downloadDict == null || downloadDict.Count == 0)
+        {
+            _loadConfig();
+            return;
+        }
+        ulong totalDownloadSize = 0;
+        foreach (var kp in downloadDict)
+        {
+            totalDownloadSize += (ulong)kp.Value.Size;
+        }
+        DownloadPanelController panel = Instantiate(DownloadPanel, GloablCanvas.transform).GetComponent<DownloadPanelController>();
+        panel.Init(totalDownloadSize, remoteInfo.UpdateNotification);
+        panel.OnCancel += _loadConfig;
+        panel.OnComfirm += async () =>
+        {
+            await _downloadBundle(downloadDict);
+            _loadConfig();
+        };
     }
 
     private async Task _downloadBundle(Dictionary<string, AssetBundleInfo> downloadDict)

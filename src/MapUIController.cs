@@ -24,7 +24,7 @@ public class MapUIController : MonoBehaviour
     public void Start()
     {
         //隐藏培训模式地图
-        if(GameUIController.Instance.gameController.gameMode != GameController.GameMode.Normal || GameLevelManager.Instance.isFakeChapter())
+        if(GameUIController.Instance.gameController.gameMode != GameMode.Normal || GameLevelManager.Instance.isFakeChapter())
         {
             CanvasGroup canvasGroup = GetComponent<CanvasGroup>();
             if(canvasGroup != null)

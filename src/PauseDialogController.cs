@@ -16,7 +16,7 @@ public class PauseDialogController : DialogBase
 		base.Start();
 
 		//在非主游戏模式下的暂停页面隐藏返回主页面的按钮
-		if(_gameController.gameMode == GameController.GameMode.Normal)
+		if(_gameController.gameMode == GameMode.Normal)
 		{
 			returnButton.onClick.AddListener(OnReturnButtonClick);
 		}

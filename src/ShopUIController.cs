@@ -63,7 +63,7 @@ public class ShopUIController : MonoBehaviour
                 long count = 0;
                 for(int i = 0; i < shopItems.Length; i++)
                 {
-                    if(shopItems[i].type != ShopManager.ShopItemType.Coin)
+                    if(shopItems[i].type != ShopManager.ShopItemType.Money)
                     {
                         // Reset so the money-sprite check below cannot override an icon already
                         // chosen from a weapon or avatar.

@@ -150,8 +150,8 @@ namespace ElreRel
             var requestStream = await request.GetRequestStreamAsync();
             StreamWriter streamWriter = new StreamWriter(requestStream);
             await streamWriter.WriteAsync(data);
-            requestStream.Close();
             streamWriter.Close();
+            requestStream.Close();
 
             return await request.GetResponseAsync();
         }

@@ -1,0 +1,46 @@
+// Stand-in for UnityEngine.Events: UnityEvent and UnityAction. Listeners added at run time (AddListener) are kept
+// in order and Invoke calls each of them with the arguments, as Unity does; a listener added or removed while the
+// event is being invoked takes effect from the next Invoke. There are no persistent (Inspector) listeners here.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public abstract class UnityEventBase
+    {
+        internal readonly List<Delegate> m_Listeners = new List<Delegate>();
+
+        protected void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
+        protected void Remove(Delegate d) => m_Listeners.RemoveAll(x => Equals(x, d));
+        protected Delegate[] Snapshot() => m_Listeners.ToArray();
+
+        public void RemoveAllListeners() => m_Listeners.Clear();
+        /// <summary>Stand-in only: the number of run-time listeners.</summary>
+        public int ListenerCount => m_Listeners.Count;
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => Add(call);
+        public void RemoveListener(UnityAction call) => Remove(call);
+        public void Invoke()
+        {
+            foreach (var d in Snapshot()) ((UnityAction)d)();
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => Add(call);
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
+        public void Invoke(T0 arg0)
+        {
+            foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0);
+        }
+    }
+}

@@ -1,0 +1,115 @@
+// Stand-in for UnityEngine.Networking.UnityWebRequest: file paths and file:// read local files; http(s) goes through
+// HttpClient. The game's fixed hosts are never called: STANDIN_HTTP_HOST (e.g. http://127.0.0.1:5000) points every
+// http(s) request at a server on this machine, keeping the path; without it such a request fails as a network error.
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler
+    {
+        internal byte[] m_Data;
+        internal volatile bool m_Done;
+        public bool isDone => m_Done;
+        public byte[] data => m_Data;
+        public string text => m_Data == null ? "" : System.Text.Encoding.UTF8.GetString(m_Data);
+    }
+    public class DownloadHandlerBuffer : DownloadHandler { }
+
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        public UnityWebRequest webRequest { get; internal set; }
+        internal void Finish() => Complete();
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
+        public const string kHttpVerbGET = "GET";
+        long m_Downloaded;
+        Task m_Task;
+        UnityWebRequestAsyncOperation m_Op;
+
+        public string url { get; set; }
+        public string method { get; set; } = kHttpVerbGET;
+        public DownloadHandler downloadHandler { get; set; } = new DownloadHandlerBuffer();
+        public int timeout { get; set; }
+        public long responseCode { get; private set; }
+        public string error { get; private set; }
+        public bool isDone { get; private set; }
+        public bool isNetworkError { get; private set; }
+        public bool isHttpError { get; private set; }
+        public Result result => isNetworkError ? Result.ConnectionError : isHttpError ? Result.ProtocolError : isDone ? Result.Success : Result.InProgress;
+        public ulong downloadedBytes => (ulong)Interlocked.Read(ref m_Downloaded);
+        public float downloadProgress => isDone ? 1f : 0f;
+        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
+
+        public UnityWebRequest(string url) { this.url = url; }
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
+
+        /// <summary>Where http(s) requests go: STANDIN_HTTP_HOST, or nowhere.</summary>
+        public static string HostOverride = Environment.GetEnvironmentVariable("STANDIN_HTTP_HOST");
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            m_Op = new UnityWebRequestAsyncOperation { webRequest = this };
+            m_Task = Task.Run(Fetch);
+            void Poll()
+            {
+                if (!m_Task.IsCompleted) return;
+                Engine.BeforeUpdate -= Poll;
+                isDone = true;
+                downloadHandler.m_Done = true;
+                m_Op.Finish();
+            }
+            Engine.BeforeUpdate += Poll;
+            return m_Op;
+        }
+
+        async Task Fetch()
+        {
+            try
+            {
+                if (url.StartsWith("http://") || url.StartsWith("https://"))
+                {
+                    if (string.IsNullOrEmpty(HostOverride)) throw new HttpRequestException("Cannot resolve destination host");
+                    var u = new Uri(url);
+                    var target = HostOverride.TrimEnd('/') + u.PathAndQuery;
+                    using var resp = await s_Client.GetAsync(target, HttpCompletionOption.ResponseHeadersRead);
+                    responseCode = (long)resp.StatusCode;
+                    using var stream = await resp.Content.ReadAsStreamAsync();
+                    var ms = new MemoryStream();
+                    var buf = new byte[16384];
+                    int n;
+                    while ((n = await stream.ReadAsync(buf, 0, buf.Length)) > 0)
+                    {
+                        ms.Write(buf, 0, n);
+                        Interlocked.Add(ref m_Downloaded, n);
+                    }
+                    downloadHandler.m_Data = ms.ToArray();
+                    if (responseCode >= 400) { isHttpError = true; error = "HTTP/1.1 " + responseCode; }
+                }
+                else
+                {
+                    var path = url.StartsWith("file://") ? new Uri(url).LocalPath : url;
+                    var bytes = await File.ReadAllBytesAsync(path);
+                    downloadHandler.m_Data = bytes;
+                    Interlocked.Add(ref m_Downloaded, bytes.Length);
+                    responseCode = 200;
+                }
+            }
+            catch (Exception ex) when (ex is IOException || ex is HttpRequestException || ex is UnauthorizedAccessException || ex is TaskCanceledException || ex is UriFormatException)
+            {
+                isNetworkError = true;
+                error = ex.Message;
+            }
+        }
+
+        public void Abort() { }
+        public void SetRequestHeader(string name, string value) { }
+        public void Dispose() { }
+    }
+}

@@ -1,0 +1,169 @@
+// Stand-in for UnityEngine.SceneManagement and AsyncOperation. Scenes are not written: loading one completes with
+// an empty scene (allowSceneActivation honoured); a Single load destroys what DontDestroyOnLoad did not keep, an
+// unload destroys the objects of that scene.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class AsyncOperation : YieldInstruction
+    {
+        Action<AsyncOperation> m_Completed;
+        public bool isDone { get; private set; }
+        public float progress { get; protected internal set; }
+        public int priority { get; set; }
+        public bool allowSceneActivation { get; set; } = true;
+        public event Action<AsyncOperation> completed
+        {
+            add { if (isDone) value(this); else m_Completed += value; }
+            remove { m_Completed -= value; }
+        }
+        protected internal void Complete()
+        {
+            if (isDone) return;
+            progress = 1f;
+            isDone = true;
+            var c = m_Completed; m_Completed = null;
+            c?.Invoke(this);
+        }
+    }
+}
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+    [Flags] public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
+
+    public struct Scene
+    {
+        internal readonly int m_Handle;
+        internal Scene(int handle) { m_Handle = handle; }
+        public int handle => m_Handle;
+        public string name => SceneManager.s_Names.TryGetValue(m_Handle, out var n) ? n : (m_Handle == -1 ? "DontDestroyOnLoad" : "");
+        public bool isLoaded => SceneManager.s_Names.ContainsKey(m_Handle);
+        public bool IsValid() => isLoaded;
+        public int buildIndex => -1;
+        public GameObject[] GetRootGameObjects() { int h = m_Handle; return GameObject.s_All.Where(g => !g.m_Destroyed && g.transform.m_Parent == null && g.scene.m_Handle == h).ToArray(); }
+        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
+        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
+        public override bool Equals(object o) => o is Scene s && s.m_Handle == m_Handle;
+        public override int GetHashCode() => m_Handle;
+    }
+
+    public static class SceneManager
+    {
+        internal static readonly Dictionary<int, string> s_Names = new Dictionary<int, string> { { 1, "Boot" } };
+        internal static int s_ActiveHandle = 1;
+        static int s_NextHandle = 2;
+        static readonly List<SceneOp> s_Ops = new List<SceneOp>();
+        static bool s_Hooked;
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+        public static event Action<Scene> sceneUnloaded;
+        public static int sceneCount => s_Names.Count;
+        public static Scene GetActiveScene() => new Scene(s_ActiveHandle);
+        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; s_ActiveHandle = scene.m_Handle; return true; }
+        public static Scene GetSceneByName(string name) => new Scene(s_Names.FirstOrDefault(kv => kv.Value == name).Key);
+        public static Scene GetSceneAt(int index) => new Scene(s_Names.Keys.ElementAt(index));
+
+        /// <summary>The host's part of a scene that is not written: called as the scene activates, before its load
+        /// completes, to create the objects that scene would hold (its controllers), as the player would awake them.</summary>
+        public static Action<Scene> Populate;
+
+        /// <summary>The names of the scenes loaded so far, in order (for the start and the tests).</summary>
+        public static readonly List<string> LoadHistory = new List<string>();
+
+        class SceneOp : AsyncOperation
+        {
+            public string Name; public LoadSceneMode Mode; public bool Unload; public int Handle; public int Frames;
+        }
+
+        static void Hook()
+        {
+            if (s_Hooked) return;
+            s_Hooked = true;
+            Engine.BeforeUpdate += Advance;
+        }
+
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync("Scene" + sceneBuildIndex, LoadSceneMode.Single);
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
+        {
+            Hook();
+            var op = new SceneOp { Name = sceneName, Mode = mode };
+            s_Ops.Add(op);
+            return op;
+        }
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            var op = new SceneOp { Name = sceneName, Mode = mode };
+            Activate(op);
+        }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(sceneName, UnloadSceneOptions.None);
+        public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options)
+        {
+            Hook();
+            var handle = s_Names.FirstOrDefault(kv => kv.Value == sceneName).Key;
+            if (handle == 0) return null;
+            var op = new SceneOp { Name = sceneName, Unload = true, Handle = handle };
+            s_Ops.Add(op);
+            return op;
+        }
+        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene.name);
+
+        static void Advance()
+        {
+            foreach (var op in s_Ops.ToArray())
+            {
+                op.Frames++;
+                if (op.Unload)
+                {
+                    s_Ops.Remove(op);
+                    Unload(op.Handle);
+                    op.Complete();
+                    continue;
+                }
+                op.progress = Math.Min(0.9f, op.Frames * 0.3f);
+                if (op.Frames < 2 || !op.allowSceneActivation) continue;
+                s_Ops.Remove(op);
+                Activate(op);
+                op.Complete();
+            }
+        }
+
+        static void Activate(SceneOp op)
+        {
+            if (op.Mode == LoadSceneMode.Single)
+            {
+                foreach (var handle in s_Names.Keys.ToArray()) Unload(handle);
+            }
+            int h = s_NextHandle++;
+            s_Names[h] = op.Name;
+            if (op.Mode == LoadSceneMode.Single) s_ActiveHandle = h;
+            LoadHistory.Add(op.Name);
+            Time.LevelLoaded();
+            Debug.Log("[SceneManager] loaded scene " + op.Name + (op.Mode == LoadSceneMode.Additive ? " (additive)" : ""));
+            int prev = s_ActiveHandle;
+            s_ActiveHandle = h;
+            Populate?.Invoke(new Scene(h));
+            if (op.Mode == LoadSceneMode.Additive) s_ActiveHandle = prev;
+            sceneLoaded?.Invoke(new Scene(h), op.Mode);
+        }
+
+        static void Unload(int handle)
+        {
+            foreach (var go in GameObject.s_All.ToArray())
+                if (!go.m_Destroyed && !go.m_DontDestroy && go.transform.m_Parent == null && go.m_SceneHandle == handle)
+                    Object.DestroyImmediate(go);
+            s_Names.Remove(handle);
+            sceneUnloaded?.Invoke(new Scene(handle));
+        }
+
+        internal static void ResetScenes()
+        {
+            s_Names.Clear(); s_Names[1] = "Boot"; s_ActiveHandle = 1; s_NextHandle = 2; s_Ops.Clear(); LoadHistory.Clear(); Populate = null;
+        }
+    }
+}
