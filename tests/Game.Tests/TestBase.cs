@@ -29,6 +29,7 @@ namespace Game.Tests
             Debug.Quiet = Environment.GetEnvironmentVariable("TEST_LOG") == null;
             Debug.Lines.Clear();
             Time.timeScale = 1f;
+            StandIn.Sdk.Reset();
         }
 
         public virtual void Dispose()
@@ -72,9 +73,18 @@ namespace Game.Tests
             task.GetAwaiter().GetResult();
         }
 
-        /// <summary>What Main._loadConfig does before the first scene: manifest, config bundle, save, managers.</summary>
+        /// <summary>What the SDK login hands the game: the server conf into ClassifyConfManager and GameConst.</summary>
+        protected static void ApplyServerConf()
+        {
+            ElreRel.ClassifyConfManager.Instance.InitConf(StandIn.Sdk.Conf.ToString());
+            ConfigManager.Instance.InitGARRIVANConfig();
+        }
+
+        /// <summary>The server conf, then what Main._loadConfig does before the first scene: manifest, config
+        /// bundle, save, every manager's Init.</summary>
         protected static void LoadGameData()
         {
+            ApplyServerConf();
             DownloadManager.Instance.Init();
             Assert.True(Await(AssetBundlesManager.Instance.LoadABManifest()));
             Await(ConfigManager.Instance.initGameConfig());
