@@ -40,22 +40,33 @@ namespace UnityEngine
             {
                 Time.Advance(FrameStep);
                 s_Context.RunPosted();
-                s_BeforeUpdate?.Invoke();
+                Hook(s_BeforeUpdate);
                 RunStarts();
                 foreach (var mb in s_Behaviours.ToArray())
                     if (mb.isActiveAndEnabled && mb.m_Started && !mb.m_Destroyed) Lifecycle.Send(mb, "Update");
                 RunInvokes();
                 RunCoroutines(false);
-                s_AfterUpdate?.Invoke();
+                Hook(s_AfterUpdate);
                 foreach (var mb in s_Behaviours.ToArray())
                     if (mb.isActiveAndEnabled && mb.m_Started && !mb.m_Destroyed) Lifecycle.Send(mb, "LateUpdate");
                 RunCoroutines(true);
-                s_LateFrame?.Invoke();
+                Hook(s_LateFrame);
                 RunDestroys();
             }
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(prev);
+            }
+        }
+
+        // As in Unity, an exception in game code is logged and the frame goes on.
+        static void Hook(Action hook)
+        {
+            if (hook == null) return;
+            foreach (Action a in hook.GetInvocationList())
+            {
+                try { a(); }
+                catch (Exception ex) { Debug.LogException(ex); }
             }
         }
 

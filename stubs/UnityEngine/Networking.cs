@@ -59,6 +59,8 @@ namespace UnityEngine.Networking
             m_Task = Task.Run(Fetch);
             void Poll()
             {
+                // Frames run faster than wall time; a frame with a request in flight gives it a moment.
+                if (!m_Task.IsCompleted) ((IAsyncResult)m_Task).AsyncWaitHandle.WaitOne(10);
                 if (!m_Task.IsCompleted) return;
                 Engine.BeforeUpdate -= Poll;
                 isDone = true;

@@ -53,11 +53,24 @@ namespace Game.Tests
             }
         }
 
+        /// <summary>The boot scene's objects, as the start creates them; a level scene holds its (idle) GameController,
+        /// whose Awake makes the AudioManager.</summary>
+        protected static Main StartBoot()
+        {
+            UnityEngine.SceneManagement.SceneManager.Populate = scene =>
+            {
+                if (scene.name.StartsWith("Level")) Placeholders.Create<GameController>("GameController").enabled = false;
+            };
+            Placeholders.Create<GloablCanvasController>("GloablCanvas");
+            return Placeholders.Create<Main>("Main");
+        }
+
         /// <summary>A second start of the game on the same device: engine and singletons anew, the save kept.</summary>
         protected static void Restart()
         {
             Engine.Reset();
             ResetSingletons();
+            Debug.Lines.Clear();
         }
 
         /// <summary>Runs the player loop until the task ends (or fails the test after maxFrames).</summary>
