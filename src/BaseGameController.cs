@@ -228,6 +228,10 @@ public class BaseGameController : MonoBehaviour
                 Transform groupTransform = RewardBalloonGroupRoot.GetChild(i);
                 List<RewardBalloonController> balloonList = new List<RewardBalloonController>(groupTransform.GetComponentsInChildren<RewardBalloonController>());
                 _rewardBalloonGroupDIct.Add(groupTransform.gameObject.name, balloonList);
+                foreach (var balloon in balloonList)
+                {
+                    balloon.Init(this);
+                }
             }
         }
         

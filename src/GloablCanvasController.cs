@@ -16,6 +16,7 @@ public class GloablCanvasController : MonoBehaviour
     public Text DownloadTips;
     public Image TransitionImage;
     Tweener loadingTweener;
+    float loadingTarget;
     Sequence tipsSequence;
     public GameObject Logo;
     public GameObject IOSLogo;
@@ -59,9 +60,10 @@ public class GloablCanvasController : MonoBehaviour
 
     public void SetLoadProgressBar(float fillAmount){
         Loom.QueueOnMainThread(()=> {
-            // The bar only moves forward; lower values are ignored, and a new target replaces the
-            // running tween.
-            if(LoadedBar.fillAmount >= fillAmount)return;
+            // The bar only moves forward; a value not above the bar or the target it moves to is
+            // ignored, and a new target replaces the running tween.
+            if(LoadedBar.fillAmount >= fillAmount || loadingTarget >= fillAmount)return;
+            loadingTarget = fillAmount;
             loadingTweener?.Kill();
             loadingTweener = DOTween.To(()=>LoadedBar.fillAmount,x=>LoadedBar.fillAmount = x,fillAmount,1f);
         });
@@ -102,6 +104,13 @@ public class GloablCanvasController : MonoBehaviour
     
     public void CheckEscape(){
         if(Input.GetKeyDown(KeyCode.Escape)){
+            // The newest open dialog closes first; the exit path runs only when none is open.
+            if(exitActions.Count > 0){
+                Action close = exitActions[exitActions.Count - 1];
+                exitActions.RemoveAt(exitActions.Count - 1);
+                close();
+                return;
+            }
             float exitDelay = 0.1f;
             // When the fullscreen video is requested, the exit prompt waits 1 s instead of 0.1 s.
             if(GameConst.Instance.ExitShowFullscreen == 1 && GameConst.Instance.AuditStatus == 0){

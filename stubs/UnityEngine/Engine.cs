@@ -96,6 +96,7 @@ namespace UnityEngine
             s_Coroutines.Clear(); s_Invokes.Clear(); s_Destroys.Clear(); s_StartQueue.Clear(); s_Behaviours.Clear();
             s_Context.Clear();
             Time.ResetClock();
+            Application.ResetQuit();
             SceneManagement.SceneManager.ResetScenes();
             PlayerPrefs.Reload();
             DG.Tweening.DOTween.KillAll();

@@ -41,6 +41,8 @@ namespace Game.Tests
         /// <summary>Forgets every static instance of the game's own classes (its singletons), as a restart does.</summary>
         protected static void ResetSingletons()
         {
+            // Actions queued for the main thread die with the process too.
+            ((System.Collections.IList)typeof(Loom).GetField("_queued", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
             foreach (var type in typeof(Main).Assembly.GetTypes())
             {
                 if (type.ContainsGenericParameters) continue;
