@@ -85,6 +85,7 @@ namespace UnityEngine
                 if (comp is Transform || comp.m_Destroyed) continue;
                 var cc = (Component)comp.MemberwiseClone();
                 cc.ResetForClone(go);
+                if (cc is MonoBehaviour && cc.GetType().Assembly != typeof(Object).Assembly) ResetUnserialized(cc);
                 go.m_Components.Add(cc);
                 map[comp] = cc;
             }
@@ -95,6 +96,17 @@ namespace UnityEngine
                 childGo.transform.SetParentRaw(dt);
             }
             return go;
+        }
+
+        // Unity copies a script through its serialized fields: the others start as a new instance has them (a list
+        // or dictionary of the original is not shared, event handlers are not carried over).
+        static void ResetUnserialized(Component comp)
+        {
+            object fresh = Activator.CreateInstance(comp.GetType(), true);
+            for (Type t = comp.GetType(); t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null || f.GetCustomAttribute<NonSerializedAttribute>() != null)
+                        f.SetValue(comp, f.GetValue(fresh));
         }
 
         static void RemapFields(Component comp, Dictionary<Object, Object> map)
