@@ -29,7 +29,7 @@ namespace StandIn
         public string Host { get; }
         /// <summary>Seconds a new session lives.</summary>
         public int SessionTtl { get; set; } = 7200;
-        /// <summary>Every request received, path and (decrypted) body.</summary>
+        /// <summary>Every request answered, path and (decrypted) body.</summary>
         public (string path, JObject body)[] Requests { get { lock (m_Requests) return m_Requests.ToArray(); } }
 
         public GameServer()
@@ -64,13 +64,14 @@ namespace StandIn
         {
             string path = ctx.Request.Url.AbsolutePath, dk = ctx.Request.Headers["dk"] ?? "", dv = ctx.Request.Headers["dv"] ?? "";
             string json;
+            JObject request = null;
             try
             {
                 string text = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
                 JObject body = string.IsNullOrEmpty(text) ? new JObject() : JObject.Parse(text);
                 bool encrypted = body.Count == 2 && body["code"] != null && body["data"] != null;
                 if (encrypted) body = Decrypt(body, dk, dv);
-                lock (m_Requests) m_Requests.Add((path, body));
+                request = body;
 
                 JObject reply;
                 lock (m_Sessions) reply = Answer(path, body, dk + dv);
@@ -86,6 +87,7 @@ namespace StandIn
             ctx.Response.ContentLength64 = bytes.Length;
             ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
             ctx.Response.Close();
+            if (request != null) lock (m_Requests) m_Requests.Add((path, request));
         }
 
         JObject Answer(string path, JObject body, string sessionKey)
