@@ -60,7 +60,7 @@ namespace Game.Tests
             };
             GameLevelManager.Instance.Init();
             QuestManager.Instance.Init();
-            QuestManager.Instance.NewQuests = false;
+            QuestManager.Instance.NewQuests = false; // seen, so the home UI does not open the quest dialog
         }
 
         static int[] QuestCounts => QuestManager.Instance.QuestStorage.Take(3).Select(q => q.ReachedCount).ToArray();
@@ -255,6 +255,14 @@ namespace Game.Tests
             double time = director.time;
             gc.Revive();
             Assert.Equal(time, director.time);
+
+            // A restart of the small level brings the dead back to their place in the group.
+            Engine.RunSeconds(killed.DestoryDely);
+            Assert.False(killed.gameObject.activeSelf);
+            gc.ResetGame();
+            Assert.True(killed.gameObject.activeSelf && !killed.death && killed.hp == 1);
+            Assert.Equal(Group(gc.EnemyGroupRoot), killed.transform.parent);
+            Assert.Equal(new Vector3(12, 0, 0), killed.transform.position);
             NoException();
         }
 
