@@ -142,8 +142,8 @@ namespace UnityEngine
             }
             // Art (prefabs, sprites, clips, textures...) is not shipped: a blank placeholder of the asked type.
             string n = Path.GetFileNameWithoutExtension(assetName);
-            if (type == typeof(GameObject) || type == typeof(Object)) return Placeholders.Blank(n);
-            if (typeof(Component).IsAssignableFrom(type)) return Placeholders.Blank(n).GetComponent(type);
+            if (type == typeof(GameObject) || type == typeof(Object)) return Placeholders.Asset(n);
+            if (typeof(Component).IsAssignableFrom(type)) return Placeholders.Asset(n).GetComponent(type);
             var o = (Object)Activator.CreateInstance(type, true);
             o.name = n;
             return o;

@@ -493,6 +493,15 @@ namespace UnityEngine
             return go;
         }
 
+        /// <summary>A blank prefab asset (from a bundle): in no scene and never awake; Instantiate makes live copies.</summary>
+        internal static GameObject Asset(string name)
+        {
+            var go = Blank(name);
+            go.m_IsAsset = true;
+            go.m_SceneHandle = -1;
+            return go;
+        }
+
         internal static void Fill(Component comp)
         {
             if (s_Depth > 3) return;

@@ -14,6 +14,7 @@ namespace UnityEngine
         internal bool m_ActiveSelf = true;
         internal bool m_DontDestroy;
         internal bool m_Placeholder;
+        internal bool m_IsAsset; // a prefab loaded from a bundle: in no scene, never awake; its copies are
         internal int m_SceneHandle;
         Transform m_Transform;
 
@@ -45,7 +46,7 @@ namespace UnityEngine
             get
             {
                 for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                    if (!t.m_GameObject.m_ActiveSelf) return false;
+                    if (!t.m_GameObject.m_ActiveSelf || t.m_GameObject.m_IsAsset) return false;
                 return true;
             }
         }
