@@ -475,8 +475,6 @@ namespace UnityEngine
     /// <summary>Fills the serialized fields that a scene or prefab would have set with blank placeholder objects.</summary>
     public static class Placeholders
     {
-        [ThreadStatic] static int s_Depth;
-
         /// <summary>Creates a GameObject as a scene would hold it: T added, its serialized engine-object fields filled.</summary>
         public static T Create<T>(string name = null) where T : Component
         {
@@ -504,36 +502,30 @@ namespace UnityEngine
 
         internal static void Fill(Component comp)
         {
-            if (s_Depth > 3) return;
-            s_Depth++;
-            try
+            for (Type t = comp.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
             {
-                for (Type t = comp.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(Component); t = t.BaseType)
+                if (t.Assembly == typeof(Object).Assembly) break;
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (t.Assembly == typeof(Object).Assembly) break;
-                    foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.IsInitOnly || f.IsLiteral) continue;
+                    if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
+                    if (f.GetCustomAttribute<NonSerializedAttribute>() != null) continue;
+                    object value = f.GetValue(comp);
+                    Type ft = f.FieldType;
+                    if (typeof(Object).IsAssignableFrom(ft))
                     {
-                        if (f.IsInitOnly || f.IsLiteral) continue;
-                        if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-                        if (f.GetCustomAttribute<NonSerializedAttribute>() != null || f.GetCustomAttribute<HideInInspector>() != null && !f.IsPublic) continue;
-                        object value = f.GetValue(comp);
-                        Type ft = f.FieldType;
-                        if (typeof(Object).IsAssignableFrom(ft))
-                        {
-                            // Only engine types: a field of the game's own component type stays null for the test to set.
-                            if (ft.Assembly != typeof(Object).Assembly) continue;
-                            if (Object.IsNull(value as Object) && (!ft.IsAbstract || ft == typeof(Object))) f.SetValue(comp, Make(ft, f.Name, comp.transform));
-                        }
-                        else if (value != null) continue;
-                        else if (ft == typeof(string)) f.SetValue(comp, "");
-                        else if (ft.IsArray) f.SetValue(comp, Array.CreateInstance(ft.GetElementType(), 0));
-                        else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(comp, Activator.CreateInstance(ft));
-                        else if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
-                            f.SetValue(comp, Activator.CreateInstance(ft));
+                        // Only engine types: a field of the game's own component type stays null for the test to set.
+                        if (ft.Assembly != typeof(Object).Assembly) continue;
+                        if (Object.IsNull(value as Object) && (!ft.IsAbstract || ft == typeof(Object))) f.SetValue(comp, Make(ft, f.Name, comp.transform));
                     }
+                    else if (value != null) continue;
+                    else if (ft == typeof(string)) f.SetValue(comp, "");
+                    else if (ft.IsArray) f.SetValue(comp, Array.CreateInstance(ft.GetElementType(), 0));
+                    else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) f.SetValue(comp, Activator.CreateInstance(ft));
+                    else if (ft.IsClass && !ft.IsAbstract && ft.IsSerializable && !typeof(Delegate).IsAssignableFrom(ft) && ft.GetConstructor(Type.EmptyTypes) != null)
+                        f.SetValue(comp, Activator.CreateInstance(ft));
                 }
             }
-            finally { s_Depth--; }
         }
 
         static Object Make(Type type, string name, Transform owner)
