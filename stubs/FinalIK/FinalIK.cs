@@ -71,9 +71,7 @@ namespace RootMotion.FinalIK
         {
             public string name;
             public Vector3 direction = Vector3.forward;
-            public float yaw = 75f;
             public float pitch = 45f;
-            public bool visualize = true;
         }
 
         public Pose[] poses = new Pose[0];

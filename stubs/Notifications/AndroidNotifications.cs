@@ -7,7 +7,6 @@ namespace Unity.Notifications.Android
 {
     public enum Importance { None = 0, Low = 2, Default = 3, High = 4 }
     public enum LockScreenVisibility { Secret = -1, Private = 0, Public = 1 }
-    public enum NotificationStatus { Unavailable = -1, Unknown = 0, Scheduled = 1, Delivered = 2 }
 
     public struct AndroidNotificationChannel
     {
@@ -37,7 +36,6 @@ namespace Unity.Notifications.Android
             if (string.IsNullOrEmpty(channel.Id)) throw new ArgumentException("Channel id is empty");
             s_Channels[channel.Id] = channel;
         }
-        public static AndroidNotificationChannel[] GetNotificationChannels() => new List<AndroidNotificationChannel>(s_Channels.Values).ToArray();
 
         public static int SendNotification(AndroidNotification notification, string channelId)
         {
@@ -50,13 +48,6 @@ namespace Unity.Notifications.Android
             if (!s_Channels.ContainsKey(channelId ?? "")) throw new InvalidOperationException("No notification channel " + channelId);
             s_Scheduled[id] = (notification, channelId);
         }
-        /// <summary>Scheduled until its fire time has passed, Delivered after, Unknown when never sent or cancelled.</summary>
-        public static NotificationStatus CheckScheduledNotificationStatus(int id)
-        {
-            if (!s_Scheduled.TryGetValue(id, out var s)) return NotificationStatus.Unknown;
-            return s.notification.FireTime > DateTime.Now ? NotificationStatus.Scheduled : NotificationStatus.Delivered;
-        }
         public static void CancelScheduledNotification(int id) => s_Scheduled.Remove(id);
-        public static void CancelAllScheduledNotifications() => s_Scheduled.Clear();
     }
 }

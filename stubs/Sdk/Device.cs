@@ -36,7 +36,6 @@ namespace StandIn
     sealed class PackageInfo
     {
         public int versionCode = 1;
-        public string versionName = Application.version;
     }
 
     [JavaClass("android.content.Context")]

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine animation: Animator keeps the parameters set on it (readable back), its speed, controller
-// and the state last asked for by Play/CrossFade; no state machine runs. AnimationCurve evaluates linearly between keys.
+// Stand-in for UnityEngine animation: Animator keeps the parameters set on it (readable back), its speed and
+// controller; no state machine runs (Play/CrossFade do nothing). AnimationCurve evaluates linearly between keys.
 using System;
 using System.Collections.Generic;
 
@@ -10,59 +10,32 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object { }
 
-    public struct AnimatorStateInfo
-    {
-        internal string m_Name;
-        public float normalizedTime { get; internal set; }
-        public float length => 1f;
-        public int shortNameHash => Animator.StringToHash(m_Name ?? "");
-        public bool IsName(string name) => m_Name == name;
-    }
-
     public class Animator : Behaviour
     {
         Dictionary<string, float> m_Floats = new Dictionary<string, float>();
-        Dictionary<string, int> m_Ints = new Dictionary<string, int>();
         Dictionary<string, bool> m_Bools = new Dictionary<string, bool>();
-        string m_State;
 
         internal override void ResetForClone(GameObject owner)
         {
             base.ResetForClone(owner);
             m_Floats = new Dictionary<string, float>(m_Floats);
-            m_Ints = new Dictionary<string, int>(m_Ints);
             m_Bools = new Dictionary<string, bool>(m_Bools);
         }
 
         public float speed { get; set; } = 1f;
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public AnimatorCullingMode cullingMode { get; set; }
-        public bool applyRootMotion { get; set; }
-
-        public static int StringToHash(string name)
-        {
-            unchecked
-            {
-                int h = (int)2166136261;
-                foreach (char c in name) h = (h ^ c) * 16777619;
-                return h;
-            }
-        }
 
         public void SetFloat(string name, float value) => m_Floats[name] = value;
         public float GetFloat(string name) => m_Floats.TryGetValue(name, out var v) ? v : 0f;
-        public void SetInteger(string name, int value) => m_Ints[name] = value;
-        public int GetInteger(string name) => m_Ints.TryGetValue(name, out var v) ? v : 0;
         public void SetBool(string name, bool value) => m_Bools[name] = value;
         public bool GetBool(string name) => m_Bools.TryGetValue(name, out var v) && v;
         // A trigger stays set (GetBool reads it) until ResetTrigger: no state machine consumes it.
         public void SetTrigger(string name) => m_Bools[name] = true;
         public void ResetTrigger(string name) => m_Bools[name] = false;
 
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_State = stateName;
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity)
-            => m_State = stateName;
-        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo { m_Name = m_State };
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { }
 
         /// <summary>Without an avatar: the descendant named after the bone, else the animator's own transform.</summary>
         public Transform GetBoneTransform(HumanBodyBones humanBoneId)
@@ -129,9 +102,5 @@ namespace UnityEngine
 
         public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
             => new AnimationCurve(new Keyframe(timeStart, valueStart), new Keyframe(timeEnd, valueEnd));
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-            => Linear(timeStart, valueStart, timeEnd, valueEnd);
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value)
-            => Linear(timeStart, value, timeEnd, value);
     }
 }

@@ -24,7 +24,6 @@ namespace UnityEngine
     public class AssetBundleManifest : Object
     {
         internal Dictionary<string, string[]> m_Dependencies = new Dictionary<string, string[]>();
-        public string[] GetAllAssetBundles() => m_Dependencies.Keys.ToArray();
         public string[] GetAllDependencies(string assetBundleName)
         {
             var result = new List<string>();
@@ -37,7 +36,6 @@ namespace UnityEngine
             Visit(assetBundleName);
             return result.ToArray();
         }
-        public string[] GetDirectDependencies(string assetBundleName) => m_Dependencies.TryGetValue(assetBundleName, out var d) ? d : new string[0];
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
@@ -49,7 +47,6 @@ namespace UnityEngine
     public class AssetBundleRequest : AsyncOperation
     {
         public Object asset { get; internal set; }
-        public Object[] allAssets => asset == null ? new Object[0] : new[] { asset };
         internal AssetBundleRequest(Object a) { asset = a; Complete(); }
     }
 
@@ -149,7 +146,6 @@ namespace UnityEngine
             return o;
         }
         public AssetBundleRequest LoadAssetAsync<T>(string assetName) where T : Object => new AssetBundleRequest(LoadAsset<T>(assetName));
-        public string[] GetAllAssetNames() => m_Files.Keys.ToArray();
         public bool Contains(string assetName) => FindFile(assetName) != null;
 
         public void Unload(bool unloadAllLoadedObjects)

@@ -26,7 +26,6 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public bool mute { get; set; }
         public bool loop { get; set; }
-        public bool playOnAwake { get; set; } = true;
         public float time { get; set; }
         public bool isPlaying => m_Playing && !m_Paused;
         /// <summary>Stand-in only: every clip PlayOneShot was given, with its volume scale (for tests).</summary>
@@ -44,11 +43,5 @@ namespace UnityEngine
         public void UnPause() => m_Paused = false;
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale) => OneShots.Add((clip, volumeScale));
-    }
-
-    public class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1f;
-        public static bool pause { get; set; }
     }
 }

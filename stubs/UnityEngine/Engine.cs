@@ -20,16 +20,14 @@ namespace UnityEngine
         static readonly List<(Object obj, float at)> s_Destroys = new List<(Object, float)>();
         internal static readonly List<MonoBehaviour> s_StartQueue = new List<MonoBehaviour>();
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
-        internal static event Action s_BeforeUpdate, s_AfterUpdate, s_LateFrame;
+        internal static event Action s_BeforeUpdate, s_AfterUpdate;
         static readonly LoopContext s_Context = new LoopContext();
 
         /// <summary>Hooks for the other stand-ins (tweens, scene loading, web requests) that advance with the loop.</summary>
         public static event Action BeforeUpdate { add => s_BeforeUpdate += value; remove => s_BeforeUpdate -= value; }
         public static event Action AfterUpdate { add => s_AfterUpdate += value; remove => s_AfterUpdate -= value; }
-        public static event Action EndOfFrame { add => s_LateFrame += value; remove => s_LateFrame -= value; }
 
         public static SynchronizationContext Context => s_Context;
-        public static int FrameCount => Time.frameCount;
 
         /// <summary>Runs one frame of the player loop.</summary>
         public static void Frame()
@@ -50,7 +48,6 @@ namespace UnityEngine
                 foreach (var mb in s_Behaviours.ToArray())
                     if (mb.isActiveAndEnabled && mb.m_Started && !mb.m_Destroyed) Lifecycle.Send(mb, "LateUpdate");
                 RunCoroutines(true);
-                Hook(s_LateFrame);
                 RunDestroys();
             }
             finally
@@ -211,8 +208,6 @@ namespace UnityEngine
             }
         }
 
-        internal static bool Has(MonoBehaviour mb, string name) => Find(mb.GetType(), name) != null;
-
         internal static object Send(MonoBehaviour mb, string name, object[] args = null, bool startCoroutine = false)
         {
             var m = Find(mb.GetType(), name);
@@ -365,7 +360,6 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 
     public abstract class CustomYieldInstruction : IEnumerator
     {

@@ -16,10 +16,6 @@ namespace UnityEngine.Events
         protected void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
         protected void Remove(Delegate d) => m_Listeners.RemoveAll(x => Equals(x, d));
         protected Delegate[] Snapshot() => m_Listeners.ToArray();
-
-        public void RemoveAllListeners() => m_Listeners.Clear();
-        /// <summary>Stand-in only: the number of run-time listeners.</summary>
-        public int ListenerCount => m_Listeners.Count;
     }
 
     [Serializable]

@@ -1,5 +1,5 @@
-// Stand-in for small parts of UnityEngine: UnityEngine.Serialization, UnityEngine.Assertions, UnityEngine.iOS
-// (imported by src/ only) and Gizmos (editor drawing; does nothing in a player).
+// Stand-in for small parts of UnityEngine: UnityEngine.Serialization, UnityEngine.Assertions (imported by src/
+// only) and Gizmos (editor drawing; does nothing in a player).
 using System;
 
 namespace UnityEngine
@@ -26,18 +26,5 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException("Assertion failed", message); }
-    }
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(userMessage ?? message) { }
-    }
-}
-
-namespace UnityEngine.iOS
-{
-    public static class Device
-    {
-        public static string generation => "Android";
     }
 }

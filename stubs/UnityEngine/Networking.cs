@@ -28,24 +28,18 @@ namespace UnityEngine.Networking
     public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient s_Client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-        public const string kHttpVerbGET = "GET";
         long m_Downloaded;
         Task m_Task;
         UnityWebRequestAsyncOperation m_Op;
 
         public string url { get; set; }
-        public string method { get; set; } = kHttpVerbGET;
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandlerBuffer();
-        public int timeout { get; set; }
         public long responseCode { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
-        public Result result => isNetworkError ? Result.ConnectionError : isHttpError ? Result.ProtocolError : isDone ? Result.Success : Result.InProgress;
         public ulong downloadedBytes => (ulong)Interlocked.Read(ref m_Downloaded);
-        public float downloadProgress => isDone ? 1f : 0f;
-        public enum Result { InProgress, Success, ConnectionError, ProtocolError, DataProcessingError }
 
         public UnityWebRequest(string url) { this.url = url; }
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
@@ -110,8 +104,6 @@ namespace UnityEngine.Networking
             }
         }
 
-        public void Abort() { }
-        public void SetRequestHeader(string name, string value) { }
         public void Dispose() { }
     }
 }

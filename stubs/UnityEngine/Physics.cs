@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine physics: Physics queries (Raycast, SphereCast, CapsuleCast, their NonAlloc forms and
 // OverlapSphere) answered from the colliders the stand-in knows (live, enabled colliders on active objects, by layer
-// mask, nearest first); Collider shapes (sphere, capsule, box; a mesh collider is the box of its mesh bounds);
+// mask, nearest first); Collider shapes (sphere, box);
 // Rigidbody as plain state; LayerMask with a fixed table of the layer names the game uses. No simulation.
 using System;
 using System.Collections.Generic;
@@ -28,7 +28,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(s_Names, layerName);
         public static int GetMask(params string[] layerNames)
         {
@@ -64,12 +63,8 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public bool isKinematic { get; set; }
-        public bool useGravity { get; set; } = true;
         public float mass { get; set; } = 1f;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
 
         // The force changes the kept velocity as one physics step would; nothing moves the body.
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
@@ -136,41 +131,11 @@ namespace UnityEngine
         }
     }
 
-    public class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2f;
-        /// <summary>0 = X, 1 = Y, 2 = Z.</summary>
-        public int direction { get; set; } = 1;
-        internal override ColliderShape GetShape()
-        {
-            Vector3 scale = Abs(transform.lossyScale), axis = Vector3.zero;
-            axis[direction] = 1f;
-            float radScale = 0f;
-            for (int i = 0; i < 3; i++) if (i != direction) radScale = Math.Max(radScale, scale[i]);
-            float r = radius * radScale, half = Math.Max(0f, height * scale[direction] * 0.5f - r);
-            Vector3 c = transform.TransformPoint(center), w = transform.rotation * axis;
-            return new ColliderShape { A = c + w * half, B = c - w * half, R = r };
-        }
-    }
-
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         internal override ColliderShape GetShape() => BoxShape(center, size);
-    }
-
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
-        internal override ColliderShape GetShape()
-        {
-            var b = sharedMesh != null ? sharedMesh.bounds : default;
-            return BoxShape(b.center, b.size);
-        }
     }
 
     public static class Physics

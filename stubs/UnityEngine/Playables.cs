@@ -50,7 +50,6 @@ namespace UnityEngine.Playables
             p.m_Behaviour.OnPlayableCreate(p);
             return new ScriptPlayable<T> { m_Playable = p };
         }
-        public T GetBehaviour() => m_Playable.m_Behaviour as T;
         public bool IsValid() => m_Playable.IsValid();
         public static implicit operator Playable(ScriptPlayable<T> playable) => playable.m_Playable;
     }
@@ -192,15 +191,6 @@ namespace UnityEngine.Playables
             if (playableAsset == null) return;
             if (m_Graph == null) BuildGraph();
             EvaluateClips(0f);
-        }
-
-        public void RebuildGraph()
-        {
-            if (m_Graph == null) return;
-            var graph = m_Graph;
-            m_Graph = null;
-            foreach (var e in graph) Call(e, b => { if (e.Active) b.OnBehaviourPause(e.Playable, default); b.OnGraphStop(e.Playable); });
-            BuildGraph();
         }
 
         void BuildGraph()

@@ -9,13 +9,9 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
         public float depth { get; set; }
-        public int cullingMask { get; set; } = -1;
-        public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -44,12 +40,6 @@ namespace UnityEngine
             if (halfH < 1e-6f) halfH = 1e-6f;
             return new Vector3(0.5f + local.x / (halfH * aspect) * 0.5f, 0.5f + local.y / halfH * 0.5f, local.z);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            var v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
-        }
     }
 
     public class Shader : Object
@@ -73,7 +63,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
-        public bool HasProperty(string name) => m_Props.ContainsKey(name);
         public void SetFloat(string name, float value) => m_Props[name] = value;
         public float GetFloat(string name) => m_Props.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetInt(string name, int value) => m_Props[name] = (float)value;
@@ -90,7 +79,6 @@ namespace UnityEngine
             get => (Vector3[])m_Vertices.Clone();
             set { m_Vertices = value ?? new Vector3[0]; RecalculateBounds(); }
         }
-        public int vertexCount => m_Vertices.Length;
         public Bounds bounds { get; set; }
         public void RecalculateBounds()
         {
@@ -107,7 +95,6 @@ namespace UnityEngine
         bool m_Instanced;
 
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public Material sharedMaterial
         {
             get => m_Shared ?? (m_Shared = Blank<Material>(this, () => new Material((Shader)null)));
@@ -143,7 +130,6 @@ namespace UnityEngine
     {
         Mesh m_Mesh;
         public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
         public Mesh sharedMesh { get => m_Mesh ?? (m_Mesh = Blank(this, () => new Mesh())); set => m_Mesh = value; }
     }
 
@@ -178,9 +164,6 @@ namespace UnityEngine
             base.ResetForClone(owner);
             m_Positions = new List<Vector3>(m_Positions);
         }
-        public bool useWorldSpace { get; set; } = true;
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public float widthMultiplier { get; set; } = 1f;
         public int positionCount
         {
@@ -196,12 +179,6 @@ namespace UnityEngine
         public void SetPositions(Vector3[] positions)
         {
             for (int i = 0; i < positions.Length && i < m_Positions.Count; i++) m_Positions[i] = positions[i];
-        }
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_Positions.Count);
-            for (int i = 0; i < n; i++) positions[i] = m_Positions[i];
-            return n;
         }
     }
 }

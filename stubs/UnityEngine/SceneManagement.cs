@@ -43,8 +43,6 @@ namespace UnityEngine.SceneManagement
         public string name => SceneManager.s_Names.TryGetValue(m_Handle, out var n) ? n : (m_Handle == -1 ? "DontDestroyOnLoad" : "");
         public bool isLoaded => SceneManager.s_Names.ContainsKey(m_Handle);
         public bool IsValid() => isLoaded;
-        public int buildIndex => -1;
-        public GameObject[] GetRootGameObjects() { int h = m_Handle; return GameObject.s_All.Where(g => !g.m_Destroyed && g.transform.m_Parent == null && g.scene.m_Handle == h).ToArray(); }
         public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
         public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public override bool Equals(object o) => o is Scene s && s.m_Handle == m_Handle;
@@ -61,11 +59,8 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         public static event Action<Scene> sceneUnloaded;
-        public static int sceneCount => s_Names.Count;
         public static Scene GetActiveScene() => new Scene(s_ActiveHandle);
-        public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; s_ActiveHandle = scene.m_Handle; return true; }
         public static Scene GetSceneByName(string name) => new Scene(s_Names.FirstOrDefault(kv => kv.Value == name).Key);
-        public static Scene GetSceneAt(int index) => new Scene(s_Names.Keys.ElementAt(index));
 
         /// <summary>The host's part of a scene that is not written: called as the scene activates, before its load
         /// completes, to create the objects that scene would hold (its controllers), as the player would awake them.</summary>
@@ -143,7 +138,6 @@ namespace UnityEngine.SceneManagement
             s_Names[h] = op.Name;
             if (op.Mode == LoadSceneMode.Single) s_ActiveHandle = h;
             LoadHistory.Add(op.Name);
-            Time.LevelLoaded();
             Debug.Log("[SceneManager] loaded scene " + op.Name + (op.Mode == LoadSceneMode.Additive ? " (additive)" : ""));
             int prev = s_ActiveHandle;
             s_ActiveHandle = h;

@@ -35,7 +35,6 @@ namespace UnityEngine.Timeline
             get { yield return new PlayableBinding { streamName = name, sourceObject = this, outputTargetType = BindingType }; }
         }
         public IEnumerable<TimelineClip> GetClips() => m_Clips.ToArray();
-        public IEnumerable<TrackAsset> GetChildTracks() => m_Children.ToArray();
 
         /// <summary>Adds a clip of a new T after the last clip of the track.</summary>
         public TimelineClip CreateClip<T>() where T : PlayableAsset, new()
@@ -65,8 +64,6 @@ namespace UnityEngine.Timeline
     {
         public SignalAsset asset { get; set; }
         public double time { get; set; }
-        public bool retroactive { get; set; }
-        public bool emitOnce { get; set; }
     }
 
     public class SignalReceiver : MonoBehaviour { }
@@ -79,10 +76,7 @@ namespace UnityEngine.Timeline
 
         public DurationMode durationMode { get; set; }
         public double fixedDuration { get; set; }
-        public int rootTrackCount => m_Tracks.Count;
-        public int outputTrackCount => GetOutputTracks().Count();
 
-        public IEnumerable<TrackAsset> GetRootTracks() => m_Tracks.ToArray();
         public IEnumerable<TrackAsset> GetOutputTracks()
         {
             var all = new List<TrackAsset>();

@@ -1,10 +1,10 @@
 // Stand-in for UnityEngine.UI (Unity's uGUI package): the components the game's menus hold - Graphic, Image,
-// RawImage, Text, Selectable, Button, Toggle, Slider. They are MonoBehaviours as in Unity (Graphic : UIBehaviour :
+// RawImage, Text, Selectable, Button, Toggle. They are MonoBehaviours as in Unity (Graphic : UIBehaviour :
 // MonoBehaviour), so GetComponent/AddComponent and the placeholders work on them. Nothing is drawn; what the game
 // reads back keeps its state: Text.text, Graphic.color, Image.sprite/fillAmount, RawImage.texture,
-// Selectable.interactable. Button.onClick.Invoke() reaches the listeners; Toggle.isOn and Slider.value fire
-// onValueChanged when they change (SetIsOnWithoutNotify/SetValueWithoutNotify do not). An instantiated copy gets
-// events of its own, as Unity's copy does not carry the original's run-time listeners.
+// Selectable.interactable. Button.onClick.Invoke() reaches the listeners; Toggle.isOn fires onValueChanged when it
+// changes (SetIsOnWithoutNotify does not). An instantiated copy gets events of its own, as Unity's copy does not
+// carry the original's run-time listeners.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -40,7 +40,6 @@ namespace UnityEngine.UI
     {
         bool m_Interactable = true;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public virtual bool IsInteractable() => m_Interactable;
     }
 
     public class Button : Selectable
@@ -78,33 +77,6 @@ namespace UnityEngine.UI
         {
             base.ResetForClone(owner);
             onValueChanged = new ToggleEvent();
-        }
-    }
-
-    public class Slider : Selectable
-    {
-        public class SliderEvent : UnityEvent<float> { }
-
-        float m_Value;
-        public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-        public float minValue { get; set; }
-        public float maxValue { get; set; } = 1f;
-
-        public virtual float value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(float input) => Set(input, false);
-
-        void Set(float input, bool notify)
-        {
-            float v = Mathf.Clamp(input, Mathf.Min(minValue, maxValue), Mathf.Max(minValue, maxValue));
-            if (m_Value == v) return;
-            m_Value = v;
-            if (notify) onValueChanged.Invoke(v);
-        }
-
-        internal override void ResetForClone(GameObject owner)
-        {
-            base.ResetForClone(owner);
-            onValueChanged = new SliderEvent();
         }
     }
 }
