@@ -29,35 +29,49 @@ namespace Game.Tests
             return canvas;
         }
 
-        /// <summary>Loads the current level's scene as the game does; the scene holds its camera, player,
-        /// GameController and GameUIController with its HUD parts. Returns the UI once started.</summary>
+        /// <summary>The objects a level scene holds - camera, player, GameController with one director, and
+        /// GameUIController with its HUD parts, shop and video buttons - wired as the scene wires them.</summary>
+        protected static GameUIController BuildScene()
+        {
+            // The gun prefabs of the resource bundle hold their skin materials.
+            foreach (var w in ConfigManager.Instance.weaponConfig.Values)
+                Prefab<WeaponController>(ResourceManager.Instance.LoadResource($"Gun/{w.ScenePrefab}.prefab")).WeaponMaterials = new Material[3];
+            Placeholders.Create<Camera>("Main Camera").tag = "MainCamera";
+            Camera.main.gameObject.AddComponent<CameraController>();
+            Placeholders.Create<PlayerController>("Player").tag = "Player";
+            var game = Placeholders.Create<GameController>("GameController");
+            game.Director = new[] { Placeholders.Create<PlayableDirector>("Director") };
+            var ui = Placeholders.Create<GameUIController>("GameUI");
+            ui.ShopUIController = ui.ShopUI.AddComponent<ShopUIController>();
+            ui.LoginRewardGetButton = Video(ui.gameObject);
+            Prefab<TrialWeaponDialogController>(ui.trialWeaponDialogPrefab).videoComponent = Video(ui.trialWeaponDialogPrefab);
+            Prefab<BossTrialWeaponDialogController>(ui.bossTrialWeaponDialogPrefab).videoComponent = Video(ui.bossTrialWeaponDialogPrefab);
+            ui.bulletUIController = Placeholders.Create<BulletUIController>();
+            ui.subLevelUIController = Placeholders.Create<SubLevelUIController>();
+            ui.subLevelUIController.gameController = game;
+            game.gameUIController = ui;
+            ui.gameController = game;
+            return ui;
+        }
+
+        /// <summary>Loads the current level's scene as the game does, the scene holding what BuildScene makes.
+        /// Returns the UI once started.</summary>
         protected static GameUIController Scene()
         {
             GameUIController ui = null;
-            SceneManager.Populate = s =>
-            {
-                // The gun prefabs of the resource bundle hold their skin materials.
-                foreach (var w in ConfigManager.Instance.weaponConfig.Values)
-                    Prefab<WeaponController>(ResourceManager.Instance.LoadResource($"Gun/{w.ScenePrefab}.prefab")).WeaponMaterials = new Material[1];
-                Placeholders.Create<Camera>("Main Camera").tag = "MainCamera";
-                Camera.main.gameObject.AddComponent<CameraController>();
-                Placeholders.Create<PlayerController>("Player").tag = "Player";
-                var game = Placeholders.Create<GameController>("GameController");
-                game.Director = new[] { Placeholders.Create<PlayableDirector>("Director") };
-                ui = Placeholders.Create<GameUIController>("GameUI");
-                ui.ShopUIController = ui.ShopUI.AddComponent<ShopUIController>();
-                ui.LoginRewardGetButton = Placeholders.Create<RewardVideoComponent>("LoginRewardGet");
-                ui.bulletUIController = Placeholders.Create<BulletUIController>();
-                ui.subLevelUIController = Placeholders.Create<SubLevelUIController>();
-                ui.subLevelUIController.gameController = game;
-                game.gameUIController = ui;
-                ui.gameController = game;
-            };
+            SceneManager.Populate = s => ui = BuildScene();
             GameLevelManager.Instance.LoadCurrentLevelScene();
             Assert.True(Engine.RunUntil(() => ui != null, 300));
             SceneManager.Populate = null;
             Engine.Run(2);
             return ui;
+        }
+
+        static RewardVideoComponent Video(GameObject owner)
+        {
+            var button = Placeholders.Blank("Video");
+            button.transform.SetParent(owner.transform);
+            return button.GetComponent<RewardVideoComponent>();
         }
 
         protected static T Find<T>() where T : Object => Object.FindObjectOfType<T>();

@@ -10,10 +10,8 @@ namespace Game.Tests
 {
     /// <summary>Jobs 8-13 and 15: home HUD, starting a level, pause, settings, skin and weapon dialogs, feedback,
     /// on a level scene as the stand-in holds it.</summary>
-    public class MenuTests : TestBase
+    public class MenuTests : LevelSceneTests
     {
-        GameObject shelf;
-
         public MenuTests()
         {
             LoadGameData();
@@ -29,49 +27,14 @@ namespace Game.Tests
             GameLevelManager.Instance.Init();
         }
 
-        // A level scene as far as the menus reach: the global canvas, a GameController with one director, the hero,
-        // the main camera and the HUD, wired as the scene wires them. Prefabs the scene fills sit on an inactive
-        // shelf, so their components sleep as an asset's do.
-        GameUIController Scene()
+        // A level scene as far as the menus reach, built without loading one: the global canvas and the scene's objects.
+        new static GameUIController Scene()
         {
             Await(AssetBundlesManager.Instance.LoadAB(ResourceManager.resourcesBundleName));
-            shelf = new GameObject("Assets");
-            shelf.SetActive(false);
-            foreach (var w in ConfigManager.Instance.weaponConfig.Values)   // each gun prefab holds its skin materials
-                Prefab<WeaponController>(ResourceManager.Instance.LoadResource($"Gun/{w.ScenePrefab}.prefab")).WeaponMaterials = new Material[3];
             Placeholders.Create<GloablCanvasController>();
-            var game = Placeholders.Create<GameController>();
-            game.Director = new[] { Placeholders.Create<PlayableDirector>() };
-            Placeholders.Create<PlayerController>("Hero").tag = "Player";
-            var cam = Placeholders.Create<Camera>("Main Camera");
-            cam.tag = "MainCamera";
-            cam.gameObject.AddComponent<CameraController>();
-            var ui = Placeholders.Create<GameUIController>();
-            ui.gameController = game;
-            game.gameUIController = ui;
-            ui.bulletUIController = Placeholders.Create<BulletUIController>();
-            ui.subLevelUIController = Placeholders.Create<SubLevelUIController>();
-            ui.subLevelUIController.gameController = game;
-            ui.LoginRewardGetButton = Video(ui.gameObject);
-            var trial = Prefab<TrialWeaponDialogController>(ui.trialWeaponDialogPrefab);
-            trial.videoComponent = Video(trial.gameObject);
-            var boss = Prefab<BossTrialWeaponDialogController>(ui.bossTrialWeaponDialogPrefab);
-            boss.videoComponent = Video(boss.gameObject);
+            var ui = BuildScene();
             Engine.Run(2);   // Start, then the level's queued reset
             return ui;
-        }
-
-        T Prefab<T>(GameObject prefab) where T : Component
-        {
-            prefab.transform.SetParent(shelf.transform);
-            return prefab.GetComponent<T>();
-        }
-
-        static RewardVideoComponent Video(GameObject owner)
-        {
-            var button = Placeholders.Blank("Video");
-            button.transform.SetParent(owner.transform);
-            return button.GetComponent<RewardVideoComponent>();
         }
 
         static T Open<T>() where T : Object => Object.FindObjectsOfType<T>().Last();
