@@ -86,7 +86,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(string methodName) => StartCoroutine(methodName, null);
         public Coroutine StartCoroutine(string methodName, object value)
         {
-            var result = Lifecycle.Send(this, methodName, value == null ? null : new[] { value }, true);
+            var result = Lifecycle.Send(this, methodName, value == null ? null : new[] { value });
             return result is IEnumerator e ? StartCoroutine(e) : null;
         }
         public void StopCoroutine(Coroutine routine)

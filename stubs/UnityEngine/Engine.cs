@@ -98,6 +98,7 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             DG.Tweening.DOTween.KillAll();
             AssetBundle.UnloadAllAssetBundles(true);
+            Networking.UnityWebRequest.ForgetAll();
         }
 
         static void RunStarts()
@@ -112,7 +113,7 @@ namespace UnityEngine
                     if (mb.m_Destroyed || mb.m_Started) continue;
                     if (!mb.isActiveAndEnabled) continue;
                     mb.m_Started = true;
-                    Lifecycle.Send(mb, "Start", null, true);
+                    Lifecycle.Send(mb, "Start");
                 }
             }
         }
@@ -152,7 +153,7 @@ namespace UnityEngine
                 if (e.Target.m_Destroyed) { s_Invokes.Remove(e); continue; }
                 if (Time.time + 1e-5f < e.At) continue;
                 if (e.Repeat > 0) e.At += e.Repeat; else s_Invokes.Remove(e);
-                Lifecycle.Send(e.Target, e.Method, null, true);
+                Lifecycle.Send(e.Target, e.Method);
             }
         }
 
@@ -208,7 +209,7 @@ namespace UnityEngine
             }
         }
 
-        internal static object Send(MonoBehaviour mb, string name, object[] args = null, bool startCoroutine = false)
+        internal static object Send(MonoBehaviour mb, string name, object[] args = null)
         {
             var m = Find(mb.GetType(), name);
             if (m == null) return null;
@@ -223,7 +224,7 @@ namespace UnityEngine
                 Debug.LogException(ex.InnerException ?? ex);
                 return null;
             }
-            if (startCoroutine && name == "Start" && result is IEnumerator e)
+            if (name == "Start" && result is IEnumerator e)
             {
                 mb.StartCoroutine(e);
                 return null;
@@ -260,7 +261,7 @@ namespace UnityEngine
             if (!mb.m_Awoken)
             {
                 mb.m_Awoken = true;
-                Send(mb, "Awake", null, true);
+                Send(mb, "Awake");
                 if (mb.m_Destroyed || !mb.gameObject.activeInHierarchy) return;
             }
             if (mb.m_Enabled) Enable(mb);
@@ -270,7 +271,7 @@ namespace UnityEngine
         {
             if (mb.m_EnabledSent) return;
             mb.m_EnabledSent = true;
-            Send(mb, "OnEnable", null, true);
+            Send(mb, "OnEnable");
             if (!mb.m_Started && !mb.m_StartPending)
             {
                 mb.m_StartPending = true;

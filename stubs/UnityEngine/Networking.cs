@@ -2,6 +2,7 @@
 // HttpClient. The game's fixed hosts are never called: STANDIN_HTTP_HOST (e.g. http://127.0.0.1:5000) points every
 // http(s) request at a server on this machine, keeping the path; without it such a request fails as a network error.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Threading;
@@ -47,23 +48,38 @@ namespace UnityEngine.Networking
         /// <summary>Where http(s) requests go: STANDIN_HTTP_HOST, or nowhere.</summary>
         public static string HostOverride = Environment.GetEnvironmentVariable("STANDIN_HTTP_HOST");
 
+        static readonly List<UnityWebRequest> s_InFlight = new List<UnityWebRequest>();
+        static bool s_Hooked;
+
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
             m_Op = new UnityWebRequestAsyncOperation { webRequest = this };
             m_Task = Task.Run(Fetch);
-            void Poll()
+            if (!s_Hooked)
             {
-                // Frames run faster than wall time; a frame with a request in flight gives it a moment.
-                if (!m_Task.IsCompleted) ((IAsyncResult)m_Task).AsyncWaitHandle.WaitOne(10);
-                if (!m_Task.IsCompleted) return;
-                Engine.BeforeUpdate -= Poll;
-                isDone = true;
-                downloadHandler.m_Done = true;
-                m_Op.Finish();
+                s_Hooked = true;
+                Engine.BeforeUpdate += Poll;
             }
-            Engine.BeforeUpdate += Poll;
+            s_InFlight.Add(this);
             return m_Op;
         }
+
+        static void Poll()
+        {
+            foreach (var request in s_InFlight.ToArray())
+            {
+                // Frames run faster than wall time; a frame with a request in flight gives it a moment.
+                if (!request.m_Task.IsCompleted) ((IAsyncResult)request.m_Task).AsyncWaitHandle.WaitOne(10);
+                if (!request.m_Task.IsCompleted) continue;
+                s_InFlight.Remove(request);
+                request.isDone = true;
+                request.downloadHandler.m_Done = true;
+                request.m_Op.Finish();
+            }
+        }
+
+        /// <summary>A restart of the engine: requests of the old run never complete in the new one.</summary>
+        internal static void ForgetAll() => s_InFlight.Clear();
 
         async Task Fetch()
         {
