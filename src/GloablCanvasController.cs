@@ -39,6 +39,7 @@ public class GloablCanvasController : MonoBehaviour
     private void Awake()
     {
         _instance = this;
+        DontDestroyOnLoad(this.gameObject);
 
         // Hard-coded false, so the non-iOS logo is always the one shown.
         bool isIos = false;

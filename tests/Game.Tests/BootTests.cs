@@ -32,6 +32,10 @@ namespace Game.Tests
             Assert.Equal("Level1", SceneManager.GetActiveScene().name);
             Assert.Equal(0f, GloablCanvasController.Instance.LoadingPage.alpha);
             Assert.NotNull(AudioManager.Instance);
+            // The global canvas outlives the boot scene: the back key in the level opens the exit confirm.
+            Input.Press("Escape");
+            Engine.RunSeconds(1.5f);
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<ExitConfirmDialogController>());
             Assert.Equal(1, StorageManager.Instance.getRestartGameTimes());
             Application.SendFocus(false);
 

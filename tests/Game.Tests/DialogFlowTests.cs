@@ -24,9 +24,7 @@ namespace Game.Tests
             GameLevelManager.Instance.Init();
             QuestManager.Instance.NewQuests = false;
             Await(GARRIVAN.UnityWrapper.init("test", false, "", "", ""));
-            var canvas = Placeholders.Create<GloablCanvasController>("GloablCanvas");
-            Object.DontDestroyOnLoad(canvas.gameObject);
-            return canvas;
+            return Placeholders.Create<GloablCanvasController>("GloablCanvas");
         }
 
         /// <summary>The objects a level scene holds - camera, player, GameController with one director, and

@@ -63,8 +63,10 @@ namespace Game.Tests
             {
                 if (scene.name.StartsWith("Level")) Placeholders.Create<GameController>("GameController").enabled = false;
             };
-            Placeholders.Create<GloablCanvasController>("GloablCanvas");
-            return Placeholders.Create<Main>("Main");
+            var canvas = Placeholders.Create<GloablCanvasController>("GloablCanvas");
+            var main = Placeholders.Create<Main>("Main");
+            main.GloablCanvas = canvas.GetComponent<Canvas>();
+            return main;
         }
 
         /// <summary>A second start of the game on the same device: engine and singletons anew, the save kept.</summary>
