@@ -305,7 +305,7 @@ public class SuccessDialogController : DialogBase
         GameConst.Instance.LevelFullScreenParam["switch"] != null && GameConst.Instance.LevelFullScreenParam["start"] != null
         && (int)GameConst.Instance.LevelFullScreenParam["switch"] >= 1 && GameConst.Instance.CounterLevelFullScreenParamNum >= (int)GameConst.Instance.LevelFullScreenParam["num"]
         && GameLevelManager.Instance.fakeLevelID >= (int)GameConst.Instance.LevelFullScreenParam["start"]
-        && !GameUIController.Instance.SkipNextLevelFullScreenVideo && !GameLevelManager.Instance.currentLevelConfig.IsBossLevel)
+        && !GameUIController.Instance.SkipNextLevelFullScreenVideo && !GameUIController.Instance.SkipRestartLevelFullScreenVideo && !GameLevelManager.Instance.currentLevelConfig.IsBossLevel)
         {
             if(GameConst.Instance.LevelRewardAdSwitcher["switch"] != null && (int)GameConst.Instance.LevelRewardAdSwitcher["switch"] >= 1
             && GameConst.Instance.LevelRewardAdSwitcher["start"] != null && (int)GameConst.Instance.LevelRewardAdSwitcher["start"] < GameLevelManager.Instance.fakeLevelID

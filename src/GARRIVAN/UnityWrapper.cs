@@ -576,6 +576,7 @@ namespace GARRIVAN
         {
             Success _success;
             Fail _fail;
+            bool _verify;
 
             public IRewardVideoAdListener(Success success,Fail fail) : base("com.mogame.gsdk.ad.IRewardVideoAdListener")
             {
@@ -594,15 +595,20 @@ namespace GARRIVAN
 
             public void onAdVerify(AndroidJavaObject androidJavaObject, bool verify)
             {
-
+                _verify = verify;
             }
 
             /// <summary>
-            /// A reward video reports success on close, whatever the verify or complete events
-            /// said. A caller granting a reward cannot tell a finished view from an early close.
+            /// A reward video reports success on close only when its view was verified; an early
+            /// close reports failure.
             /// </summary>
             public void onAdClose(AndroidJavaObject androidJavaObject)
             {
+                if (!_verify)
+                {
+                    this._fail(-1,"未完成播放");
+                    return;
+                }
                 JObject data = new JObject();
                 int c=0;
                 string m = "播放成功";

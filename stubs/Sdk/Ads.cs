@@ -1,6 +1,7 @@
 // Stands in for the SDK's ad module (com.mogame.gsdk.ad.AdModule, its banner and native ads) and
 // com.mogame.gsdk.recommend.RecommendManager: every ad loads and shows at once; a reward video is watched to the end
-// (verified) and closed, a fullscreen video, splash or interstitial is shown and closed.
+// (verified) and closed, or closed early unverified (Sdk.VideoClosedEarly), a fullscreen video, splash or
+// interstitial is shown and closed.
 using UnityEngine;
 
 namespace StandIn
@@ -19,6 +20,11 @@ namespace StandIn
         {
             Sdk.Record("AdModule.showRewardVideo", loc);
             Send(listener, "onAdLoaded", "onAdShow");
+            if (Sdk.VideoClosedEarly)
+            {
+                Send(listener, "onAdClose");
+                return;
+            }
             listener.Invoke("onAdVerify", new object[] { this, true });
             Send(listener, "onAdComplete", "onAdClose");
         }

@@ -68,7 +68,6 @@ namespace StandIn
             Sdk.Ok(listener);
         }
         public static void getServeTime(AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.getServeTime"); Sdk.Ok(listener, new JObject { ["time"] = Sdk.Now }); }
-        public static void verifyApkSign(AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.verifyApkSign"); Sdk.Ok(listener, new JObject { ["verify"] = 1 }); }
         public static void updateArchiveInfo(JSONObject archive, int version, bool useClientVersion, AndroidJavaProxy listener)
         {
             Sdk.Record("GARRIVAN.updateArchiveInfo", version, useClientVersion);

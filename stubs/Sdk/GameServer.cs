@@ -118,8 +118,9 @@ namespace StandIn
                     return Ok(new JObject { ["video_id"] = Guid.NewGuid().ToString("N"), ["loc"] = body["loc"] });
                 case "/api/effect/report_result":
                 case "/api/stat/event":
-                case "/api/client/verify":
                     return Ok(new JObject());
+                case "/api/client/verify": // the signature check is a licence check: it refuses on this machine
+                    return Error(40300, "apk signature not verified");
                 case "/api/update/check_apk_update":
                     return Ok(new JObject { ["need_update"] = 0 });
                 default:

@@ -14,7 +14,7 @@ namespace StandIn
         /// <summary>Every call the SDK got, as "Class.method(args)", in order.</summary>
         public static readonly List<string> Calls = new List<string>();
 
-        static bool? s_LoginFail, s_ForceUpdate;
+        static bool? s_LoginFail, s_ForceUpdate, s_VideoClosedEarly;
         static string s_UpdateUrl, s_Privacy;
         static JObject s_Conf;
 
@@ -24,6 +24,8 @@ namespace StandIn
         public static string UpdateUrl { get => s_UpdateUrl ?? Environment.GetEnvironmentVariable("STANDIN_SDK_UPDATE_URL"); set => s_UpdateUrl = value; }
         /// <summary>The update is forced (STANDIN_SDK_FORCE_UPDATE=1).</summary>
         public static bool ForceUpdate { get => s_ForceUpdate ?? Flag("STANDIN_SDK_FORCE_UPDATE"); set => s_ForceUpdate = value; }
+        /// <summary>A reward video is closed before its end, its view not verified (STANDIN_SDK_VIDEO_CLOSED_EARLY=1).</summary>
+        public static bool VideoClosedEarly { get => s_VideoClosedEarly ?? Flag("STANDIN_SDK_VIDEO_CLOSED_EARLY"); set => s_VideoClosedEarly = value; }
         /// <summary>The user's answer to the privacy dialog: agree (default) or disagree (STANDIN_SDK_PRIVACY).</summary>
         public static string Privacy { get => s_Privacy ?? Environment.GetEnvironmentVariable("STANDIN_SDK_PRIVACY") ?? "agree"; set => s_Privacy = value; }
         /// <summary>The server conf login hands out (stubs/Sdk/server_conf.json); a test may change it before login.</summary>
@@ -44,7 +46,7 @@ namespace StandIn
         public static void Reset()
         {
             lock (Calls) Calls.Clear();
-            s_LoginFail = s_ForceUpdate = null;
+            s_LoginFail = s_ForceUpdate = s_VideoClosedEarly = null;
             s_UpdateUrl = s_Privacy = null;
             s_Conf = null;
         }

@@ -112,11 +112,24 @@ namespace Game.Tests
             return Find<SuccessDialogController>();
         }
 
-        [Fact]
-        public void Success_CountsUpReward_ShowsSkinProgress_NextLoadsNextLevelWithDueAd()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void Success_CountsUpReward_ShowsSkinProgress_NextLoadsNextLevelWithDueAd(bool trialDeclined)
         {
             Boot(2, 1, 4);
-            var dialog = Win(Scene());
+            var ui = Scene();
+            if (trialDeclined)
+            {
+                // A trial declined with try_weapon_skip_ad shows its own fullscreen ad and skips the next one.
+                GameConst.Instance.CloseFullScreen["try_weapon_skip_ad"] = 1;
+                ui.OnStartButtonClick();
+                Engine.Frame();
+                Find<TrialWeaponDialogController>().RejectButton.onClick.Invoke();
+                Engine.Run(2);
+                Assert.True(Called("AdModule.showFullscreenVideo(close_pupop_fullscreen)"));
+            }
+            var dialog = Win(ui);
             Engine.RunSeconds(0.5f);
             var shown = long.Parse(dialog.MoneyRewardCount.text.TrimStart('+'));
             Assert.InRange(shown, 1, 149);
@@ -136,7 +149,7 @@ namespace Game.Tests
             GameConst.Instance.CounterLevelFullScreenParamNum = 1;
             dialog.nextLevelButton.onClick.Invoke();
             Engine.RunSeconds(2f);
-            Assert.True(Called("AdModule.showFullscreenVideo(next_level_new)"));
+            Assert.Equal(!trialDeclined, Called("AdModule.showFullscreenVideo(next_level_new)"));
             Assert.Equal(5, GameLevelManager.Instance.fakeLevelID);
             Assert.Equal("Level5", SceneManager.LoadHistory.Last());
             Assert.Null(Find<SuccessDialogController>());

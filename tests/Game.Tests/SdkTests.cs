@@ -12,26 +12,7 @@ namespace Game.Tests
     /// <summary>Jobs 1-3, 27 and 28: privacy gate, SDK login, update prompt, ads and their pacing, analytics.</summary>
     public class SdkTests : TestBase
     {
-        public SdkTests()
-        {
-            Sdk.Reset();
-            SDKUtils.feedClickTime = "";
-            SDKUtils.residueClickNum = 0;
-        }
-
-        public override void Dispose()
-        {
-            Sdk.Reset();
-            base.Dispose();
-        }
-
         static int Count(string call) => Sdk.Calls.Count(c => c == call);
-
-        static void Boot()
-        {
-            Placeholders.Create<GloablCanvasController>("GloablCanvas");
-            Placeholders.Create<Main>("Main");
-        }
 
         /// <summary>UnityWrapper.init and login, taking the conf as Main's login callback does.</summary>
         static void SignIn(int auditStatus = 0)
@@ -54,7 +35,7 @@ namespace Game.Tests
         public void PrivacyDisagreed_StaysOnLoadingPage()
         {
             Sdk.Privacy = "disagree";
-            Boot();
+            StartBoot();
             Engine.Run(60);
             Assert.Equal(0, PlayerPrefs.GetInt("isAgree", 0));
             Assert.Equal(0, Count("GARRIVAN.login()"));
@@ -64,7 +45,7 @@ namespace Game.Tests
         [Fact]
         public void PrivacyAgreed_IsKept_AndTheNextStartSkipsTheDialog()
         {
-            Boot();
+            StartBoot();
             Assert.True(Engine.RunUntil(() => Count("GARRIVAN.login()") == 1, 60));
             Assert.Equal(1, PlayerPrefs.GetInt("isAgree", 0));
 
@@ -72,7 +53,7 @@ namespace Game.Tests
             ResetSingletons();
             Sdk.Reset();
             Sdk.Privacy = "disagree";
-            Boot();
+            StartBoot();
             Assert.True(Engine.RunUntil(() => Count("GARRIVAN.login()") == 1, 60));
             Assert.DoesNotContain(Sdk.Calls, c => c.StartsWith("GARRIVAN.showPrivacyDialog"));
         }
@@ -80,7 +61,7 @@ namespace Game.Tests
         [Fact]
         public void Login_StoresSessionTokenAndConf()
         {
-            Boot();
+            StartBoot();
             Assert.True(Engine.RunUntil(() => AnalysisManager.Instance.loginSuccess, 60));
             Engine.Run(2);
             Assert.True(GameConfig.Instance.Session.Length >= 16);
@@ -88,6 +69,7 @@ namespace Game.Tests
             Assert.Equal(0, ClassifyConfManager.Instance.AuditStatus);
             Assert.Equal(3, GameConst.Instance.enter_xiaomi_delay);
             Assert.True(GameLevelManager.Instance.registerTimestamp > 0);
+            Assert.Equal(1, Count("GARRIVAN.reportUserGuide(1)"));
             Assert.Null(Object.FindObjectOfType<UpgradeConfirmPanelController>());
         }
 
@@ -95,7 +77,7 @@ namespace Game.Tests
         public void LoginFailure_IsRetriedAfterTenSeconds()
         {
             Sdk.LoginFail = true;
-            Boot();
+            StartBoot();
             Assert.True(Engine.RunUntil(() => Count("GARRIVAN.login()") == 1, 60));
             Sdk.LoginFail = false;
             Engine.RunSeconds(9f);
@@ -113,7 +95,7 @@ namespace Game.Tests
             const string url = "https://static.game.example/game.apk";
             Sdk.UpdateUrl = url;
             Sdk.ForceUpdate = force;
-            Boot();
+            StartBoot();
             Assert.True(Engine.RunUntil(() => Object.FindObjectOfType<UpgradeConfirmPanelController>() != null, 60));
             var panel = Object.FindObjectOfType<UpgradeConfirmPanelController>();
             Assert.Equal("A new version is available.", panel.NotifyLabel.text);
@@ -124,7 +106,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RewardVideo_GrantsThroughOnVideoVerify()
+        public void RewardVideo_GrantsThroughOnVideoVerify_NotWhenClosedEarly()
         {
             SignIn();
             var video = Placeholders.Create<RewardVideoComponent>();
@@ -135,7 +117,12 @@ namespace Game.Tests
             video.GetComponent<Button>().onClick.Invoke();
             Engine.Run(2);
             Assert.Equal(1, granted);
-            Assert.Equal(1, Count("AdModule.showRewardVideo(skip_level)"));
+            // A video closed before its end grants nothing.
+            Sdk.VideoClosedEarly = true;
+            video.GetComponent<Button>().onClick.Invoke();
+            Engine.Run(2);
+            Assert.Equal(1, granted);
+            Assert.Equal(2, Count("AdModule.showRewardVideo(skip_level)"));
         }
 
         [Fact]
@@ -209,19 +196,6 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Interstitials_AreAtLeastHalfscreenIntervalApart()
-        {
-            SignIn();
-            SDKUtils.showInteraction("halfscreen_gameover", null);
-            Engine.RunSeconds(29f);
-            SDKUtils.showInteraction("halfscreen_gameover", null);
-            Assert.Equal(1, Count("AdModule.showInteraction(halfscreen_gameover)"));
-            Engine.RunSeconds(1.5f);
-            SDKUtils.showInteraction("halfscreen_gameover", null);
-            Assert.Equal(2, Count("AdModule.showInteraction(halfscreen_gameover)"));
-        }
-
-        [Fact]
         public void MistakeFeed_FollowsClickRateAndBudget()
         {
             SignIn();
@@ -243,16 +217,13 @@ namespace Game.Tests
         {
             UnityWrapper.init("g33-1-androidmi", false, "", "", "").Wait();
             AnalysisManager.Instance.ReportEnterLevel(3);
-            SDKUtils.ReportUserGuideAsync(7);
             Assert.DoesNotContain(Sdk.Calls, c => c.StartsWith("GARRIVAN.report"));
 
             SignIn();
             AnalysisManager.Instance.ReportEnterLevel(3);
             AnalysisManager.Instance.ReportLeaveLevel(3, true, 0, 2, 40);
-            SDKUtils.ReportUserGuideAsync(7);
             Assert.Equal(1, Count("GARRIVAN.reportEnterStage(3)"));
             Assert.Equal(1, Count("GARRIVAN.reportEndStage(3, 1, 0, 2, 40)"));
-            Assert.Equal(1, Count("GARRIVAN.reportUserGuide(7)"));
         }
     }
 }

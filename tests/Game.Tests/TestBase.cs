@@ -43,6 +43,10 @@ namespace Game.Tests
         {
             // Actions queued for the main thread die with the process too.
             ((System.Collections.IList)typeof(Loom).GetField("_queued", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            // SDKUtils' ad state (banner and feed keys, pacing times, the day's clicks) starts afresh.
+            foreach (var (name, value) in new (string, object)[] { ("_bannerKey", null), ("_feedKeys", new System.Collections.Generic.Dictionary<string, string>()),
+                ("_lastInteractionTime", float.NegativeInfinity), ("_lastBackhomeTime", float.NegativeInfinity), ("feedClickTime", ""), ("residueClickNum", 0) })
+                typeof(GARRIVAN.SDKUtils).GetField(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
             foreach (var type in typeof(Main).Assembly.GetTypes())
             {
                 if (type.ContainsGenericParameters) continue;
