@@ -2,9 +2,8 @@
 // manager). Tweens advance with the stand-in player loop (Engine.BeforeUpdate), by Time.deltaTime, or by
 // Time.unscaledDeltaTime after SetUpdate(true) so they run while Time.timeScale is 0. As in DOTween: a tween
 // starts on the frame after it is made, takes its start value when it starts (after its delay), eases (OutQuad by
-// default, Linear for Sequences), loops (Restart/Yoyo/Incremental, -1 = forever), sets its end value exactly when
-// it completes, fires OnStart/OnUpdate/OnStepComplete/OnComplete/OnKill, and is killed when complete unless
-// SetAutoDoKill(false). Safe mode: an error in a callback is logged as a warning; a tween whose target (a
+// default, Linear for Sequences), loops (Restart/Yoyo, -1 = forever), sets its end value exactly when
+// it completes, fires OnComplete, and is killed when complete unless SetAutoKill(false). Safe mode: an error in a callback is logged as a warning; a tween whose target (a
 // UnityEngine.Object) was destroyed, or whose setter throws, is killed quietly (inside a Sequence only that tween
 // is dropped). Engine.Reset is noticed (the frame count goes back) and kills every tween without callbacks.
 using System;
@@ -13,29 +12,20 @@ using UnityEngine;
 
 namespace DG.Tweening
 {
-    public enum Ease
-    {
-        Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad, InCubic, OutCubic, InOutCubic,
-        InQuart, OutQuart, InOutQuart, InQuint, OutQuint, InOutQuint, InExpo, OutExpo, InOutExpo, InCirc, OutCirc,
-        InOutCirc, InElastic, OutElastic, InOutElastic, InBack, OutBack, InOutBack, InBounce, OutBounce, InOutBounce,
-        Flash, InFlash, OutFlash, InOutFlash, INTERNAL_Zero, INTERNAL_Custom
-    }
+    public enum Ease { Linear, OutQuad, InBack, INTERNAL_Custom }
 
-    public enum LoopType { Restart, Yoyo, Incremental }
+    public enum LoopType { Restart, Yoyo }
 
     public delegate void TweenCallback();
-    public delegate void TweenCallback<in T>(T value);
 
     public abstract class Tween
     {
-        public object id;
         public float timeScale = 1f;
-        public TweenCallback onPlay, onPause, onUpdate, onStepComplete, onComplete, onKill;
-        internal TweenCallback onStart;
+        public TweenCallback onComplete;
 
         internal object target;
         internal double duration, delay, elapsedDelay, fullPosition;
-        internal int loops = 1, completedLoops;
+        internal int loops = 1;
         internal LoopType loopType = LoopType.Restart;
         internal Ease easeType;
         internal float easeOvershoot = 1.70158f;
@@ -82,19 +72,16 @@ namespace DG.Tweening
             double full = FullDuration;
             if (to < 0) to = 0;
             bool complete = to >= full - 1e-6;
-            int loop, done;
+            int loop;
             double pos;
-            if (complete) { to = full; done = loops; loop = loops - 1; pos = duration; }
-            else if (duration <= 0) { done = 0; loop = 0; pos = 0; }
+            if (complete) { to = full; loop = loops - 1; pos = duration; }
+            else if (duration <= 0) { loop = 0; pos = 0; }
             else
             {
-                done = (int)Math.Min(int.MaxValue, Math.Floor(to / duration + 1e-9));
-                loop = done;
-                pos = Math.Max(0, to - done * duration);
+                loop = (int)Math.Min(int.MaxValue, Math.Floor(to / duration + 1e-9));
+                pos = Math.Max(0, to - loop * duration);
             }
-            int before = completedLoops;
             fullPosition = to;
-            completedLoops = done;
             bool wasComplete = isComplete;
             isComplete = complete;
             if (complete) isPlaying = false;
@@ -104,7 +91,6 @@ namespace DG.Tweening
                 {
                     startedOnce = true;
                     Startup();
-                    if (callbacks) { Fire(onStart); Fire(onPlay); }
                 }
                 Render(loop, pos, callbacks);
             }
@@ -113,10 +99,7 @@ namespace DG.Tweening
                 Debug.LogWarning("DOTween: the target or a field of a tween is missing, the tween is dropped (" + ex.Message + ")");
                 return false;
             }
-            if (!callbacks) return true;
-            Fire(onUpdate);
-            for (int i = before; i < done && active; i++) Fire(onStepComplete);
-            if (complete && !wasComplete && active) Fire(onComplete);
+            if (callbacks && complete && !wasComplete && active) Fire(onComplete);
             return true;
         }
 
@@ -124,7 +107,7 @@ namespace DG.Tweening
         internal void DoRewind(bool includeDelay)
         {
             if (includeDelay) { elapsedDelay = 0; delayComplete = delay <= 0; }
-            fullPosition = 0; completedLoops = 0; isComplete = false;
+            fullPosition = 0; isComplete = false;
             if (startedOnce)
             {
                 try { Render(0, 0, false); }
@@ -150,7 +133,6 @@ namespace DG.Tweening
                 GotoFull(FullDuration, true);
             }
             KillSilently();
-            Fire(onKill);
         }
 
         internal virtual void KillSilently() { active = false; isPlaying = false; }
@@ -171,7 +153,7 @@ namespace DG.Tweening
 
     public abstract class Tweener : Tween
     {
-        internal Tweener() : base(DOTween.defaultEaseType) { }
+        internal Tweener() : base(Ease.OutQuad) { }
     }
 
     /// <summary>A tweener of one value of type T between a start taken from the getter and an end value.</summary>
@@ -195,7 +177,6 @@ namespace DG.Tweening
             double t = duration > 0 ? pos / duration : 1;
             if (loopType == LoopType.Yoyo && (loopIndex & 1) == 1) t = 1 - t;
             double k = Eased(t);
-            if (loopType == LoopType.Incremental) k += loopIndex;
             m_Setter(k == 1 ? endValue : k == 0 ? startValue : m_Lerp(startValue, endValue, k));
         }
     }
@@ -203,8 +184,6 @@ namespace DG.Tweening
     public sealed class Sequence : Tween
     {
         internal readonly List<Tween> m_Tweens = new List<Tween>();
-        readonly List<(double at, TweenCallback callback)> m_Callbacks = new List<(double, TweenCallback)>();
-        readonly HashSet<int> m_Fired = new HashSet<int>();
         internal double lastInsertTime;
         double m_LastPos;
         int m_LastLoop = -1;
@@ -231,12 +210,6 @@ namespace DG.Tweening
             m_Tweens.Add(t);
         }
 
-        internal void DoInsertCallback(double at, TweenCallback callback)
-        {
-            m_Callbacks.Add((at, callback));
-            duration = Math.Max(duration, at);
-        }
-
         internal override void Render(int loopIndex, double pos, bool callbacks)
         {
             bool yoyo = loopType == LoopType.Yoyo;
@@ -260,21 +233,14 @@ namespace DG.Tweening
         {
             if (p >= m_LastPos)
             {
-                // Forward: nested tweens and callbacks reached by p, in the order they were added.
+                // Forward: nested tweens reached by p, by start time, then in the order they were added.
                 var order = new List<(double at, int index)>();
                 for (int i = 0; i < m_Tweens.Count; i++) order.Add((m_Tweens[i].seqStart, i));
-                for (int i = 0; i < m_Callbacks.Count; i++) order.Add((m_Callbacks[i].at, -1 - i));
-                order.Sort((a, b) => a.at != b.at ? a.at.CompareTo(b.at) : (a.index < 0) != (b.index < 0) ? (a.index >= 0 ? -1 : 1) : Math.Abs(a.index).CompareTo(Math.Abs(b.index)));
+                order.Sort();
                 foreach (var (at, index) in order)
                 {
                     if (!active) return;
                     if (at > p + 1e-9) continue;
-                    if (index < 0)
-                    {
-                        int ci = -1 - index;
-                        if (m_Fired.Add(ci) && callbacks) Fire(m_Callbacks[ci].callback);
-                        continue;
-                    }
                     var t = m_Tweens[index];
                     double local = Math.Min(p - t.seqStart, t.FullDuration);
                     if (!t.seqRendered || local != t.seqLastLocal) RenderNested(t, local, callbacks);
@@ -283,8 +249,6 @@ namespace DG.Tweening
             else
             {
                 // Backward (rewind or yoyo): undo in reverse order, no callbacks.
-                for (int i = m_Callbacks.Count - 1; i >= 0; i--)
-                    if (m_Callbacks[i].at > p) m_Fired.Remove(i);
                 for (int i = m_Tweens.Count - 1; i >= 0; i--)
                 {
                     var t = m_Tweens[i];
@@ -308,12 +272,6 @@ namespace DG.Tweening
         {
             base.KillSilently();
             foreach (var t in m_Tweens) t.KillSilently();
-        }
-
-        internal bool AnyNestedTarget(object target)
-        {
-            foreach (var t in m_Tweens) if (ReferenceEquals(t.target, target) || t is Sequence s && s.AnyNestedTarget(target)) return true;
-            return false;
         }
     }
 
@@ -356,62 +314,16 @@ namespace DG.Tweening
 
     internal static class EaseManager
     {
-        const double HalfPi = Math.PI / 2;
-
         internal static double Evaluate(Ease ease, double t, double s)
         {
-            if (t <= 0) return ease == Ease.INTERNAL_Zero ? 1 : 0;
+            if (t <= 0) return 0;
             if (t >= 1) return 1;
             switch (ease)
             {
-                case Ease.InSine: return 1 - Math.Cos(t * HalfPi);
-                case Ease.OutSine: return Math.Sin(t * HalfPi);
-                case Ease.InOutSine: return -0.5 * (Math.Cos(Math.PI * t) - 1);
-                case Ease.InQuad: return t * t;
                 case Ease.OutQuad: return -t * (t - 2);
-                case Ease.InOutQuad: return t < 0.5 ? 2 * t * t : -2 * t * t + 4 * t - 1;
-                case Ease.InCubic: return t * t * t;
-                case Ease.OutCubic: return Pow(t - 1, 3) + 1;
-                case Ease.InOutCubic: return t < 0.5 ? 4 * t * t * t : Pow(2 * t - 2, 3) / 2 + 1;
-                case Ease.InQuart: return Pow(t, 4);
-                case Ease.OutQuart: return 1 - Pow(t - 1, 4);
-                case Ease.InOutQuart: return t < 0.5 ? 8 * Pow(t, 4) : 1 - Pow(-2 * t + 2, 4) / 2;
-                case Ease.InQuint: return Pow(t, 5);
-                case Ease.OutQuint: return Pow(t - 1, 5) + 1;
-                case Ease.InOutQuint: return t < 0.5 ? 16 * Pow(t, 5) : Pow(2 * t - 2, 5) / 2 + 1;
-                case Ease.InExpo: return Math.Pow(2, 10 * (t - 1));
-                case Ease.OutExpo: return 1 - Math.Pow(2, -10 * t);
-                case Ease.InOutExpo: return t < 0.5 ? Math.Pow(2, 20 * t - 10) / 2 : (2 - Math.Pow(2, -20 * t + 10)) / 2;
-                case Ease.InCirc: return 1 - Math.Sqrt(1 - t * t);
-                case Ease.OutCirc: return Math.Sqrt(1 - (t - 1) * (t - 1));
-                case Ease.InOutCirc: return t < 0.5 ? (1 - Math.Sqrt(1 - 4 * t * t)) / 2 : (Math.Sqrt(1 - Pow(-2 * t + 2, 2)) + 1) / 2;
                 case Ease.InBack: return t * t * ((s + 1) * t - s);
-                case Ease.OutBack: return (t - 1) * (t - 1) * ((s + 1) * (t - 1) + s) + 1;
-                case Ease.InOutBack:
-                    s *= 1.525;
-                    return t < 0.5 ? Pow(2 * t, 2) * ((s + 1) * 2 * t - s) / 2 : (Pow(2 * t - 2, 2) * ((s + 1) * (t * 2 - 2) + s) + 2) / 2;
-                case Ease.InElastic: return -Math.Pow(2, 10 * t - 10) * Math.Sin((t * 10 - 10.75) * (2 * Math.PI / 3));
-                case Ease.OutElastic: return Math.Pow(2, -10 * t) * Math.Sin((t * 10 - 0.75) * (2 * Math.PI / 3)) + 1;
-                case Ease.InOutElastic:
-                    return t < 0.5 ? -(Math.Pow(2, 20 * t - 10) * Math.Sin((20 * t - 11.125) * (2 * Math.PI / 4.5))) / 2
-                                   : Math.Pow(2, -20 * t + 10) * Math.Sin((20 * t - 11.125) * (2 * Math.PI / 4.5)) / 2 + 1;
-                case Ease.InBounce: return 1 - OutBounce(1 - t);
-                case Ease.OutBounce: return OutBounce(t);
-                case Ease.InOutBounce: return t < 0.5 ? (1 - OutBounce(1 - 2 * t)) / 2 : (1 + OutBounce(2 * t - 1)) / 2;
-                case Ease.INTERNAL_Zero: return 1;
-                default: return t; // Linear, Flash family, Unset
+                default: return t; // Linear
             }
-        }
-
-        static double Pow(double x, int n) => Math.Pow(x, n);
-
-        static double OutBounce(double t)
-        {
-            const double n = 7.5625, d = 2.75;
-            if (t < 1 / d) return n * t * t;
-            if (t < 2 / d) return n * (t -= 1.5 / d) * t + 0.75;
-            if (t < 2.5 / d) return n * (t -= 2.25 / d) * t + 0.9375;
-            return n * (t -= 2.625 / d) * t + 0.984375;
         }
     }
 }

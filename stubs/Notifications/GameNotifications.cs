@@ -1,11 +1,11 @@
 // Stand-in for the NotificationSamples code of the Mobile Notifications package (GameNotificationsManager and its
 // types), Android platform only. The manager keeps the pending notifications and stores them through its
 // IPendingNotificationsSerializer (DefaultSerializer in src/, a file under persistentDataPath) after each change,
-// so a restarted game gets back the ones not yet delivered.
+// so a restarted game gets back the ones not yet delivered. The device side (channels, delivery) is not modelled:
+// scheduling gives a notification its id and, without one, a delivery time of now.
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Unity.Notifications.Android;
 using UnityEngine;
 
 namespace NotificationSamples
@@ -19,14 +19,12 @@ namespace NotificationSamples
         string Group { get; set; }
         int? BadgeNumber { get; set; }
         DateTime? DeliveryTime { get; set; }
-        bool Scheduled { get; }
     }
 
     public interface IGameNotificationsPlatform
     {
         IGameNotification CreateNotification();
         void ScheduleNotification(IGameNotification notification);
-        void CancelNotification(int notificationId);
     }
 
     public interface IPendingNotificationsSerializer
@@ -46,21 +44,13 @@ namespace NotificationSamples
 
     public struct GameNotificationChannel
     {
-        public enum NotificationStyle { None = 0, NoSound = 2, Default = 3, Popup = 4 }
-        public enum PrivacyMode { Secret = -1, Private = 0, Public = 1 }
-
-        public readonly string Id, Name, Description;
-        public readonly NotificationStyle Style;
-        public readonly bool ShowLights, Vibrates, ShowsBadge, AllowsBubbles;
-        public readonly PrivacyMode Privacy;
-        public readonly long[] VibrationPattern;
+        public enum NotificationStyle { Popup = 4 }
+        public enum PrivacyMode { Public = 1 }
 
         public GameNotificationChannel(string id, string name, string description, NotificationStyle importance = NotificationStyle.Popup,
             bool useLights = false, bool useVibration = true, bool showBadge = true, bool allowBubbles = false,
             PrivacyMode privacyMode = PrivacyMode.Public, long[] vibrationPattern = null)
         {
-            Id = id; Name = name; Description = description; Style = importance; ShowLights = useLights; Vibrates = useVibration;
-            ShowsBadge = showBadge; AllowsBubbles = allowBubbles; Privacy = privacyMode; VibrationPattern = vibrationPattern;
         }
     }
 
@@ -73,57 +63,38 @@ namespace NotificationSamples
         public string Group { get; set; }
         public int? BadgeNumber { get; set; }
         public DateTime? DeliveryTime { get; set; }
-        public string DeliveredChannel { get; set; }
-        public bool Scheduled { get; internal set; }
     }
 
     public class AndroidNotificationsPlatform : IGameNotificationsPlatform
     {
-        public string DefaultChannelId { get; set; }
+        static int s_NextId = 1; // the device's ids, kept across restarts of the game within the process
 
-        public IGameNotification CreateNotification() => new AndroidGameNotification { DeliveredChannel = DefaultChannelId };
+        public IGameNotification CreateNotification() => new AndroidGameNotification();
 
         public void ScheduleNotification(IGameNotification notification)
         {
-            var n = (AndroidGameNotification)notification;
-            n.DeliveryTime ??= DateTime.Now; // no time: shown at once
-            var android = new AndroidNotification { Title = n.Title, Text = n.Body, Group = n.Group, Number = n.BadgeNumber ?? -1, FireTime = n.DeliveryTime.Value };
-            string channel = n.DeliveredChannel ?? DefaultChannelId;
-            if (n.Id.HasValue) AndroidNotificationCenter.SendNotificationWithExplicitID(android, channel, n.Id.Value);
-            else n.Id = AndroidNotificationCenter.SendNotification(android, channel);
-            n.Scheduled = true;
+            notification.DeliveryTime ??= DateTime.Now; // no time: shown at once
+            notification.Id ??= s_NextId++;
         }
-
-        public void CancelNotification(int notificationId) => AndroidNotificationCenter.CancelScheduledNotification(notificationId);
     }
 
     public class GameNotificationsManager : MonoBehaviour
     {
-        public const string DefaultFilename = "notifications.bin";
-
-        public IGameNotificationsPlatform Platform { get; private set; }
+        IGameNotificationsPlatform m_Platform;
+        IPendingNotificationsSerializer m_Serializer;
+        bool m_Initialized;
         public List<PendingNotification> PendingNotifications { get; private set; } = new List<PendingNotification>();
-        public IPendingNotificationsSerializer Serializer { get; set; }
-        public bool Initialized { get; private set; }
 
-        /// <summary>Registers the channels (the first is the default) and takes back the stored pending notifications.</summary>
+        /// <summary>Takes the channels (at least one) and takes back the stored pending notifications.</summary>
         public void Initialize(params GameNotificationChannel[] channels)
         {
-            if (Initialized) throw new InvalidOperationException("NotificationsManager already initialized.");
+            if (m_Initialized) throw new InvalidOperationException("NotificationsManager already initialized.");
             if (channels == null || channels.Length == 0) throw new ArgumentException("At least one channel is needed.", nameof(channels));
-            Initialized = true;
-            AndroidNotificationCenter.Initialize();
-            foreach (var c in channels)
-                AndroidNotificationCenter.RegisterNotificationChannel(new AndroidNotificationChannel
-                {
-                    Id = c.Id, Name = c.Name, Description = c.Description, Importance = (Importance)c.Style, EnableLights = c.ShowLights,
-                    EnableVibration = c.Vibrates, CanShowBadge = c.ShowsBadge, LockScreenVisibility = (LockScreenVisibility)c.Privacy,
-                    VibrationPattern = c.VibrationPattern,
-                });
-            Platform = new AndroidNotificationsPlatform { DefaultChannelId = channels[0].Id };
-            Serializer ??= DefaultSerializerFor(Path.Combine(Application.persistentDataPath, DefaultFilename));
+            m_Initialized = true;
+            m_Platform = new AndroidNotificationsPlatform();
+            m_Serializer = DefaultSerializerFor(Path.Combine(Application.persistentDataPath, "notifications.bin"));
 
-            var stored = Serializer.Deserialize(Platform);
+            var stored = m_Serializer.Deserialize(m_Platform);
             if (stored == null) return;
             foreach (var n in stored)
                 if (n.DeliveryTime > DateTime.Now) PendingNotifications.Add(new PendingNotification(n));
@@ -132,31 +103,24 @@ namespace NotificationSamples
 
         public IGameNotification CreateNotification()
         {
-            if (!Initialized) throw new InvalidOperationException("Must call Initialize() first.");
-            return Platform.CreateNotification();
+            if (!m_Initialized) throw new InvalidOperationException("Must call Initialize() first.");
+            return m_Platform.CreateNotification();
         }
 
         public PendingNotification ScheduleNotification(IGameNotification notification)
         {
-            if (!Initialized) throw new InvalidOperationException("Must call Initialize() first.");
-            Platform.ScheduleNotification(notification);
+            if (!m_Initialized) throw new InvalidOperationException("Must call Initialize() first.");
+            m_Platform.ScheduleNotification(notification);
             var pending = new PendingNotification(notification);
             PendingNotifications.Add(pending);
             Save();
             return pending;
         }
 
-        public void CancelNotification(int notificationId)
-        {
-            Platform.CancelNotification(notificationId);
-            PendingNotifications.RemoveAll(p => p.Notification.Id == notificationId);
-            Save();
-        }
-
         // Back in front: what was delivered meanwhile is no longer pending.
         void OnApplicationFocus(bool focus)
         {
-            if (focus && Initialized) Save();
+            if (focus && m_Initialized) Save();
         }
 
         // The sample's DefaultSerializer is part of the game's copy of the sample (src/NotificationSamples).
@@ -173,7 +137,7 @@ namespace NotificationSamples
         void Save()
         {
             PendingNotifications.RemoveAll(p => !(p.Notification.DeliveryTime > DateTime.Now));
-            Serializer.Serialize(PendingNotifications);
+            m_Serializer.Serialize(PendingNotifications);
         }
     }
 }

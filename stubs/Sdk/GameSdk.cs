@@ -56,22 +56,13 @@ namespace StandIn
         public static void showPolicyDialog(Activity activity) => Sdk.Record("GARRIVAN.showPolicyDialog");
         public static void onUserAgreed(Activity activity) => Sdk.Record("GARRIVAN.onUserAgreed");
         public static void onXiaomiLogin(AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.onXiaomiLogin"); Sdk.Ok(listener); }
-        public static void onXiaomiExit() => Sdk.Record("GARRIVAN.onXiaomiExit");
 
-        public static void reportEvent(StatEventParam param, AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.reportEvent", param.action, param.ext); Sdk.Ok(listener); }
         public static void reportUserGuide(int guideId, AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.reportUserGuide", guideId); Sdk.Ok(listener); }
-        public static void reportSkipGuide(int guideId, AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.reportSkipGuide", guideId); Sdk.Ok(listener); }
         public static void reportEnterStage(int stage, AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.reportEnterStage", stage); Sdk.Ok(listener); }
         public static void reportEndStage(int stage, int status, int continueTimes, int operateTimes, int costTime, AndroidJavaProxy listener)
         {
             Sdk.Record("GARRIVAN.reportEndStage", stage, status, continueTimes, operateTimes, costTime);
             Sdk.Ok(listener);
-        }
-        public static void getServeTime(AndroidJavaProxy listener) { Sdk.Record("GARRIVAN.getServeTime"); Sdk.Ok(listener, new JObject { ["time"] = Sdk.Now }); }
-        public static void updateArchiveInfo(JSONObject archive, int version, bool useClientVersion, AndroidJavaProxy listener)
-        {
-            Sdk.Record("GARRIVAN.updateArchiveInfo", version, useClientVersion);
-            Sdk.Ok(listener, new JObject { ["version"] = version });
         }
     }
 
@@ -97,23 +88,9 @@ namespace StandIn
         public JSONObject ext;
     }
 
-    [JavaClass("com.mogame.gsdk.netwok.HttpMethod")]
-    sealed class HttpMethod
-    {
-        public static readonly HttpMethod HTTP_METHOD_POST = new HttpMethod { m_Name = "POST" };
-        public static readonly HttpMethod HTTP_METHOD_GET = new HttpMethod { m_Name = "GET" };
-        string m_Name;
-        public override string ToString() => m_Name;
-    }
-
     [JavaClass("com.mogame.gsdk.api.BasicAPI")]
     static class BasicAPI
     {
-        public static void request(string url, string data, HttpMethod method, bool crypto, AndroidJavaProxy listener)
-        {
-            Sdk.Record("BasicAPI.request", method, url, data);
-            Sdk.Ok(listener, new JObject());
-        }
         public static void reportEvent(StatEventParam param, string category, AndroidJavaProxy listener)
         {
             Sdk.Record("BasicAPI.reportEvent", category, param.action, param.ext);

@@ -28,7 +28,7 @@ namespace StandIn
         /// <summary>http://127.0.0.1:port, what an InitParam.Host points at.</summary>
         public string Host { get; }
         /// <summary>Seconds a new session lives.</summary>
-        public int SessionTtl { get; set; } = 7200;
+        const int SessionTtl = 7200;
         /// <summary>Every request answered, path and (decrypted) body.</summary>
         public (string path, JObject body)[] Requests { get { lock (m_Requests) return m_Requests.ToArray(); } }
 

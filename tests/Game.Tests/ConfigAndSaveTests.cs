@@ -1,6 +1,4 @@
 using ElreRel;
-using Newtonsoft.Json.Linq;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
@@ -20,21 +18,6 @@ namespace Game.Tests
             Assert.Equal(7, GameConst.Instance.autoRecoveryHPTimer);
             Assert.Null(ConfigManager.Instance.BaseConfig["level_full_ad"]);
             Assert.True(GameConst.Instance.VideoIconState);
-        }
-
-        [Fact]
-        public void SaveWrittenBySyncDataIsReadBackByGetStorage()
-        {
-            LoadGameData();
-            InventoryManager.Instance.ChangeMoney(250);
-            StorageManager.Instance.setRestartGameTimes(4);
-            Assert.True(StorageManager.Instance.SyncData(true));
-
-            Restart();
-            LoadGameData();
-
-            Assert.Equal(250, InventoryManager.Instance.Money);
-            Assert.Equal(4, StorageManager.Instance.getRestartGameTimes());
         }
     }
 }

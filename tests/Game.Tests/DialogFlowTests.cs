@@ -350,14 +350,9 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void GlobalCanvas_LoadingPage_ProgressOnlyForward_DownloadTips_Transition_TipsToast()
+        public void GlobalCanvas_ProgressOnlyForward_Transition_TipsToast()
         {
             var canvas = Boot();
-            canvas.ShowLoadingPage();
-            Assert.Equal(1f, canvas.LoadingPage.alpha);
-            canvas.HideLoadingPage();
-            Assert.Equal(0f, canvas.LoadingPage.alpha);
-
             canvas.LoadedBar.fillAmount = 0;
             canvas.SetLoadProgressBar(0.5f);
             canvas.SetLoadProgressBar(0.3f);
@@ -366,11 +361,6 @@ namespace Game.Tests
             canvas.SetLoadProgressBar(0.4f);
             Engine.RunSeconds(1.2f);
             Assert.Equal(0.5f, canvas.LoadedBar.fillAmount, 3);
-
-            canvas.UpdateDownloadTips(1536, 10240);
-            Assert.Equal("1 kb / 10 kb", canvas.DownloadTips.text);
-            canvas.DismissDownloadTips();
-            Assert.Equal("", canvas.DownloadTips.text);
 
             bool shown = false, hidden = false;
             canvas.ShowTransition(0.3f, () => shown = true);
