@@ -54,10 +54,7 @@ public class AudioManager : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// This returns mute itself, so it is true when the music is muted.
-    /// </summary>
-    public bool IsMusicOn => musicAudioSource.mute;
+    public bool IsMusicOn => !musicAudioSource.mute;
 
     public float MusicVolume
     {
@@ -256,17 +253,13 @@ public class AudioManager : MonoBehaviour
         {
             return;
         }
-        // The clip is passed on to the AudioClip overload with its default scale of 1, so the
-        // volume argument here only takes effect through the source volume. That source volume
-        // stays set for later one-shots.
-        soundAudioSource.volume = volume;
         if (!string.IsNullOrEmpty(name))
         {
             AudioClip clip;
             SoundClips.TryGetValue(name, out clip);
             if (null != clip)
             {
-                PlaySoundOnce(clip);
+                PlaySoundOnce(clip, volume);
             }
             else
             {

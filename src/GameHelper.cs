@@ -178,7 +178,7 @@ public static class GeneralUtils
         var rnd = new System.Random();
         var newList = new List<T>();
         foreach (var item in list)
-            newList.Insert(rnd.Next(newList.Count), item);
+            newList.Insert(rnd.Next(newList.Count + 1), item);
         return newList;
     }
 

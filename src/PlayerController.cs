@@ -289,11 +289,9 @@ public class PlayerController : MonoBehaviour
         StorageManager.Instance.fireCount++;
         if (GameConst.Instance.gamepage_click_show == 1
             && GameConst.Instance.gamepage_click_times <= StorageManager.Instance.fireCount
-            && GameConst.Instance.gamepage_click_times % StorageManager.Instance.fireCount == 0)
+            && StorageManager.Instance.fireCount % GameConst.Instance.gamepage_click_times == 0)
         {
-            // The feed is shown only once the shot total reaches gamepage_click_times and the
-            // modulo equals zero. As written, that holds only when the stored count exactly equals
-            // gamepage_click_times.
+            // The feed is shown each time the shot total reaches a multiple of gamepage_click_times.
             GARRIVAN.SDKUtils.showdrawfeed("original_gamepage_click", "fire");
         }
         if (GameLevelManager.Instance.fakeLevelID == 1)

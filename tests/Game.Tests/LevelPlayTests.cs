@@ -341,6 +341,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EveryGamepageClickTimesShots_ShowTheFeed()
+        {
+            Await(GARRIVAN.UnityWrapper.init("test", false, "", "", ""));
+            var ads = ConfigManager.Instance.BaseConfig["original_ad_control"]["value"];
+            ads["gamepage_click_show"] = 1;
+            ads["gamepage_click_times"] = 2;
+            Level();
+            Enemy(new Vector3(10, 0, 5));
+            Play();
+            // The save's shots 2 and 4 are multiples of gamepage_click_times: the feed shows at each.
+            for (int i = 0; i < 4; i++) Fire();
+            Assert.Equal(2, StandIn.Sdk.Calls.Count(c => c == "Native.showAd(original_gamepage_click)"));
+        }
+
+        [Fact]
         public void AimLineAndBullets_ReflectOffReflectors()
         {
             Level();

@@ -101,5 +101,13 @@ namespace Game.Tests
             // The weapon shop lists the level's weapons.
             Assert.Equal(new[] { "4", "3", "13" }, shop.RequestWeaponShopItems(4).Select(i => i.id));
         }
+
+        [Fact]
+        public void MysteryBoxes_HideTheWeaponInAnyOfTheThree()
+        {
+            LoadGameData();
+            var boxes = Enumerable.Range(0, 100).Select(_ => System.Array.FindIndex(ShopManager.Instance.RequestShopItems(1), i => i.type == S.Weapon));
+            Assert.Equal(new[] { 0, 1, 2 }, boxes.Distinct().OrderBy(b => b));
+        }
     }
 }
