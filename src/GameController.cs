@@ -297,7 +297,7 @@ public class GameController : BaseGameController
             // LevelUp runs only when the delayed dialog opens, not at the moment of success.
             GameLevelManager.Instance.LevelUp();
         }, SuccessUIDely);
-        // The reward is the configured RewardCash captured in StartGame.
+        // The reward is the configured RewardCash captured in StartGame plus the reward balloons' money.
         InventoryManager.Instance.ChangeMoney(CalReward(), 1f);
         InventoryManager.Instance.RevertWeapon();
         QuestManager.Instance.DispatchQuestEvent(QuestManager.QuestEventType.CompleteLevel, 1);
@@ -467,5 +467,22 @@ public class GameController : BaseGameController
     public long CalReward()
     {
         return _levelRewardCash ;
+    }
+
+    public override void CollectReward(Item rewardItem)
+    {
+        // Money joins the level's reward, paid on success; diamonds and spins are credited at once.
+        if (rewardItem.ItemType == 0)
+        {
+            _levelRewardCash += (int)rewardItem.ItemCount;
+        }
+        else if (rewardItem.ItemType == 1)
+        {
+            InventoryManager.Instance.ChangeDiamond(rewardItem.ItemCount);
+        }
+        else if (rewardItem.ItemType == 4)
+        {
+            MonopolyManager.Instance.ChangeMonopolyTimes((int)rewardItem.ItemCount);
+        }
     }
 }

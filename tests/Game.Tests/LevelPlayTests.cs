@@ -377,7 +377,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RewardBalloonShot_InALevel_IsCollected_AndEndsTheAction()
+        public void RewardBalloonShot_InALevel_IsCollected_EndsTheAction_AndJoinsTheSuccessReward()
         {
             Level();
             var balloon = Target<RewardBalloonController>(Group(gc.RewardBalloonGroupRoot), new Vector3(10, 1, 0), "RewardBalloon");
@@ -388,6 +388,11 @@ namespace Game.Tests
             Assert.True(balloon.isCollected);
             Assert.False(balloon.FlyingPart.activeSelf);
             Assert.Equal(1f, Time.timeScale);
+            // Level 1 rewards 100; the balloon's 50 joins it, shown and paid by the success dialog.
+            Assert.True(Engine.RunUntil(() => director.time == 0, 600));
+            Engine.RunSeconds(gc.SuccessUIDely + 1.2f);
+            Assert.Equal("+150", UnityEngine.Object.FindObjectOfType<SuccessDialogController>().MoneyRewardCount.text);
+            Assert.Equal(150, InventoryManager.Instance.Money);
             NoException();
         }
     }
