@@ -257,9 +257,10 @@ namespace Game.Tests
                 Assert.Equal((0, 0, laps + 1), (Board.MonopolyTimes, Board.CurrentPosition, Board.PassFinalTimes));
                 return (Inv.Money - money, Inv.Diamond - diamond);
             }
-            Assert.Equal((start + config.FinalReward5.ItemCount, 0L), RollFromLastNode(4));
+            // Laps 5 and 10 pay what MonopolyController tells the player: money 100, diamonds 250.
+            Assert.Equal((start + 100, 0L), RollFromLastNode(4));
             Assert.Equal((start, 0L), RollFromLastNode(5));
-            Assert.Equal((start, config.FinalReward10.ItemCount), RollFromLastNode(9));
+            Assert.Equal((start, 250L), RollFromLastNode(9));
             Assert.Equal((start, 0L), RollFromLastNode(24));
             Assert.Contains("3", Inv.Weapons);
             Assert.Equal("3", Inv.CurrentWeapon);
