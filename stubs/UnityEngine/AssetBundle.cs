@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.AssetBundle, AssetBundleManifest, and TextAsset. A bundle is a folder (the shipped
 // ones under StreamingAssets/AssetBundles) or a zip file of such a folder (a downloaded one). Text assets are read
-// from its files; the manifest answers GetAllDependencies from AssetBundleManifest.json; art is a blank placeholder.
+// from its files; the manifest answers GetAllDependencies from AssetBundleManifest.json; art is a blank placeholder
+// when its assets.txt lists it, else (a name the bundle does not hold) null.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -137,8 +138,12 @@ namespace UnityEngine
                 m.m_Dependencies = JsonConvert.DeserializeObject<Dictionary<string, string[]>>(Encoding.UTF8.GetString(bytes));
                 return m;
             }
-            // Art (prefabs, sprites, clips, textures...) is not shipped: a blank placeholder of the asked type.
+            // Art (prefabs, sprites, clips, textures...) is not shipped: a blank placeholder of the asked type when
+            // assets.txt lists it by path or by name; a name it does not list loads null, as in Unity.
             string n = Path.GetFileNameWithoutExtension(assetName);
+            var listed = m_Files.TryGetValue("assets.txt", out var list) ? Encoding.UTF8.GetString(list).Split('\n', StringSplitOptions.TrimEntries) : new string[0];
+            if (!listed.Any(l => string.Equals(l, assetName, StringComparison.OrdinalIgnoreCase)
+                || string.Equals(Path.GetFileNameWithoutExtension(l), assetName, StringComparison.OrdinalIgnoreCase))) return null;
             if (type == typeof(GameObject) || type == typeof(Object)) return Placeholders.Asset(n);
             if (typeof(Component).IsAssignableFrom(type)) return Placeholders.Asset(n).GetComponent(type);
             var o = (Object)Activator.CreateInstance(type, true);

@@ -56,6 +56,7 @@ namespace Game.Tests
             Assert.NotNull(Await(AssetBundlesManager.Instance.LoadAB(ResourceManager.resourcesBundleName)));
             ResourceManager.Instance.InitInstance();
             Assert.Equal("Pistol", ResourceManager.Instance.LoadResource("Gun/Pistol.prefab").name);
+            Assert.Null(ResourceManager.Instance.LoadResource("Gun/NoSuchGun.prefab"));
         }
 
         [Fact]
