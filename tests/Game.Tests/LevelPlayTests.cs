@@ -341,6 +341,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void EveryGamepageClickTimesShots_ShowTheFeed()
+        {
+            Await(GARRIVAN.UnityWrapper.init("test", false, "", "", ""));
+            var ads = ConfigManager.Instance.BaseConfig["original_ad_control"]["value"];
+            ads["gamepage_click_show"] = 1;
+            ads["gamepage_click_times"] = 2;
+            Level();
+            Enemy(new Vector3(10, 0, 5));
+            Play();
+            // The save's shots 2 and 4 are multiples of gamepage_click_times: the feed shows at each.
+            for (int i = 0; i < 4; i++) Fire();
+            Assert.Equal(2, StandIn.Sdk.Calls.Count(c => c == "Native.showAd(original_gamepage_click)"));
+        }
+
+        [Fact]
         public void AimLineAndBullets_ReflectOffReflectors()
         {
             Level();
@@ -362,7 +377,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RewardBalloonShot_InALevel_IsCollected_AndEndsTheAction()
+        public void RewardBalloonShot_InALevel_IsCollected_EndsTheAction_AndJoinsTheSuccessReward()
         {
             Level();
             var balloon = Target<RewardBalloonController>(Group(gc.RewardBalloonGroupRoot), new Vector3(10, 1, 0), "RewardBalloon");
@@ -373,6 +388,11 @@ namespace Game.Tests
             Assert.True(balloon.isCollected);
             Assert.False(balloon.FlyingPart.activeSelf);
             Assert.Equal(1f, Time.timeScale);
+            // Level 1 rewards 100; the balloon's 50 joins it, shown and paid by the success dialog.
+            Assert.True(Engine.RunUntil(() => director.time == 0, 600));
+            Engine.RunSeconds(gc.SuccessUIDely + 1.2f);
+            Assert.Equal("+150", UnityEngine.Object.FindObjectOfType<SuccessDialogController>().MoneyRewardCount.text);
+            Assert.Equal(150, InventoryManager.Instance.Money);
             NoException();
         }
     }
