@@ -2,10 +2,10 @@
 // manager). Tweens advance with the stand-in player loop (Engine.BeforeUpdate), by Time.deltaTime, or by
 // Time.unscaledDeltaTime after SetUpdate(true) so they run while Time.timeScale is 0. As in DOTween: a tween
 // starts on the frame after it is made, takes its start value when it starts (after its delay), eases (OutQuad by
-// default, Linear for Sequences), loops (Restart/Yoyo, -1 = forever), sets its end value exactly when
-// it completes, fires OnComplete, and is killed when complete unless SetAutoKill(false). Safe mode: an error in a callback is logged as a warning; a tween whose target (a
-// UnityEngine.Object) was destroyed, or whose setter throws, is killed quietly (inside a Sequence only that tween
-// is dropped). Engine.Reset is noticed (the frame count goes back) and kills every tween without callbacks.
+// default, Linear for Sequences), loops (Restart/Yoyo, -1 = forever), sets its end value exactly when it completes,
+// fires OnComplete, and is killed when complete unless SetAutoKill(false). Safe mode: an error in a callback is
+// logged as a warning; a tween whose target (a UnityEngine.Object) was destroyed, or whose setter throws, is killed
+// quietly (inside a Sequence only that tween is dropped). Engine.Reset is noticed (the frame count goes back) and kills every tween without callbacks.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
