@@ -20,7 +20,6 @@ namespace DG.Tweening
 
     public abstract class Tween
     {
-        public float timeScale = 1f;
         public TweenCallback onComplete;
 
         internal object target;
@@ -113,14 +112,6 @@ namespace DG.Tweening
                 try { Render(0, 0, false); }
                 catch (Exception ex) { Debug.LogWarning("DOTween: rewind failed (" + ex.Message + ")"); }
             }
-        }
-
-        internal void DoComplete(bool callbacks)
-        {
-            if (!active || loops < 0 || isSequenced) return;
-            delayComplete = true;
-            if (!GotoFull(FullDuration, callbacks)) { DoKill(false); return; }
-            if (active && autoKill && !killing) DoKill(false);
         }
 
         internal void DoKill(bool complete)
@@ -306,7 +297,7 @@ namespace DG.Tweening
                 if (t.TargetDestroyed) { t.DoKill(false); continue; }
                 if (!t.isPlaying) continue;
                 float dt = t.isIndependentUpdate ? Time.unscaledDeltaTime : Time.deltaTime;
-                t.Advance((double)dt * DOTween.timeScale * t.timeScale);
+                t.Advance(dt);
             }
             s_Active.RemoveAll(t => !t.active || t.isSequenced);
         }
