@@ -23,18 +23,9 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-        public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
-        public T GetComponentInChildren<T>(bool includeInactive) => m_GameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>() => m_GameObject.GetComponentsInChildren<T>();
-        public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>();
-        public bool CompareTag(string t) => m_GameObject.CompareTag(t);
-        public void SendMessage(string methodName, object value = null) => m_GameObject.SendMessage(methodName, value);
-        public void BroadcastMessage(string methodName, object value = null) => m_GameObject.BroadcastMessage(methodName, value);
     }
 
     public class Behaviour : Component
@@ -95,16 +86,6 @@ namespace UnityEngine
             routine.Stop();
             m_Coroutines.Remove(routine);
         }
-        public void StopCoroutine(IEnumerator routine)
-        {
-            foreach (var co in m_Coroutines.ToArray())
-                if (co.Root == routine) StopCoroutine(co);
-        }
-        public void StopCoroutine(string methodName)
-        {
-            foreach (var co in m_Coroutines.ToArray())
-                if (co.MethodName == methodName) StopCoroutine(co);
-        }
         public void StopAllCoroutines()
         {
             foreach (var co in m_Coroutines.ToArray()) co.Stop();
@@ -112,9 +93,6 @@ namespace UnityEngine
         }
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-        public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
-        public bool IsInvoking() => Engine.IsInvoking(this, null);
-        public bool IsInvoking(string methodName) => Engine.IsInvoking(this, methodName);
     }
 }

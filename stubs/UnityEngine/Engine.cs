@@ -142,8 +142,6 @@ namespace UnityEngine
             => s_Invokes.Add(new InvokeEntry { Target = mb, Method = method, At = Time.time + delay, Repeat = repeat });
         internal static void CancelInvoke(MonoBehaviour mb, string method)
             => s_Invokes.RemoveAll(e => e.Target == (object)mb && (method == null || e.Method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method)
-            => s_Invokes.Any(e => e.Target == (object)mb && (method == null || e.Method == method));
 
         static void RunInvokes()
         {
@@ -386,25 +384,11 @@ namespace UnityEngine
             }
         }
     }
-    public sealed class WaitUntil : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => !m_Predicate();
-    }
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        readonly Func<bool> m_Predicate;
-        public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-        public override bool keepWaiting => m_Predicate();
-    }
 
     /// <summary>A running coroutine: a stack of IEnumerators and what the top one waits for.</summary>
     public sealed class Coroutine : YieldInstruction
     {
         internal readonly MonoBehaviour Owner;
-        internal readonly IEnumerator Root;
-        internal string MethodName;
         readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         object m_Wait;
         float m_WaitUntil;
@@ -412,7 +396,7 @@ namespace UnityEngine
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
-            Owner = owner; Root = routine;
+            Owner = owner;
             m_Stack.Push(routine);
         }
 

@@ -3,10 +3,7 @@
 // none, and IsPointerOverGameObject answers pointerOverUI (false unless a test sets it).
 namespace UnityEngine.EventSystems
 {
-    public abstract class UIBehaviour : MonoBehaviour
-    {
-        public virtual bool IsActive() => isActiveAndEnabled;
-    }
+    public abstract class UIBehaviour : MonoBehaviour { }
 
     public class EventSystem : UIBehaviour
     {

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Events: UnityEvent and UnityAction. Listeners added at run time (AddListener) are kept
-// in order and Invoke calls each of them with the arguments, as Unity does; a listener added or removed while the
-// event is being invoked takes effect from the next Invoke. There are no persistent (Inspector) listeners here.
+// in order and Invoke calls each of them with the arguments, as Unity does; a listener added while the event is
+// being invoked takes effect from the next Invoke. There are no persistent (Inspector) listeners here.
 using System;
 using System.Collections.Generic;
 
@@ -14,7 +14,6 @@ namespace UnityEngine.Events
         internal readonly List<Delegate> m_Listeners = new List<Delegate>();
 
         protected void Add(Delegate d) { if (d != null) m_Listeners.Add(d); }
-        protected void Remove(Delegate d) => m_Listeners.RemoveAll(x => Equals(x, d));
         protected Delegate[] Snapshot() => m_Listeners.ToArray();
     }
 
@@ -22,7 +21,6 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
-        public void RemoveListener(UnityAction call) => Remove(call);
         public void Invoke()
         {
             foreach (var d in Snapshot()) ((UnityAction)d)();
@@ -33,7 +31,6 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         public void AddListener(UnityAction<T0> call) => Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Remove(call);
         public void Invoke(T0 arg0)
         {
             foreach (var d in Snapshot()) ((UnityAction<T0>)d)(arg0);

@@ -39,7 +39,6 @@ namespace UnityEngine
         public GameObject gameObject => this;
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool isStatic { get; set; }
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy
         {
@@ -50,7 +49,6 @@ namespace UnityEngine
                 return true;
             }
         }
-        public SceneManagement.Scene scene => new SceneManagement.Scene(m_DontDestroy ? -1 : transform.root.gameObject.m_SceneHandle);
 
         public void SetActive(bool value)
         {
@@ -60,8 +58,6 @@ namespace UnityEngine
             bool after = activeInHierarchy;
             if (before != after) Lifecycle.ActiveChanged(this, after);
         }
-
-        public bool CompareTag(string t) => tag == t;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
         public Component AddComponent(Type type)
@@ -94,8 +90,6 @@ namespace UnityEngine
             if (m_Placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract) return AddComponent(type);
             return null;
         }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray();
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -122,14 +116,6 @@ namespace UnityEngine
                     if (!c.m_Destroyed && c is T r) return r;
             return default;
         }
-        public T[] GetComponentsInParent<T>()
-        {
-            var list = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.m_Parent)
-                foreach (var c in t.m_GameObject.m_Components)
-                    if (!c.m_Destroyed && c is T r) list.Add(r);
-            return list.ToArray();
-        }
 
         static IEnumerable<GameObject> Walk(GameObject root, bool includeInactive)
         {
@@ -140,17 +126,6 @@ namespace UnityEngine
                 if (child.m_Destroyed) continue;
                 foreach (var g in Walk(child.m_GameObject, includeInactive)) yield return g;
             }
-        }
-
-        public void SendMessage(string methodName) => SendMessage(methodName, null);
-        public void SendMessage(string methodName, object value)
-        {
-            foreach (var c in m_Components.ToArray())
-                if (c is MonoBehaviour mb && !mb.m_Destroyed) Lifecycle.Send(mb, methodName, value == null ? null : new[] { value });
-        }
-        public void BroadcastMessage(string methodName, object value = null)
-        {
-            foreach (var go in Walk(this, false).ToArray()) go.SendMessage(methodName, value);
         }
 
         public static GameObject Find(string name)
@@ -168,8 +143,7 @@ namespace UnityEngine
             }
             return s_All.FirstOrDefault(g => !g.m_Destroyed && g.name == name && g.activeInHierarchy);
         }
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
-        public static GameObject FindWithTag(string tag) => s_All.FirstOrDefault(g => !g.m_Destroyed && g.tag == tag && g.activeInHierarchy);
+        public static GameObject FindGameObjectWithTag(string tag) => s_All.FirstOrDefault(g => !g.m_Destroyed && g.tag == tag && g.activeInHierarchy);
         public static GameObject[] FindGameObjectsWithTag(string tag) => s_All.Where(g => !g.m_Destroyed && g.tag == tag && g.activeInHierarchy).ToArray();
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for small parts of UnityEngine: UnityEngine.Serialization, UnityEngine.Assertions (imported by src/
 // only) and Gizmos (editor drawing; does nothing in a player).
-using System;
 
 namespace UnityEngine
 {
@@ -14,12 +13,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public sealed class FormerlySerializedAsAttribute : Attribute
-    {
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
-        public string oldName { get; }
-    }
+    internal static class NamespacePlaceholder { }
 }
 
 namespace UnityEngine.Assertions

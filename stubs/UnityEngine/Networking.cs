@@ -36,8 +36,6 @@ namespace UnityEngine.Networking
         public string url { get; set; }
         public DownloadHandler downloadHandler { get; set; } = new DownloadHandlerBuffer();
         public long responseCode { get; private set; }
-        public string error { get; private set; }
-        public bool isDone { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
         public ulong downloadedBytes => (ulong)Interlocked.Read(ref m_Downloaded);
@@ -72,7 +70,6 @@ namespace UnityEngine.Networking
                 if (!request.m_Task.IsCompleted) ((IAsyncResult)request.m_Task).AsyncWaitHandle.WaitOne(10);
                 if (!request.m_Task.IsCompleted) continue;
                 s_InFlight.Remove(request);
-                request.isDone = true;
                 request.downloadHandler.m_Done = true;
                 request.m_Op.Finish();
             }
@@ -102,7 +99,7 @@ namespace UnityEngine.Networking
                         Interlocked.Add(ref m_Downloaded, n);
                     }
                     downloadHandler.m_Data = ms.ToArray();
-                    if (responseCode >= 400) { isHttpError = true; error = "HTTP/1.1 " + responseCode; }
+                    if (responseCode >= 400) isHttpError = true;
                 }
                 else
                 {
@@ -116,7 +113,6 @@ namespace UnityEngine.Networking
             catch (Exception ex) when (ex is IOException || ex is HttpRequestException || ex is UnauthorizedAccessException || ex is TaskCanceledException || ex is UriFormatException)
             {
                 isNetworkError = true;
-                error = ex.Message;
             }
         }
 

@@ -35,15 +35,10 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !IsNull(o);
 
         // ---- Instantiate ----
-        public static T Instantiate<T>(T original) where T : Object => (T)CloneObject(original, null, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)CloneObject(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)CloneObject(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)CloneObject(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)CloneObject(original, parent, true, position, rotation);
-        public static Object Instantiate(Object original) => CloneObject(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => CloneObject(original, parent, false, null, null);
+        public static T Instantiate<T>(T original) where T : Object => (T)CloneObject(original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)CloneObject(original, parent);
 
-        static Object CloneObject(Object original, Transform parent, bool worldStays, Vector3? position, Quaternion? rotation)
+        static Object CloneObject(Object original, Transform parent)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             GameObject srcGo = original is Component c ? c.gameObject : original as GameObject;
@@ -61,9 +56,7 @@ namespace UnityEngine
             foreach (var kv in map)
                 if (kv.Value is Component comp && !(comp is Transform)) RemapFields(comp, map);
             Transform t = clone.transform;
-            if (parent != null) t.SetParent(parent, worldStays);
-            if (position.HasValue) t.position = position.Value;
-            if (rotation.HasValue) t.rotation = rotation.Value;
+            if (parent != null) t.SetParent(parent, false);
             Lifecycle.ActivateNew(clone);
             return original is Component ? map[original] : clone;
         }
@@ -161,12 +154,9 @@ namespace UnityEngine
 
         // ---- Find ----
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
         public static Object FindObjectOfType(Type type) => FindObjectOfType(type, false);
         public static Object FindObjectOfType(Type type, bool includeInactive) => FindObjectsOfType(type, includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => FindObjectsOfType(typeof(T), false).Cast<T>().ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfType(Type type) => FindObjectsOfType(type, false);
         public static Object[] FindObjectsOfType(Type type, bool includeInactive)
         {
             var result = new List<Object>();

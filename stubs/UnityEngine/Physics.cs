@@ -8,7 +8,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal = 0, Ignore = 1, Collide = 2 }
+    public enum QueryTriggerInteraction { UseGlobal = 0, Collide = 2 }
     public enum ForceMode { Force = 0, Impulse = 1, VelocityChange = 2, Acceleration = 5 }
 
     public struct LayerMask
@@ -24,7 +24,6 @@ namespace UnityEngine
         }
 
         int m_Mask;
-        public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
 
@@ -48,16 +47,6 @@ namespace UnityEngine
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Rigidbody rigidbody => m_Collider != null ? m_Collider.attachedRigidbody : null;
-        public Transform transform
-        {
-            get
-            {
-                if (m_Collider == null) return null;
-                var rb = rigidbody;
-                return rb != null ? rb.transform : m_Collider.transform;
-            }
-        }
     }
 
     public class Rigidbody : Component
@@ -95,19 +84,6 @@ namespace UnityEngine
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
-        public Rigidbody attachedRigidbody => gameObject?.GetComponentInParent<Rigidbody>();
-        public Bounds bounds
-        {
-            get
-            {
-                var s = GetShape();
-                if (!s.Box) return new Bounds((s.A + s.B) * 0.5f, Abs(s.B - s.A) + Vector3.one * (2f * s.R));
-                var b = new Bounds(s.C, Vector3.zero);
-                for (int i = 0; i < 8; i++)
-                    b.Encapsulate(s.C + s.Rot * new Vector3((i & 1) == 0 ? -s.Ext.x : s.Ext.x, (i & 2) == 0 ? -s.Ext.y : s.Ext.y, (i & 4) == 0 ? -s.Ext.z : s.Ext.z));
-                return b;
-            }
-        }
 
         internal abstract ColliderShape GetShape();
 
@@ -148,10 +124,6 @@ namespace UnityEngine
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => CastFirst(origin, origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, out hitInfo);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity,
-            int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => CastFirst(origin, origin, 0f, direction, maxDistance, layerMask, queryTriggerInteraction, out _);
 
         public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity,
             int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)

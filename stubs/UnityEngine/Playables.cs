@@ -12,45 +12,30 @@ namespace UnityEngine.Playables
 {
     public enum PlayState { Paused = 0, Playing = 1 }
     public enum DirectorWrapMode { Hold = 0, Loop = 1, None = 2 }
-    public enum DirectorUpdateMode { DSPClock = 0, GameTime = 1, UnscaledGameTime = 2, Manual = 3 }
+    public enum DirectorUpdateMode { GameTime = 1, Manual = 3 }
 
-    public struct FrameData
-    {
-        public float deltaTime { get; internal set; }
-        public float weight => 1f;
-        public float effectiveSpeed { get; internal set; }
-        public PlayState effectivePlayState { get; internal set; }
-    }
+    public struct FrameData { }
 
     public struct PlayableGraph
     {
-        bool m_Valid;
-        public static PlayableGraph Create() => new PlayableGraph { m_Valid = true };
-        public static PlayableGraph Create(string name) => Create();
-        public bool IsValid() => m_Valid;
-        public void Destroy() => m_Valid = false;
+        public static PlayableGraph Create() => new PlayableGraph();
     }
 
     public struct Playable
     {
         internal IPlayableBehaviour m_Behaviour;
-        internal bool m_Valid;
         public static Playable Null => default;
-        public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable { m_Valid = true };
-        public bool IsValid() => m_Valid;
     }
 
     public struct ScriptPlayable<T> where T : class, IPlayableBehaviour, new()
     {
         Playable m_Playable;
-        public static ScriptPlayable<T> Create(PlayableGraph graph, int inputCount = 0) => Create(graph, null, inputCount);
         public static ScriptPlayable<T> Create(PlayableGraph graph, T template, int inputCount = 0)
         {
-            var p = new Playable { m_Behaviour = template ?? new T(), m_Valid = true };
+            var p = new Playable { m_Behaviour = template ?? new T() };
             p.m_Behaviour.OnPlayableCreate(p);
             return new ScriptPlayable<T> { m_Playable = p };
         }
-        public bool IsValid() => m_Playable.IsValid();
         public static implicit operator Playable(ScriptPlayable<T> playable) => playable.m_Playable;
     }
 
@@ -83,14 +68,6 @@ namespace UnityEngine.Playables
         public static readonly double DefaultDuration = double.PositiveInfinity;
         public string streamName { get; set; }
         public Object sourceObject { get; set; }
-        public Type outputTargetType { get; set; }
-    }
-
-    public interface IPlayableAsset
-    {
-        double duration { get; }
-        IEnumerable<PlayableBinding> outputs { get; }
-        Playable CreatePlayable(PlayableGraph graph, GameObject owner);
     }
 
     /// <summary>A clip of an asset as the director plays it: [Start, End) on the director's time, bound through Track.</summary>
@@ -101,7 +78,7 @@ namespace UnityEngine.Playables
         public Object Track;
     }
 
-    public abstract class PlayableAsset : Object, IPlayableAsset
+    public abstract class PlayableAsset : Object
     {
         public abstract Playable CreatePlayable(PlayableGraph graph, GameObject owner);
         public virtual double duration => PlayableBinding.DefaultDuration;
@@ -141,12 +118,11 @@ namespace UnityEngine.Playables
         public double duration => playableAsset != null ? playableAsset.duration : 0;
         public PlayState state => m_Playing ? PlayState.Playing : PlayState.Paused;
 
-        public event Action<PlayableDirector> played, paused, stopped;
+        public event Action<PlayableDirector> paused, stopped;
 
         public void SetGenericBinding(Object key, Object value) { if (key != null) m_Bindings[key] = value; }
         public Object GetGenericBinding(Object key) => key != null && m_Bindings.TryGetValue(key, out var v) ? v : null;
 
-        public void Play(PlayableAsset asset) { playableAsset = asset; Play(); }
         public void Play()
         {
             if (playableAsset == null) return;
@@ -154,7 +130,6 @@ namespace UnityEngine.Playables
             if (m_Playing) return;
             m_Playing = true;
             if (!s_Playing.Contains(this)) s_Playing.Add(this);
-            played?.Invoke(this);
         }
 
         public void Pause()
@@ -162,7 +137,7 @@ namespace UnityEngine.Playables
             if (m_Graph == null && playableAsset != null) BuildGraph();
             if (!m_Playing) return;
             m_Playing = false;
-            PauseClips(new FrameData { effectivePlayState = PlayState.Paused });
+            PauseClips(new FrameData());
             paused?.Invoke(this);
         }
 
@@ -178,19 +153,11 @@ namespace UnityEngine.Playables
             var graph = m_Graph;
             m_Playing = false;
             if (graph == null) return;
-            PauseClips(new FrameData { effectivePlayState = PlayState.Paused });
+            PauseClips(new FrameData());
             m_Graph = null;
             foreach (var e in graph) Call(e, b => { b.OnGraphStop(e.Playable); b.OnPlayableDestroy(e.Playable); });
             time = initialTime;
             stopped?.Invoke(this);
-        }
-
-        /// <summary>Evaluates the graph at the current time now (building it if needed).</summary>
-        public void Evaluate()
-        {
-            if (playableAsset == null) return;
-            if (m_Graph == null) BuildGraph();
-            EvaluateClips(0f);
         }
 
         void BuildGraph()
@@ -214,10 +181,10 @@ namespace UnityEngine.Playables
                 if (e.Active) { e.Active = false; Call(e, b => b.OnBehaviourPause(e.Playable, fd)); }
         }
 
-        void EvaluateClips(float dt)
+        void EvaluateClips()
         {
             var graph = m_Graph;
-            var fd = new FrameData { deltaTime = dt, effectiveSpeed = 1f, effectivePlayState = state };
+            var fd = new FrameData();
             // Leaving clips first, so that of two adjacent clips the old one pauses before the new one plays.
             foreach (var e in graph.ToArray())
             {
@@ -260,7 +227,7 @@ namespace UnityEngine.Playables
                     else if (d.extrapolationMode == DirectorWrapMode.Hold) d.time = dur;
                     else { d.Stop(); continue; }
                 }
-                d.EvaluateClips(dt);
+                d.EvaluateClips();
             }
         }
     }

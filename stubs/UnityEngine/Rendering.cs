@@ -11,7 +11,6 @@ namespace UnityEngine
         public float fieldOfView { get; set; } = 60f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -42,10 +41,7 @@ namespace UnityEngine
         }
     }
 
-    public class Shader : Object
-    {
-        public static Shader Find(string name) => new Shader { name = name };
-    }
+    public class Shader : Object { }
 
     public class Material : Object
     {
@@ -61,12 +57,8 @@ namespace UnityEngine
         Material() { }
 
         public Shader shader { get; set; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         public void SetFloat(string name, float value) => m_Props[name] = value;
-        public float GetFloat(string name) => m_Props.TryGetValue(name, out var v) && v is float f ? f : 0f;
-        public void SetInt(string name, int value) => m_Props[name] = (float)value;
-        public int GetInt(string name) => (int)GetFloat(name);
         public void SetColor(string name, Color value) => m_Props[name] = value;
         public Color GetColor(string name) => m_Props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
     }
@@ -77,15 +69,7 @@ namespace UnityEngine
         public Vector3[] vertices
         {
             get => (Vector3[])m_Vertices.Clone();
-            set { m_Vertices = value ?? new Vector3[0]; RecalculateBounds(); }
-        }
-        public Bounds bounds { get; set; }
-        public void RecalculateBounds()
-        {
-            if (m_Vertices.Length == 0) { bounds = default; return; }
-            var b = new Bounds(m_Vertices[0], Vector3.zero);
-            foreach (var v in m_Vertices) b.Encapsulate(v);
-            bounds = b;
+            set { m_Vertices = value ?? new Vector3[0]; }
         }
     }
 

@@ -31,7 +31,7 @@ namespace UnityEngine
         internal static void ResetClock() { time = unscaledTime = deltaTime = unscaledDeltaTime = 0f; frameCount = 0; s_TimeScale = 1f; }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
@@ -46,27 +46,15 @@ namespace UnityEngine
             if (!Quiet) Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
         }
         public static void Log(object message) => Write(LogType.Log, message);
-        public static void Log(object message, Object context) => Write(LogType.Log, message);
         public static void LogWarning(object message) => Write(LogType.Warning, message);
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
-        public static void LogError(object message, Object context) => Write(LogType.Error, message);
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception);
-        public static void LogException(Exception exception, Object context) => Write(LogType.Exception, exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration) { }
     }
 
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { Chinese = 6, English = 10, ChineseSimplified = 40, ChineseTraditional = 41, Unknown = 42 }
+    public enum RuntimePlatform { Android = 11 }
+    public enum NetworkReachability { ReachableViaLocalAreaNetwork }
+    public enum SystemLanguage { ChineseSimplified = 40 }
 
     public static class Application
     {
@@ -125,7 +113,6 @@ namespace UnityEngine
             QuitRequested = true;
             Lifecycle.Broadcast("OnApplicationQuit", null);
         }
-        public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
 
         /// <summary>What the player sends when the app goes to the background and back.</summary>
         public static void SendPause(bool pause) => Lifecycle.Broadcast("OnApplicationPause", new object[] { pause });
@@ -142,7 +129,7 @@ namespace UnityEngine
     }
     public static class SleepTimeout { public const int NeverSleep = -1; }
 
-    public enum KeyCode { None = 0, Backspace = 8, Return = 13, Escape = 27, Space = 32, Home = 278, Menu = 319, Mouse0 = 323 }
+    public enum KeyCode { Escape = 27 }
 
     /// <summary>Input: the tests press keys and buttons for one frame with Press.</summary>
     public static class Input
@@ -159,7 +146,6 @@ namespace UnityEngine
         /// <summary>Presses a key or button (KeyCode name or button name) during the next frame.</summary>
         public static void Press(string keyOrButton) { s_Frame = Time.frameCount + 1; s_Down.Clear(); s_Down.Add(keyOrButton); }
         public static bool GetKeyDown(KeyCode key) => Current().Contains(key.ToString());
-        public static bool GetKeyDown(string name) => Current().Contains(name);
         public static bool GetButtonDown(string name) => Current().Contains(name);
         public static bool GetButton(string name) => GetButtonDown(name);
     }
@@ -200,10 +186,8 @@ namespace UnityEngine
 
         static void Set(string key, object value) { Values[key] = value; Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
         public static void Save()
         {

@@ -11,8 +11,6 @@ namespace UnityEngine
     {
         Action<AsyncOperation> m_Completed;
         public bool isDone { get; private set; }
-        public float progress { get; protected internal set; }
-        public int priority { get; set; }
         public bool allowSceneActivation { get; set; } = true;
         public event Action<AsyncOperation> completed
         {
@@ -22,7 +20,6 @@ namespace UnityEngine
         protected internal void Complete()
         {
             if (isDone) return;
-            progress = 1f;
             isDone = true;
             var c = m_Completed; m_Completed = null;
             c?.Invoke(this);
@@ -33,18 +30,14 @@ namespace UnityEngine
 namespace UnityEngine.SceneManagement
 {
     public enum LoadSceneMode { Single, Additive }
-    [Flags] public enum UnloadSceneOptions { None = 0, UnloadAllEmbeddedSceneObjects = 1 }
+    [Flags] public enum UnloadSceneOptions { UnloadAllEmbeddedSceneObjects = 1 }
 
     public struct Scene
     {
         internal readonly int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
-        public int handle => m_Handle;
         public string name => SceneManager.s_Names.TryGetValue(m_Handle, out var n) ? n : (m_Handle == -1 ? "DontDestroyOnLoad" : "");
         public bool isLoaded => SceneManager.s_Names.ContainsKey(m_Handle);
-        public bool IsValid() => isLoaded;
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public override bool Equals(object o) => o is Scene s && s.m_Handle == m_Handle;
         public override int GetHashCode() => m_Handle;
     }
@@ -57,8 +50,6 @@ namespace UnityEngine.SceneManagement
         static readonly List<SceneOp> s_Ops = new List<SceneOp>();
         static bool s_Hooked;
 
-        public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
         public static Scene GetActiveScene() => new Scene(s_ActiveHandle);
         public static Scene GetSceneByName(string name) => new Scene(s_Names.FirstOrDefault(kv => kv.Value == name).Key);
 
@@ -82,7 +73,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync("Scene" + sceneBuildIndex, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             Hook();
@@ -90,13 +80,6 @@ namespace UnityEngine.SceneManagement
             s_Ops.Add(op);
             return op;
         }
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
-        {
-            var op = new SceneOp { Name = sceneName, Mode = mode };
-            Activate(op);
-        }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(sceneName, UnloadSceneOptions.None);
         public static AsyncOperation UnloadSceneAsync(string sceneName, UnloadSceneOptions options)
         {
             Hook();
@@ -106,7 +89,6 @@ namespace UnityEngine.SceneManagement
             s_Ops.Add(op);
             return op;
         }
-        public static AsyncOperation UnloadSceneAsync(Scene scene) => UnloadSceneAsync(scene.name);
 
         static void Advance()
         {
@@ -120,7 +102,6 @@ namespace UnityEngine.SceneManagement
                     op.Complete();
                     continue;
                 }
-                op.progress = Math.Min(0.9f, op.Frames * 0.3f);
                 if (op.Frames < 2 || !op.allowSceneActivation) continue;
                 s_Ops.Remove(op);
                 Activate(op);
@@ -143,7 +124,6 @@ namespace UnityEngine.SceneManagement
             s_ActiveHandle = h;
             Populate?.Invoke(new Scene(h));
             if (op.Mode == LoadSceneMode.Additive) s_ActiveHandle = prev;
-            sceneLoaded?.Invoke(new Scene(h), op.Mode);
         }
 
         static void Unload(int handle)
@@ -152,7 +132,6 @@ namespace UnityEngine.SceneManagement
                 if (!go.m_Destroyed && !go.m_DontDestroy && go.transform.m_Parent == null && go.m_SceneHandle == handle)
                     Object.DestroyImmediate(go);
             s_Names.Remove(handle);
-            sceneUnloaded?.Invoke(new Scene(handle));
         }
 
         internal static void ResetScenes()

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Timeline: a TimelineAsset holds tracks, a track holds clips; the director plays the clips
 // of the output tracks (see Playables.cs). Each track is one output whose streamName is the track's name. The
 // duration is the end of the last clip, or fixedDuration when durationMode is FixedLength. Signals are plain holders.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Playables;
@@ -16,15 +15,12 @@ namespace UnityEngine.Timeline
         public double duration { get; set; }
         public double end => start + duration;
         public Object asset { get; set; }
-        public string displayName { get; set; }
-        public TrackAsset parentTrack { get; internal set; }
     }
 
     public abstract class TrackAsset : PlayableAsset
     {
         internal readonly List<TimelineClip> m_Clips = new List<TimelineClip>();
         internal readonly List<TrackAsset> m_Children = new List<TrackAsset>();
-        internal virtual Type BindingType => null;
 
         public bool muted { get; set; }
         public double start => m_Clips.Count == 0 ? 0 : m_Clips.Min(c => c.start);
@@ -32,7 +28,7 @@ namespace UnityEngine.Timeline
         public override double duration => end - start;
         public override IEnumerable<PlayableBinding> outputs
         {
-            get { yield return new PlayableBinding { streamName = name, sourceObject = this, outputTargetType = BindingType }; }
+            get { yield return new PlayableBinding { streamName = name, sourceObject = this }; }
         }
         public IEnumerable<TimelineClip> GetClips() => m_Clips.ToArray();
 
@@ -44,7 +40,7 @@ namespace UnityEngine.Timeline
             var clip = new TimelineClip
             {
                 start = end, duration = d > 0 && !double.IsInfinity(d) ? d : TimelineClip.kDefaultClipDurationInSeconds,
-                asset = asset, displayName = typeof(T).Name, parentTrack = this
+                asset = asset
             };
             m_Clips.Add(clip);
             return clip;
@@ -54,17 +50,13 @@ namespace UnityEngine.Timeline
     }
 
     public class PlayableTrack : TrackAsset { }
-    public class AnimationTrack : TrackAsset { internal override Type BindingType => typeof(Animator); }
+    public class AnimationTrack : TrackAsset { }
     public class MarkerTrack : TrackAsset { }
-    public class SignalTrack : MarkerTrack { internal override Type BindingType => typeof(SignalReceiver); }
+    public class SignalTrack : MarkerTrack { }
 
     public class SignalAsset : Object { }
 
-    public class SignalEmitter : Object
-    {
-        public SignalAsset asset { get; set; }
-        public double time { get; set; }
-    }
+    public class SignalEmitter : Object { }
 
     public class SignalReceiver : MonoBehaviour { }
 

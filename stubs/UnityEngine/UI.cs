@@ -1,10 +1,9 @@
 // Stand-in for UnityEngine.UI (Unity's uGUI package): the components the game's menus hold - Graphic, Image,
 // RawImage, Text, Selectable, Button, Toggle. They are MonoBehaviours as in Unity (Graphic : UIBehaviour :
 // MonoBehaviour), so GetComponent/AddComponent and the placeholders work on them. Nothing is drawn; what the game
-// reads back keeps its state: Text.text, Graphic.color, Image.sprite/fillAmount, RawImage.texture,
-// Selectable.interactable. Button.onClick.Invoke() reaches the listeners; Toggle.isOn fires onValueChanged when it
-// changes (SetIsOnWithoutNotify does not). An instantiated copy gets events of its own, as Unity's copy does not
-// carry the original's run-time listeners.
+// reads back keeps its state: Text.text, Graphic.color, Image.sprite/fillAmount, RawImage.texture.
+// Button.onClick.Invoke() reaches the listeners; Toggle.isOn fires onValueChanged when it changes. An instantiated
+// copy gets events of its own, as Unity's copy does not carry the original's run-time listeners.
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 
@@ -36,11 +35,7 @@ namespace UnityEngine.UI
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
     }
 
-    public class Selectable : UIBehaviour
-    {
-        bool m_Interactable = true;
-        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-    }
+    public class Selectable : UIBehaviour { }
 
     public class Button : Selectable
     {
@@ -63,14 +58,13 @@ namespace UnityEngine.UI
         bool m_IsOn = true;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
 
-        public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
+        public bool isOn { get => m_IsOn; set => Set(value); }
 
-        void Set(bool value, bool notify)
+        void Set(bool value)
         {
             if (m_IsOn == value) return;
             m_IsOn = value;
-            if (notify) onValueChanged.Invoke(value);
+            onValueChanged.Invoke(value);
         }
 
         internal override void ResetForClone(GameObject owner)
