@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine animation: Animator keeps the parameters set on it (readable back) and its controller;
-// no state machine runs (CrossFade does nothing). AnimationCurve evaluates linearly between keys.
+// no state machine runs (CrossFade does nothing). An AnimationCurve holds no keys.
 using System;
 using System.Collections.Generic;
 
@@ -45,32 +45,12 @@ namespace UnityEngine
         }
     }
 
-    [Serializable]
-    public struct Keyframe
-    {
-        public float time { get; set; }
-        public float value { get; set; }
-    }
-
+    /// <summary>A curve the scene sets; its keys are scene data that the stand-in does not hold, so it has none
+    /// and evaluates to 0, as an empty curve does.</summary>
     [Serializable]
     public class AnimationCurve
     {
-        readonly List<Keyframe> m_Keys = new List<Keyframe>();
-
-        public int length => m_Keys.Count;
-
-        /// <summary>Linear between keys, held flat before the first and after the last; 0 with no keys.</summary>
-        public float Evaluate(float time)
-        {
-            if (m_Keys.Count == 0) return 0f;
-            if (time <= m_Keys[0].time) return m_Keys[0].value;
-            for (int i = 1; i < m_Keys.Count; i++)
-            {
-                Keyframe a = m_Keys[i - 1], b = m_Keys[i];
-                if (time <= b.time)
-                    return b.time > a.time ? a.value + (b.value - a.value) * (time - a.time) / (b.time - a.time) : b.value;
-            }
-            return m_Keys[m_Keys.Count - 1].value;
-        }
+        public int length => 0;
+        public float Evaluate(float time) => 0f;
     }
 }
