@@ -21,6 +21,8 @@ namespace Game.Tests
             LoadGameData();
             Await(AssetBundlesManager.Instance.LoadAB(ResourceManager.resourcesBundleName));
             Loom.Initialize();
+            // The SDK is up, as the boot leaves it: shots report guide steps through it.
+            Await(GARRIVAN.UnityWrapper.init("test", false, "", "", ""));
         }
 
         // A scene object: a placeholder at its place in the hierarchy before its component wakes.
@@ -343,7 +345,6 @@ namespace Game.Tests
         [Fact]
         public void EveryGamepageClickTimesShots_ShowTheFeed()
         {
-            Await(GARRIVAN.UnityWrapper.init("test", false, "", "", ""));
             var ads = ConfigManager.Instance.BaseConfig["original_ad_control"]["value"];
             ads["gamepage_click_show"] = 1;
             ads["gamepage_click_times"] = 2;
