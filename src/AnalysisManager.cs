@@ -149,7 +149,7 @@ public class AnalysisManager
         UnityEngine.AndroidJavaClass ja = new UnityEngine.AndroidJavaClass("com.mogame.sdk.UmengAnalyticsAgent");
 
         //静态调用java代码
-        ja.CallStatic("OnPageStart", pageName);
+        ja.CallStatic("OnPageEnd", pageName);
 #endif
     }
 

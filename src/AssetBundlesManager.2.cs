@@ -24,6 +24,8 @@ public class AssetBundlesManager
 
     private Dictionary<string, int> _assetBundlesRetainCount = new Dictionary<string, int>();
 
+    private HashSet<string> _loadingAssetBundles = new HashSet<string>();
+
     private static AssetBundlesManager s_instance;
 
     /// <summary>
@@ -45,9 +47,9 @@ public class AssetBundlesManager
 
     /// <summary>
     /// Resolves with the upgrade entry for the running Application.version. It resolves with null
-    /// on a network error or when the list has no entry for that version. A response that is not
-    /// valid JSON makes DeserializeObject throw inside the completed handler, and then the task
-    /// never resolves.
+    /// on a network or HTTP error or when the list has no entry for that version. A response that
+    /// is not valid JSON makes DeserializeObject throw inside the completed handler, and then the
+    /// task never resolves.
     /// </summary>
     public Task<AssetBundleUpgradeInfo> InitRemoteInfo()
     {
@@ -58,7 +60,7 @@ public class AssetBundlesManager
         UnityWebRequestAsyncOperation asyncOpteration2 = asyncOpteration.SendWebRequest();
         asyncOpteration2.completed += delegate(AsyncOperation operation)
         {
-            bool isNetworkError = asyncOpteration2.webRequest.isNetworkError;
+            bool isNetworkError = asyncOpteration2.webRequest.isNetworkError || asyncOpteration2.webRequest.isHttpError;
             if (isNetworkError)
             {
                 callback(null);
@@ -337,7 +339,11 @@ public class AssetBundlesManager
     private IEnumerator LoadABCoroutine(string assetBundleName, Action<UnityEngine.AssetBundle> callback)
     {
         // This is checked again here because another load of the same name may have finished while
-        // this one was waiting on its dependencies.
+        // this one was waiting on its dependencies; one still loading is waited for.
+        while (this._loadingAssetBundles.Contains(assetBundleName))
+        {
+            yield return null;
+        }
         bool flag = this._assetBundles.ContainsKey(assetBundleName);
         if (flag)
         {
@@ -357,8 +363,10 @@ public class AssetBundlesManager
                 localCrc = assetBundleInfo.Crc;
             }
             abLocalPath = Path.Combine(Application.streamingAssetsPath, abLocalPath);
+            this._loadingAssetBundles.Add(assetBundleName);
             AssetBundleCreateRequest request = UnityEngine.AssetBundle.LoadFromFileAsync(abLocalPath, localCrc);
             yield return request;
+            this._loadingAssetBundles.Remove(assetBundleName);
             UnityEngine.AssetBundle ab = request.assetBundle;
             bool flag3 = ab != null;
             if (flag3)
@@ -378,16 +386,19 @@ public class AssetBundlesManager
 
     /// <summary>
     /// Lowers the retain count. At zero or below, it releases every transitive dependency once and
-    /// then unloads the bundle itself. Names that were never loaded are ignored.
+    /// then unloads the bundle itself. As in a load, the visited set releases each name once per
+    /// top-level unload. Names that were never loaded are ignored.
     /// </summary>
-    public void UnloadAB(string name, bool unloadAllLoadedObjects)
+    public void UnloadAB(string name, bool unloadAllLoadedObjects, Dictionary<string, bool> dict = null)
     {
         bool flag = this._assetBundlesManifest == null;
         if (!flag)
         {
-            bool flag2 = string.IsNullOrEmpty(name);
+            dict = dict ?? new Dictionary<string, bool>();
+            bool flag2 = string.IsNullOrEmpty(name) || dict.ContainsKey(name);
             if (!flag2)
             {
+                dict.Add(name, true);
                 bool flag3 = this._assetBundlesRetainCount.ContainsKey(name);
                 if (flag3)
                 {
@@ -403,7 +414,7 @@ public class AssetBundlesManager
                         string[] allDependencies = this._assetBundlesManifest.GetAllDependencies(name);
                         for (int i = 0; i < allDependencies.Length; i++)
                         {
-                            this.UnloadAB(allDependencies[i], unloadAllLoadedObjects);
+                            this.UnloadAB(allDependencies[i], unloadAllLoadedObjects, dict);
                         }
                         bool flag5 = this._assetBundles[name] != null;
                         if (flag5)

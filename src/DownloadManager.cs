@@ -60,7 +60,8 @@ public class DownloadManager
     public Task<string> DownloadAssetBundle(AssetBundleInfo info, Action<ulong> downloadUpdate)
     {
         // Removing the entry first means a failed download leaves no in-memory entry for this
-        // name. The index file on disk changes only on success.
+        // name. The index file on disk changes on success, and when a hash mismatch deletes the
+        // stored copy.
         if (_localOverlapBundleInfo.ContainsKey(info.Name))
         {
             _localOverlapBundleInfo.Remove(info.Name);
@@ -119,15 +120,17 @@ public class DownloadManager
 
                     if (!fileHash.Equals(info.Hash))
                     {
+                        File.WriteAllText(_localOverlapInfoPath, JsonConvert.SerializeObject(_localOverlapBundleInfo));
                         callback(null);
                         return;
                     }
                     Debug.Log("bundle download success: " + info.Name);
                     // CreateNew throws if the file exists, which is why the delete above is
                     // needed. IO exceptions fall to the catch and complete with null.
-                    var fs = new FileStream(targetFile, FileMode.CreateNew);
-                    fs.Write(request.downloadHandler.data, 0, request.downloadHandler.data.Length);
-                    fs.Close();
+                    using (var fs = new FileStream(targetFile, FileMode.CreateNew))
+                    {
+                        fs.Write(request.downloadHandler.data, 0, request.downloadHandler.data.Length);
+                    }
                     // Dictionary.Add throws on a duplicate key, so any existing entry is cleared
                     // first.
                     if (_localOverlapBundleInfo.ContainsKey(info.Name))

@@ -591,7 +591,7 @@ public class GameConst
                                                           && ConfigManager.Instance.BaseConfig["original_ad_control"]["value"] != null
                                                           && ConfigManager.Instance.BaseConfig["original_ad_control"]["value"]["game_over_show"] != null)
             {
-                return (int)ConfigManager.Instance.BaseConfig["original_ad_control"]["value"]["game_over_show"]  ;
+                return (float)ConfigManager.Instance.BaseConfig["original_ad_control"]["value"]["game_over_show"]  ;
             }
             return 0f;
         }

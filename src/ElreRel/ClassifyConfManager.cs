@@ -96,7 +96,7 @@ namespace ElreRel
             {
                 return null;
             }
-            if (_adConfig == null)
+            if (_adConfig == null || platfromResult == null)
             {
                 return null;
             }
@@ -118,7 +118,7 @@ namespace ElreRel
             {
                 return null;
             }
-            if (_bannerConf == null)
+            if (_bannerConf == null || platfromResult == null)
             {
                 return null;
             }
@@ -140,7 +140,7 @@ namespace ElreRel
             {
                 return null;
             }
-            if (_feedAdConf == null)
+            if (_feedAdConf == null || platfromResult == null)
             {
                 return null;
             }
@@ -162,7 +162,7 @@ namespace ElreRel
             {
                 return null;
             }
-            if (_splashConf == null)
+            if (_splashConf == null || platfromResult == null)
             {
                 return null;
             }

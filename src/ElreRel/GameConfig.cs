@@ -264,11 +264,21 @@ namespace ElreRel
         /// </summary>
         private string GetAndroidID()
         {
-            AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
-            AndroidJavaObject contentResolver = currentActivity.Call<AndroidJavaObject>("getContentResolver");
-            AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure");
-            return secure.CallStatic<string>("getString", contentResolver, "android_id");
+            try
+            {
+                using (AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+                using (AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity"))
+                using (AndroidJavaObject contentResolver = currentActivity.Call<AndroidJavaObject>("getContentResolver"))
+                using (AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure"))
+                {
+                    return secure.CallStatic<string>("getString", contentResolver, "android_id");
+                }
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+                return "";
+            }
         }
 
 
@@ -439,9 +449,17 @@ namespace ElreRel
         // 获取AndroidVersionCode 
         public int GetAndroidVersionCode()
         {
-            using (AndroidJavaObject packageInfo = GetPackageInfo())
+            try
             {
-                return packageInfo.Get<int>("versionCode");
+                using (AndroidJavaObject packageInfo = GetPackageInfo())
+                {
+                    return packageInfo.Get<int>("versionCode");
+                }
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+                return 0;
             }
         }
 
@@ -465,10 +483,18 @@ namespace ElreRel
         // 获取屏幕密度
         public float GetScreenDensity()
         {
-            AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-            AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
-            AndroidJavaClass utilsCls = new AndroidJavaClass("com.mogame.sdk.GARRIVANUtils");
-            return utilsCls.CallStatic<float>("GetScreenDensity", currentActivity);
+            try
+            {
+                AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+                AndroidJavaObject currentActivity = up.GetStatic<AndroidJavaObject>("currentActivity");
+                AndroidJavaClass utilsCls = new AndroidJavaClass("com.mogame.sdk.GARRIVANUtils");
+                return utilsCls.CallStatic<float>("GetScreenDensity", currentActivity);
+            }
+            catch (System.Exception e)
+            {
+                Debug.LogException(e);
+                return 0;
+            }
         }
     }
 }

@@ -173,7 +173,7 @@ namespace ElreRel
             else
             {
                 resultJob = new JObject();
-                resultJob["d"] = "{\r\n        \"data\":\"" + strResult + "\"\r\n      }";
+                resultJob["d"] = "{\r\n        \"data\":" + JsonConvert.ToString(strResult) + "\r\n      }";
                 resultJob["c"] = "0";
                 resultJob["m"] = "success";
             }

@@ -242,16 +242,15 @@ namespace GARRIVAN
         public static void recordLoadingTimeStart()
         {
             DateTime dt1=new DateTime(1970,1,1);
-            // Seconds since 1970 are measured from local DateTime.Now, which is truncated to whole
-            // seconds. Start and end use the same clock, so their difference is still in seconds.
-            var timestamp = (long)(DateTime.Now - dt1).TotalSeconds;
+            // Seconds since 1970 UTC, truncated to whole seconds.
+            var timestamp = (long)(DateTime.UtcNow - dt1).TotalSeconds;
             _loadingTimestamp= timestamp;
         }
         //记录加载结束计时
         public static void recordLoadingTimeEnd(bool isFirstLoad,int result,int cost, Success success, Fail fail)
         {
             DateTime dt1=new DateTime(1970,1,1);
-            var timestamp = (long)(DateTime.Now - dt1).TotalSeconds;
+            var timestamp = (long)(DateTime.UtcNow - dt1).TotalSeconds;
             JObject extJObject = new JObject();
             IAPICallListener listener= new IAPICallListener(success, fail);
             var androidJavaObject = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
@@ -291,7 +290,7 @@ namespace GARRIVAN
         public static void recordTimeCostStart(string action)
         {
             DateTime dt1=new DateTime(1970,1,1);
-            var timestamp = (long)(DateTime.Now - dt1).TotalSeconds;
+            var timestamp = (long)(DateTime.UtcNow - dt1).TotalSeconds;
             // A later start for the same action overwrites the earlier one. Entries are never
             // removed, so an end call can reuse an old start.
             _commonTimeCostDbj[action] = timestamp;
@@ -299,7 +298,7 @@ namespace GARRIVAN
         //记录通用时间结束计时
         public static void recordTimeCostEnd(string action, int result,int cost, Success success, Fail fail){
             DateTime dt1=new DateTime(1970,1,1);
-            var endTimestamp = (long)(DateTime.Now - dt1).TotalSeconds;
+            var endTimestamp = (long)(DateTime.UtcNow - dt1).TotalSeconds;
             JObject extJObject = new JObject();
             IAPICallListener listener= new IAPICallListener(success, fail);
             var androidJavaObject = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
@@ -309,9 +308,9 @@ namespace GARRIVAN
             // ever invoked. The caller must not wait on a reply in that case.
             if(_commonTimeCostDbj.ContainsKey(action)){
                 var startTimestamp = (long)_commonTimeCostDbj[action];
-                // The cost reported here is the caller's value, not a difference from the stored
-                // start. The stored start only supplies the event timestamp.
-                extJObject.Add("cost", cost);
+                // The cost is whole seconds between the stored start and now; the stored start also
+                // supplies the event timestamp.
+                extJObject.Add("cost", endTimestamp - startTimestamp);
                 extJObject.Add("result", result);
                 var extString = extJObject.ToString();
                 AndroidJavaObject extObject = new AndroidJavaObject("org.json.JSONObject", extString);

@@ -113,6 +113,7 @@ namespace StandIn
     {
         public static void SetPlayerLevel(int level) => Sdk.Record("Umeng.SetPlayerLevel", level);
         public static void OnPageStart(string page) => Sdk.Record("Umeng.OnPageStart", page);
+        public static void OnPageEnd(string page) => Sdk.Record("Umeng.OnPageEnd", page);
         public static void StartLevel(string level) => Sdk.Record("Umeng.StartLevel", level);
         public static void FinishLevel(string level) => Sdk.Record("Umeng.FinishLevel", level);
         public static void FailLevel(string level) => Sdk.Record("Umeng.FailLevel", level);

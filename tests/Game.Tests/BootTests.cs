@@ -171,6 +171,41 @@ namespace Game.Tests
             Assert.Null(Await(DownloadManager.Instance.DownloadAssetBundle(bad, null)));
             Assert.False(DownloadManager.Instance.localOverlapBundleInfo.ContainsKey("config"));
             Assert.False(File.Exists(local["config"].Uri));
+
+            // A list the server refuses (HTTP 404, empty body) means no update.
+            using (new FileServer(new Dictionary<string, byte[]>()))
+                Assert.Null(Await(AssetBundlesManager.Instance.InitRemoteInfo()));
+        }
+
+        [Fact]
+        public void BundlesLoadOnceAtATime_AndUnloadKeepsADependencyStillInUse()
+        {
+            // Bundles a -> c -> b, each a folder registered as DownloadManager records a downloaded one.
+            string dir = Path.Combine(DataDir, "bundles");
+            DownloadManager.Instance.Init();
+            foreach (var name in new[] { "AssetBundles", "a", "b", "c" })
+            {
+                Directory.CreateDirectory(Path.Combine(dir, name));
+                DownloadManager.Instance.localOverlapBundleInfo[name] = new AssetBundleInfo { Name = name, Uri = Path.Combine(dir, name) };
+            }
+            File.WriteAllText(Path.Combine(dir, "AssetBundles", "AssetBundleManifest.json"), "{\"a\":[\"c\"],\"c\":[\"b\"],\"b\":[]}");
+            var abs = AssetBundlesManager.Instance;
+            Assert.True(Await(abs.LoadABManifest()));
+            Func<string[]> loaded = () => AssetBundle.GetAllLoadedAssetBundles().Select(b => b.name).Where(n => n != "AssetBundles").ToArray();
+
+            // Two loads of b before the first one ends get the same bundle.
+            var first = abs.LoadAB("b");
+            var second = abs.LoadAB("b");
+            Assert.NotNull(Await(first));
+            Assert.Same(Await(first), Await(second));
+            abs.UnloadAB("b", true);
+
+            Assert.NotNull(Await(abs.LoadAB("a")));
+            Assert.Equal(new[] { "a", "b", "c" }, loaded().OrderBy(n => n));
+            abs.UnloadAB("a", true);
+            Assert.Equal(new[] { "b" }, loaded());
+            abs.UnloadAB("b", true);
+            Assert.Empty(loaded());
         }
 
         byte[] ZipConfigWithWeapon(string id)

@@ -67,6 +67,8 @@ namespace Game.Tests
             Assert.True(GameConfig.Instance.Session.Length >= 16);
             Assert.False(string.IsNullOrEmpty(GameConfig.Instance.Token));
             Assert.Equal(0, ClassifyConfManager.Instance.AuditStatus);
+            Assert.Equal("900000001", (string)ClassifyConfManager.Instance.GetADConfig("halfscreen_gameover")["code"]);
+            Assert.Null(ClassifyConfManager.Instance.GetADConfig("no_such_loc"));
             Assert.Equal(3, GameConst.Instance.enter_xiaomi_delay);
             Assert.True(GameLevelManager.Instance.registerTimestamp > 0);
             Assert.Equal(1, Count("GARRIVAN.reportUserGuide(1)"));
@@ -182,6 +184,8 @@ namespace Game.Tests
             Assert.Equal(1f, SDKUtils.checkShowOverFeedAd());
             SetConf("original_ad_control", "game_over_show", 0);
             Assert.Equal(0f, SDKUtils.checkShowOverFeedAd());
+            SetConf("original_ad_control", "game_over_show", 0.5);
+            Assert.Equal(0.5f, GameConst.Instance.GameOverShow);
         }
 
         [Fact]
@@ -224,6 +228,8 @@ namespace Game.Tests
             AnalysisManager.Instance.ReportLeaveLevel(3, true, 0, 2, 40);
             Assert.Equal(1, Count("GARRIVAN.reportEnterStage(3)"));
             Assert.Equal(1, Count("GARRIVAN.reportEndStage(3, 1, 0, 2, 40)"));
+            AnalysisManager.Instance.EndPage("home");
+            Assert.Equal(1, Count("Umeng.OnPageEnd(home)"));
         }
     }
 }
