@@ -137,9 +137,9 @@ public class AvatarDialogController : DialogBase
                 rsult = 2;
             }
 
-            // Combined result: owned x against unowned y gives -2 + ±1, always negative, so
+            // Combined result: owned x against unowned y gives -2 + (-1..1), always negative, so
             // ownership outranks priority.
-            var priorityVal = ConfigManager.Instance.avatarConfig[x].Priority > ConfigManager.Instance.avatarConfig[y].Priority ? -1 : 1;
+            var priorityVal = ConfigManager.Instance.avatarConfig[y].Priority.CompareTo(ConfigManager.Instance.avatarConfig[x].Priority);
             return rsult + priorityVal;
         });
 

@@ -126,6 +126,7 @@ public class BasicBulletController : MonoBehaviour
         if (Physics.SphereCast(transform.position, HitColliderRadius, velocity.normalized, out velHit, vel.magnitude, VelCheckMask))
         {
             OnVelCheckHit(velHit);
+            return;
         }
 
         else if (Physics.CapsuleCast(beginOrigin, endOrigin, HitColliderRadius, new Vector3(1f, 0f, 0f), out hitInfo, 40f, HitMask))

@@ -47,6 +47,7 @@ public class BulletUIController : MonoBehaviour {
                     Destroy(bullets[index].gameObject);
                 }
             }
+            bullets = null;
         }
 
         if (totalBulletCount > 0)
@@ -89,8 +90,11 @@ public class BulletUIController : MonoBehaviour {
     /// </summary>
     public void Show() {
 #if API_UNITY
-        canvasGroup.DOKill();
-        canvasGroup.DOFade(1, 0.2f).SetUpdate(true);
+        if (canvasGroup)
+        {
+            canvasGroup.DOKill();
+            canvasGroup.DOFade(1, 0.2f).SetUpdate(true);
+        }
 #endif
         if (null == bullets || bullets.Length == 0) {
             return;

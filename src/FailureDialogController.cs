@@ -75,7 +75,7 @@ public class FailureDialogController : DialogBase
         {
             reviveButtonVerifier.OnVideoVerify += () => {
                 // Guards against the video reward arriving after the dialog was already destroyed.
-                if(gameObject)
+                if(this)
                 {
                     _gameController.Revive();
                     _gameUIController.InGameUI();

@@ -114,8 +114,9 @@ public class GameController : BaseGameController
     public void ResetGame()
     {
         PlayableDirector playableDirector = GetCurrentDirector();
-        // Stopping the director fires _innerOnDirectorStop, but isPlayableOver is normally false
-        // here, so that handler does not advance the level.
+        // Stopping the director fires _innerOnDirectorStop; isPlayableOver is cleared first, so
+        // that handler does not advance the level.
+        isPlayableOver = false;
         playableDirector.Stop();
         isPause = false;
         _gameStatus = GameStatus.GAME_STATUS_NONE;

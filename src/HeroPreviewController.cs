@@ -30,10 +30,19 @@ public class HeroPreviewController : MonoBehaviour
         Init();
     }
 
+    private void OnDestroy()
+    {
+        InventoryManager.Instance.CurrentAvatarChanged -= AvatarChanged;
+        InventoryManager.Instance.CurrentWeaponChanged -= WeaponChanged;
+        InventoryManager.Instance.CurrentWeaponSkinChanged -= WeaponSkinChanged;
+    }
+
     public void Init()
     {
-        // The handlers are added on every Init call, so calling it again adds duplicate
-        // subscriptions.
+        // A repeated Init replaces the handlers rather than adding them twice.
+        InventoryManager.Instance.CurrentAvatarChanged -= AvatarChanged;
+        InventoryManager.Instance.CurrentWeaponChanged -= WeaponChanged;
+        InventoryManager.Instance.CurrentWeaponSkinChanged -= WeaponSkinChanged;
         InventoryManager.Instance.CurrentAvatarChanged += AvatarChanged;
         InventoryManager.Instance.CurrentWeaponChanged += WeaponChanged;
         InventoryManager.Instance.CurrentWeaponSkinChanged += WeaponSkinChanged;
@@ -76,15 +85,18 @@ public class HeroPreviewController : MonoBehaviour
 
         for (int index = 0; index < bonesSrc.Length; index++)
         {
+            // Each source bone takes the first destination bone with the same name, or none, so
+            // the indexes stay those of the bind poses.
+            Transform bone = null;
             for (int j = 0; j < bonesDst.Length; j++)
             {
-                // Each source bone adds every destination bone with the same name; unmatched names
-                // are dropped, which shifts the later indexes.
                 if (bonesSrc[index].name.Equals(bonesDst[j].name))
                 {
-                    updateTransform.Add(bonesDst[j]);
+                    bone = bonesDst[j];
+                    break;
                 }
             }
+            updateTransform.Add(bone);
         }
         MeshRenderer.bones = updateTransform.ToArray();
 

@@ -172,6 +172,7 @@ public class MonopolyController : MonoBehaviour
             if (InventoryManager.Instance.Diamond >= 100)
             {
                 InventoryManager.Instance.ChangeDiamond(-100, 0);
+                TweenTo(DiamondText, InventoryManager.Instance.Diamond);
                 MonopolyManager.Instance.ChangeMonopolyTimes(3);
                 ShowTips("恭喜获得3次投掷次数!");
             }
@@ -198,6 +199,8 @@ public class MonopolyController : MonoBehaviour
     private void OnDestroy()
     {
         MonopolyManager.Instance.OnMonopolyTimesChanged -= OnMonopolyTimesChanged;
+        tipsSequence?.Kill();
+        rewardSequence?.Kill();
     }
 
     public void Exit()
@@ -365,6 +368,7 @@ public class MonopolyController : MonoBehaviour
             monopolyState = MonopolyState.ExitState;
             yield return YieldHelper.WaitForSeconds(0.7f);
             Exit();
+            yield break;
         }
         monopolyState = MonopolyState.ReadyState;
         Director.time = MonopolyManager.Instance.CurrentPosition * timePerStage;

@@ -39,8 +39,9 @@ public class PlayableInAction : PlayableBehaviour
         if(isValidGroup){
             _originalTimeScale = Time.timeScale;
             
-            // Scales on top of the game controller's own time scale, e.g. 0.5 × 1 gives 0.5.
-            Time.timeScale = TimeScale * _player.gameController.m_timeScale;
+            // Scales on top of the game controller's own time scale, e.g. 0.5 × 1 gives 0.5; with
+            // no player, on top of 1.
+            Time.timeScale = TimeScale * (_player ? _player.gameController.m_timeScale : 1f);
 
             if(_player){
                 _player.EnterAction(GroupName);

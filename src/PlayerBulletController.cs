@@ -155,6 +155,7 @@ public class PlayerBulletController : BasicBulletController
         {
             //子弹进入了碰撞面
             OnVelCheckHit(hitInfo);
+            return;
         }
         else
         {
@@ -174,8 +175,8 @@ public class PlayerBulletController : BasicBulletController
             }
         }
 
-        // Position is advanced whether or not anything was hit, so the next frame's sweep starts
-        // from moveTarget.
+        // Position is advanced unless a solid surface was hit, so the next frame's sweep starts
+        // from moveTarget; a reflected bullet moves on along its new velocity next frame.
         transform.position = moveTarget;
     }
 

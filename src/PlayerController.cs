@@ -369,7 +369,7 @@ public class PlayerController : MonoBehaviour
 
         Loom.QueueOnMainThreadWithDely(() =>
         {
-            if (!this.gameObject)
+            if (!this || !this.gameObject)
             {
                 return;
             }

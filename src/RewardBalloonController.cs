@@ -137,7 +137,10 @@ public class RewardBalloonController : MonoBehaviour, IAttackable
             yield return null;
         }
         
-        RewardGameObject.SetActive(false);
+        if (_isCollected)
+        {
+            RewardGameObject.SetActive(false);
+        }
     }
 
     public bool isAlive()

@@ -265,6 +265,10 @@ public class SuccessDialogController : DialogBase
             // The reject button appears two seconds after the bonus offer, unless the reward was
             // already taken.
             Loom.QueueOnMainThreadWithDely(() => {
+                if (!this)
+                {
+                    return;
+                }
                 if (this && gameObject && !getReward)
                 {
                     BossRewardRejectButton.gameObject.SetActive(true);

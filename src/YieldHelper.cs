@@ -9,9 +9,6 @@ public static class YieldHelper
     /// </summary>
     private static Dictionary<float, WaitForSeconds> waitForSecondsDict = new Dictionary<float, WaitForSeconds>();
 
-    private static Dictionary<float, WaitForSecondsRealtime> waitForSecondsRealtimeDict =
-        new Dictionary<float, WaitForSecondsRealtime>();
-
     public static WaitForSeconds WaitForSeconds(float waitTime)
     {
         if (!waitForSecondsDict.TryGetValue(waitTime, out var waitTimeInstance))
@@ -23,14 +20,11 @@ public static class YieldHelper
         return waitTimeInstance;
     }
 
+    /// <summary>
+    /// A realtime wait keeps its own deadline while it is waited on, so each call gets a new one.
+    /// </summary>
     public static WaitForSecondsRealtime WaitForSecondsRealtime(float waitTime)
     {
-        if (!waitForSecondsRealtimeDict.TryGetValue(waitTime, out var waitTimeInstance))
-        {
-            waitTimeInstance = new WaitForSecondsRealtime(waitTime);
-            waitForSecondsRealtimeDict.Add(waitTime, waitTimeInstance);
-        }
-
-        return waitTimeInstance;
+        return new WaitForSecondsRealtime(waitTime);
     }
 }

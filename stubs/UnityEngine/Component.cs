@@ -1,17 +1,23 @@
 // Stand-in for UnityEngine.Component, Behaviour and MonoBehaviour: the lifecycle messages are sent by Lifecycle,
-// coroutines and Invoke run on the player loop (Engine).
+// coroutines and Invoke run on the player loop (Engine). A destroyed component's gameObject (and transform) throws
+// MissingReferenceException, as in Unity.
 using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public class MissingReferenceException : Exception
+    {
+        public MissingReferenceException(string message) : base(message) { }
+    }
+
     public class Component : Object
     {
         internal GameObject m_GameObject;
 
-        public GameObject gameObject => m_GameObject;
-        public Transform transform => m_GameObject?.transform;
+        public GameObject gameObject => m_Destroyed && !(this is Transform) ? throw new MissingReferenceException("The object of type '" + GetType().Name + "' has been destroyed but you are still trying to access it.") : m_GameObject;
+        public Transform transform => gameObject?.transform;
         public string tag { get => m_GameObject.tag; set => m_GameObject.tag = value; }
         public override string name { get => m_GameObject != null ? m_GameObject.name : base.name; set { if (m_GameObject != null) m_GameObject.name = value; else base.name = value; } }
 

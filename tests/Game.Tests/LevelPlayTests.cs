@@ -269,6 +269,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ActionClip_WithoutAPlayerController_StillSlowsTime()
+        {
+            var timeline = new TimelineAsset { durationMode = TimelineAsset.DurationMode.FixedLength, fixedDuration = 3 };
+            var clip = timeline.CreateTrack<PlayableTrack>("Action").CreateClip<PlayableInActionTrack>();
+            clip.start = 1;
+            clip.duration = 1;
+            ((PlayableInActionTrack)clip.asset).TimeScale = 0.5f;
+            new GameObject("Hero").tag = "Player";
+            var director = new GameObject("Director").AddComponent<PlayableDirector>();
+            director.playableAsset = timeline;
+            director.Play();
+            Assert.True(Engine.RunUntil(() => director.time >= 1.05, 100));
+            Assert.Equal(0.5f, Time.timeScale);
+            NoException();
+        }
+
+        [Fact]
         public void HostageHit_FailsTheLevelOnce_AndReviveBringsItBack()
         {
             Level();
@@ -339,6 +356,13 @@ namespace Game.Tests
             Take("3");
             Assert.Equal(new[] { 3, 3, 3, 3, 3, 3, 0 }, Enumerable.Range(0, 7).Select(_ => Shot()));
             Assert.Equal(8, player.fireCount);
+            // The hero goes (a scene change) while the rest of a burst is due: it is not fired.
+            Take("3");
+            Fire();
+            int left = Bullets;
+            UnityEngine.Object.Destroy(player.gameObject);
+            Engine.RunSeconds(0.3f);
+            Assert.Equal(left, Bullets);
             NoException();
         }
 
@@ -370,10 +394,21 @@ namespace Game.Tests
             Assert.Equal(new Vector3(4.5f, 1, 0), line.GetPosition(1));
             Assert.Equal(new Vector3(4.5f - (player.RayCastDistance - 4.5f), 1, 0), line.GetPosition(2));
 
+            void Bends(BasicBulletController bullet)
+            {
+                Assert.True(bullet.velocity.x > 0);
+                float x = 0;
+                Assert.True(Engine.RunUntil(() => { if (bullet.velocity.x > 0) x = bullet.transform.position.x; return bullet.velocity.x < 0; }, 120));
+                // The frame that reflects it does not also carry it on toward the mirror.
+                Assert.Equal(x, bullet.transform.position.x);
+            }
             Fire();
-            var bullet = gc.EffectContainer.GetComponentInChildren<PlayerBulletController>();
-            Assert.True(bullet.velocity.x > 0);
-            Assert.True(Engine.RunUntil(() => bullet.velocity.x < 0, 120));
+            Bends(gc.EffectContainer.GetComponentInChildren<PlayerBulletController>());
+            var enemyBullet = Placeholders.Create<EnemyBulletController>("EnemyBullet");
+            enemyBullet.VelCheckMask = LayerMask.GetMask("Reflector");
+            enemyBullet.transform.position = new Vector3(2, 1, 0);
+            enemyBullet.Fire(Vector3.right, 1, gc);
+            Bends(enemyBullet);
             NoException();
         }
 

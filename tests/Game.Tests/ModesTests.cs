@@ -233,6 +233,21 @@ namespace Game.Tests
             NoErrors();
         }
 
+        [Fact]
+        public void Monopoly_ClosedWhileWalking_LeavesWhenTheWalkEnds()
+        {
+            var board = OpenBoard();
+            board.RollButton.onClick.Invoke();
+            board.CloseButton.onClick.Invoke();
+            var state = typeof(MonopolyController).GetField("monopolyState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            // The board is not ready to roll again once the walk is over: it goes.
+            Assert.True(Engine.RunUntil(() => !board || (MonopolyController.MonopolyState)state.GetValue(board) == MonopolyController.MonopolyState.ReadyState, 600));
+            Assert.False(board);
+            Assert.Equal(2, Board.MonopolyTimes);
+            Assert.False(SceneManager.GetSceneByName("MonopolyScene").isLoaded);
+            NoErrors();
+        }
+
         // Puts a board state into the save as a start would read it, with the shipped 16 nodes.
         static void SaveBoard(int position, int laps, long expires, Item finalReward = default)
         {

@@ -128,6 +128,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void RealtimeWaits_OfOneLength_RunSideBySide()
+        {
+            Loom.Initialize();
+            var ends = new System.Collections.Generic.List<float>();
+            System.Collections.IEnumerator Wait() { yield return YieldHelper.WaitForSecondsRealtime(1); ends.Add(Time.realtimeSinceStartup); }
+            float start = Time.realtimeSinceStartup;
+            Loom.Current.StartCoroutine(Wait());
+            Engine.RunSeconds(0.5f);
+            Loom.Current.StartCoroutine(Wait());
+            Engine.RunSeconds(2f);
+            Assert.Equal(2, ends.Count);
+            Assert.InRange(ends[1] - start, 1.4f, 1.6f);
+        }
+
+        [Fact]
         public void Banner_IsReferenceCounted()
         {
             SignIn();
