@@ -201,7 +201,7 @@ namespace Game.Tests
             // The preview listens to the inventory once, and no more once it is gone.
             var preview = ui.HeroPreviewController;
             System.Delegate[] Listeners() => ((System.Delegate)typeof(InventoryManager).GetField("CurrentAvatarChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .GetValue(InventoryManager.Instance))?.GetInvocationList().Where(h => h.Target == preview).ToArray() ?? new System.Delegate[0];
+                .GetValue(InventoryManager.Instance))?.GetInvocationList().Where(h => ReferenceEquals(h.Target, preview)).ToArray() ?? new System.Delegate[0];
             preview.Init();
             Assert.Single(Listeners());
             Object.Destroy(preview.gameObject);
