@@ -369,7 +369,7 @@ public class PlayerController : MonoBehaviour
 
         Loom.QueueOnMainThreadWithDely(() =>
         {
-            if (!this || !this.gameObject)
+            if (!this)
             {
                 return;
             }

@@ -269,7 +269,7 @@ public class SuccessDialogController : DialogBase
                 {
                     return;
                 }
-                if (this && gameObject && !getReward)
+                if (!getReward)
                 {
                     BossRewardRejectButton.gameObject.SetActive(true);
                 }
