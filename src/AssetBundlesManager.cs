@@ -36,8 +36,7 @@ public class AssetBundlesManager
     {
         get
         {
-            bool flag = AssetBundlesManager.s_instance == null;
-            if (flag)
+            if (AssetBundlesManager.s_instance == null)
             {
                 AssetBundlesManager.s_instance = new AssetBundlesManager();
             }
@@ -60,8 +59,7 @@ public class AssetBundlesManager
         UnityWebRequestAsyncOperation asyncOpteration2 = asyncOpteration.SendWebRequest();
         asyncOpteration2.completed += delegate(AsyncOperation operation)
         {
-            bool isNetworkError = asyncOpteration2.webRequest.isNetworkError || asyncOpteration2.webRequest.isHttpError;
-            if (isNetworkError)
+            if (asyncOpteration2.webRequest.isNetworkError || asyncOpteration2.webRequest.isHttpError)
             {
                 callback(null);
             }
@@ -69,8 +67,7 @@ public class AssetBundlesManager
             {
                 Dictionary<string, AssetBundleUpgradeInfo> dictionary = JsonConvert.DeserializeObject<Dictionary<string, AssetBundleUpgradeInfo>>(asyncOpteration2.webRequest.downloadHandler.text);
                 AssetBundleUpgradeInfo arg = null;
-                bool flag = dictionary.ContainsKey(Application.version);
-                if (flag)
+                if (dictionary.ContainsKey(Application.version))
                 {
                     arg = dictionary[Application.version];
                 }
@@ -91,8 +88,7 @@ public class AssetBundlesManager
         TaskCompletionSource<Dictionary<string, AssetBundleInfo>> taskCompletionSource = new TaskCompletionSource<Dictionary<string, AssetBundleInfo>>();
         Task<Dictionary<string, AssetBundleInfo>> task = taskCompletionSource.Task;
         Action<Dictionary<string, AssetBundleInfo>> callback = new Action<Dictionary<string, AssetBundleInfo>>(taskCompletionSource.SetResult);
-        bool flag = remoteUpgradeInfo == null || remoteUpgradeInfo.OverlapDict == null;
-        if (flag)
+        if (remoteUpgradeInfo == null || remoteUpgradeInfo.OverlapDict == null)
         {
             callback(null);
         }
@@ -107,22 +103,19 @@ public class AssetBundlesManager
                 // bundle_intro.json entries below are only added for keys that are not already
                 // present.
                 Dictionary<string, AssetBundleInfo> dictionary2 = new Dictionary<string, AssetBundleInfo>(DownloadManager.Instance.localOverlapBundleInfo);
-                bool flag2 = dictionary != null && dictionary.ContainsKey(Application.version);
-                if (flag2)
+                if (dictionary != null && dictionary.ContainsKey(Application.version))
                 {
                     AssetBundleUpgradeInfo assetBundleUpgradeInfo = dictionary[Application.version];
                     foreach (KeyValuePair<string, AssetBundleInfo> keyValuePair in assetBundleUpgradeInfo.OverlapDict)
                     {
-                        bool flag3 = !dictionary2.ContainsKey(keyValuePair.Key);
-                        if (flag3)
+                        if (!dictionary2.ContainsKey(keyValuePair.Key))
                         {
                             dictionary2.Add(keyValuePair.Key, keyValuePair.Value);
                         }
                     }
                     // Registers the shipped manifest only when none is recorded yet, so that an
                     // unchanged manifest is not queued for download again below.
-                    bool flag4 = !dictionary2.ContainsKey(this._manifestName);
-                    if (flag4)
+                    if (!dictionary2.ContainsKey(this._manifestName))
                     {
                         dictionary2.Add(this._manifestName, new AssetBundleInfo
                         {
@@ -136,17 +129,14 @@ public class AssetBundlesManager
                 }
                 // This is always true because dictionary2 was constructed above, so the else
                 // branch below is never reached.
-                bool flag5 = dictionary2 != null;
-                if (flag5)
+                if (dictionary2 != null)
                 {
                     Dictionary<string, AssetBundleInfo> dictionary3 = new Dictionary<string, AssetBundleInfo>();
                     foreach (KeyValuePair<string, AssetBundleInfo> keyValuePair2 in remoteUpgradeInfo.OverlapDict)
                     {
-                        bool flag6 = dictionary2.ContainsKey(keyValuePair2.Key);
-                        if (flag6)
+                        if (dictionary2.ContainsKey(keyValuePair2.Key))
                         {
-                            bool flag7 = !dictionary2[keyValuePair2.Key].Hash.Equals(keyValuePair2.Value.Hash);
-                            if (flag7)
+                            if (!dictionary2[keyValuePair2.Key].Hash.Equals(keyValuePair2.Value.Hash))
                             {
                                 dictionary3.Add(keyValuePair2.Key, keyValuePair2.Value);
                             }
@@ -157,15 +147,13 @@ public class AssetBundlesManager
                         }
                     }
                     AssetBundleInfo assetBundleInfo = null;
-                    bool flag8 = dictionary2.ContainsKey(this._manifestName);
-                    if (flag8)
+                    if (dictionary2.ContainsKey(this._manifestName))
                     {
                         assetBundleInfo = dictionary2[this._manifestName];
                     }
                     // A missing local manifest counts as a changed one, so the manifest is queued
                     // for download.
-                    bool flag9 = assetBundleInfo == null || !assetBundleInfo.Hash.Equals(remoteUpgradeInfo.ManifestHash);
-                    if (flag9)
+                    if (assetBundleInfo == null || !assetBundleInfo.Hash.Equals(remoteUpgradeInfo.ManifestHash))
                     {
                         dictionary3.Add(this._manifestName, new AssetBundleInfo
                         {
@@ -205,8 +193,7 @@ public class AssetBundlesManager
         TaskCompletionSource<bool> taskCompletionSource = new TaskCompletionSource<bool>();
         Task<bool> task = taskCompletionSource.Task;
         Action<bool> callback = new Action<bool>(taskCompletionSource.SetResult);
-        bool flag = this._assetBundlesManifest != null;
-        if (flag)
+        if (this._assetBundlesManifest != null)
         {
             callback(true);
         }
@@ -224,8 +211,7 @@ public class AssetBundlesManager
         string abLocalPath = this._uri + this._manifestName;
         uint localCrc = 0U;
         Dictionary<string, AssetBundleInfo> localFileList = DownloadManager.Instance.localOverlapBundleInfo;
-        bool flag = localFileList.ContainsKey(this._manifestName);
-        if (flag)
+        if (localFileList.ContainsKey(this._manifestName))
         {
             AssetBundleInfo assetBundleInfo = localFileList[this._manifestName];
             abLocalPath = assetBundleInfo.Uri;
@@ -238,8 +224,7 @@ public class AssetBundlesManager
         UnityEngine.AssetBundle ab = request.assetBundle;
         // This uses Unity's implicit bool conversion, which is false for a destroyed or missing
         // bundle as well as for null.
-        bool flag2 = ab;
-        if (flag2)
+        if (ab)
         {
             this._assetBundlesManifest = ab.LoadAsset<AssetBundleManifest>("AssetBundleManifest");
             callback(true);
@@ -267,9 +252,8 @@ public class AssetBundlesManager
     /// </summary>
     private Task<UnityEngine.AssetBundle> _innerLoadAB(string assetBundleName, Dictionary<string, bool> dict)
     {
-        bool flag = this._assetBundlesManifest == null;
         Task<UnityEngine.AssetBundle> result;
-        if (flag)
+        if (this._assetBundlesManifest == null)
         {
             Debug.LogErrorFormat("Bundle Manifest NotFound when load bundle {0}", new object[]
             {
@@ -279,8 +263,7 @@ public class AssetBundlesManager
         }
         else
         {
-            bool flag2 = dict.ContainsKey(assetBundleName);
-            if (flag2)
+            if (dict.ContainsKey(assetBundleName))
             {
                 result = null;
             }
@@ -292,8 +275,7 @@ public class AssetBundlesManager
                 // The retain count goes up before the bundle is actually loaded, and it goes up
                 // even if the load later fails. Every LoadAB call must therefore be paired with an
                 // UnloadAB call.
-                bool flag3 = this._assetBundlesRetainCount.ContainsKey(assetBundleName);
-                if (flag3)
+                if (this._assetBundlesRetainCount.ContainsKey(assetBundleName))
                 {
                     this._assetBundlesRetainCount[assetBundleName]++;
                 }
@@ -302,8 +284,7 @@ public class AssetBundlesManager
                     this._assetBundlesRetainCount.Add(assetBundleName, 1);
                 }
                 Action<UnityEngine.AssetBundle> callback = new Action<UnityEngine.AssetBundle>(taskCompletionSource.SetResult);
-                bool flag4 = this._assetBundles.ContainsKey(assetBundleName) && this._assetBundles[assetBundleName] != null;
-                if (flag4)
+                if (this._assetBundles.ContainsKey(assetBundleName) && this._assetBundles[assetBundleName] != null)
                 {
                     callback(this._assetBundles[assetBundleName]);
                 }
@@ -317,8 +298,7 @@ public class AssetBundlesManager
                     for (int i = 0; i < array.Length; i++)
                     {
                         Task<UnityEngine.AssetBundle> task2 = this._innerLoadAB(array[i], dict);
-                        bool flag5 = task2 != null;
-                        if (flag5)
+                        if (task2 != null)
                         {
                             list.Add(task2);
                         }
@@ -344,8 +324,7 @@ public class AssetBundlesManager
         {
             yield return null;
         }
-        bool flag = this._assetBundles.ContainsKey(assetBundleName);
-        if (flag)
+        if (this._assetBundles.ContainsKey(assetBundleName))
         {
             callback(this._assetBundles[assetBundleName]);
         }
@@ -354,8 +333,7 @@ public class AssetBundlesManager
             string abLocalPath = this._uri + assetBundleName;
             uint localCrc = 0U;
             Dictionary<string, AssetBundleInfo> localFileList = DownloadManager.Instance.localOverlapBundleInfo;
-            bool flag2 = localFileList.ContainsKey(assetBundleName);
-            if (flag2)
+            if (localFileList.ContainsKey(assetBundleName))
             {
                 AssetBundleInfo assetBundleInfo = localFileList[assetBundleName];
                 abLocalPath = assetBundleInfo.Uri;
@@ -368,8 +346,7 @@ public class AssetBundlesManager
             yield return request;
             this._loadingAssetBundles.Remove(assetBundleName);
             UnityEngine.AssetBundle ab = request.assetBundle;
-            bool flag3 = ab != null;
-            if (flag3)
+            if (ab != null)
             {
                 // A failed load is not cached, so a later LoadAB call will retry it. The callback
                 // still receives null.
@@ -391,33 +368,25 @@ public class AssetBundlesManager
     /// </summary>
     public void UnloadAB(string name, bool unloadAllLoadedObjects, Dictionary<string, bool> dict = null)
     {
-        bool flag = this._assetBundlesManifest == null;
-        if (!flag)
+        if (this._assetBundlesManifest != null)
         {
             dict = dict ?? new Dictionary<string, bool>();
-            bool flag2 = string.IsNullOrEmpty(name) || dict.ContainsKey(name);
-            if (!flag2)
+            if (!string.IsNullOrEmpty(name) && !dict.ContainsKey(name))
             {
                 dict.Add(name, true);
-                bool flag3 = this._assetBundlesRetainCount.ContainsKey(name);
-                if (flag3)
+                if (this._assetBundlesRetainCount.ContainsKey(name))
                 {
-                    Dictionary<string, int> assetBundlesRetainCount = this._assetBundlesRetainCount;
-                    string key = name;
-                    int value = assetBundlesRetainCount[key];
-                    assetBundlesRetainCount[key] = (value - 1);
+                    this._assetBundlesRetainCount[name]--;
                     // Only cached bundles are unloaded. An entry whose load failed keeps its
                     // lowered count.
-                    bool flag4 = this._assetBundles.ContainsKey(name) && this._assetBundlesRetainCount[name] <= 0;
-                    if (flag4)
+                    if (this._assetBundles.ContainsKey(name) && this._assetBundlesRetainCount[name] <= 0)
                     {
                         string[] allDependencies = this._assetBundlesManifest.GetAllDependencies(name);
                         for (int i = 0; i < allDependencies.Length; i++)
                         {
                             this.UnloadAB(allDependencies[i], unloadAllLoadedObjects, dict);
                         }
-                        bool flag5 = this._assetBundles[name] != null;
-                        if (flag5)
+                        if (this._assetBundles[name] != null)
                         {
                             Debug.Log("Unload Bundles: " + name);
                             this._assetBundles[name].Unload(unloadAllLoadedObjects);
@@ -436,9 +405,8 @@ public class AssetBundlesManager
     /// </summary>
     public T LoadAssetFormAB<T>(string bundleName, string assetName) where T : UnityEngine.Object
     {
-        bool flag = !this._assetBundles.ContainsKey(bundleName) || null == this._assetBundles[bundleName];
         T result;
-        if (flag)
+        if (!this._assetBundles.ContainsKey(bundleName) || null == this._assetBundles[bundleName])
         {
             Debug.LogError(string.Format("AssetBundles named {0} is not loaded", bundleName));
             result = default(T);
@@ -455,8 +423,7 @@ public class AssetBundlesManager
     /// </summary>
     public IEnumerator LoadAssetFromABAsync<T>(string bundleName, string assetName, Action<T> complete) where T : UnityEngine.Object
     {
-        bool flag = !this._assetBundles.ContainsKey(bundleName) || null == this._assetBundles[bundleName];
-        if (flag)
+        if (!this._assetBundles.ContainsKey(bundleName) || null == this._assetBundles[bundleName])
         {
             Debug.LogError(string.Format("AssetBundles named {0} is not loaded", bundleName));
         }
@@ -464,8 +431,7 @@ public class AssetBundlesManager
         {
             AssetBundleRequest request = this._assetBundles[bundleName].LoadAssetAsync<T>(assetName);
             yield return request;
-            bool flag2 = complete != null;
-            if (flag2)
+            if (complete != null)
             {
                 complete(request.asset as T);
             }
