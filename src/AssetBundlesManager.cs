@@ -215,7 +215,6 @@ public class AssetBundlesManager
         {
             AssetBundleInfo assetBundleInfo = localFileList[this._manifestName];
             abLocalPath = assetBundleInfo.Uri;
-            string hash = assetBundleInfo.Hash;
             localCrc = assetBundleInfo.Crc;
         }
         abLocalPath = Path.Combine(Application.streamingAssetsPath, abLocalPath);
@@ -337,7 +336,6 @@ public class AssetBundlesManager
             {
                 AssetBundleInfo assetBundleInfo = localFileList[assetBundleName];
                 abLocalPath = assetBundleInfo.Uri;
-                string hash = assetBundleInfo.Hash;
                 localCrc = assetBundleInfo.Crc;
             }
             abLocalPath = Path.Combine(Application.streamingAssetsPath, abLocalPath);
