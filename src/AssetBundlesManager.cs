@@ -55,23 +55,23 @@ public class AssetBundlesManager
         TaskCompletionSource<AssetBundleUpgradeInfo> taskCompletionSource = new TaskCompletionSource<AssetBundleUpgradeInfo>();
         Task<AssetBundleUpgradeInfo> task = taskCompletionSource.Task;
         Action<AssetBundleUpgradeInfo> callback = new Action<AssetBundleUpgradeInfo>(taskCompletionSource.SetResult);
-        UnityWebRequest asyncOpteration = UnityWebRequest.Get("https://stat.game-host.example/t/bundle_upgrade_list");
-        UnityWebRequestAsyncOperation asyncOpteration2 = asyncOpteration.SendWebRequest();
-        asyncOpteration2.completed += delegate(AsyncOperation operation)
+        UnityWebRequest request = UnityWebRequest.Get("https://stat.game-host.example/t/bundle_upgrade_list");
+        UnityWebRequestAsyncOperation requestOperation = request.SendWebRequest();
+        requestOperation.completed += delegate(AsyncOperation operation)
         {
-            if (asyncOpteration2.webRequest.isNetworkError || asyncOpteration2.webRequest.isHttpError)
+            if (requestOperation.webRequest.isNetworkError || requestOperation.webRequest.isHttpError)
             {
                 callback(null);
             }
             else
             {
-                Dictionary<string, AssetBundleUpgradeInfo> dictionary = JsonConvert.DeserializeObject<Dictionary<string, AssetBundleUpgradeInfo>>(asyncOpteration2.webRequest.downloadHandler.text);
-                AssetBundleUpgradeInfo arg = null;
-                if (dictionary.ContainsKey(Application.version))
+                Dictionary<string, AssetBundleUpgradeInfo> upgradeInfos = JsonConvert.DeserializeObject<Dictionary<string, AssetBundleUpgradeInfo>>(requestOperation.webRequest.downloadHandler.text);
+                AssetBundleUpgradeInfo upgradeInfo = null;
+                if (upgradeInfos.ContainsKey(Application.version))
                 {
-                    arg = dictionary[Application.version];
+                    upgradeInfo = upgradeInfos[Application.version];
                 }
-                callback(arg);
+                callback(upgradeInfo);
             }
         };
         return task;
@@ -94,30 +94,30 @@ public class AssetBundlesManager
         }
         else
         {
-            UnityWebRequest operation = UnityWebRequest.Get(Path.Combine(Application.streamingAssetsPath, "bundle_intro.json"));
-            UnityWebRequestAsyncOperation operation2 = operation.SendWebRequest();
-            operation2.completed += delegate(AsyncOperation asyncOperation)
+            UnityWebRequest request = UnityWebRequest.Get(Path.Combine(Application.streamingAssetsPath, "bundle_intro.json"));
+            UnityWebRequestAsyncOperation requestOperation = request.SendWebRequest();
+            requestOperation.completed += delegate(AsyncOperation asyncOperation)
             {
-                Dictionary<string, AssetBundleUpgradeInfo> dictionary = JsonConvert.DeserializeObject<Dictionary<string, AssetBundleUpgradeInfo>>(operation2.webRequest.downloadHandler.text);
+                Dictionary<string, AssetBundleUpgradeInfo> shippedUpgradeInfos = JsonConvert.DeserializeObject<Dictionary<string, AssetBundleUpgradeInfo>>(requestOperation.webRequest.downloadHandler.text);
                 // Entries already recorded by DownloadManager take precedence. The shipped
                 // bundle_intro.json entries below are only added for keys that are not already
                 // present.
-                Dictionary<string, AssetBundleInfo> dictionary2 = new Dictionary<string, AssetBundleInfo>(DownloadManager.Instance.localOverlapBundleInfo);
-                if (dictionary != null && dictionary.ContainsKey(Application.version))
+                Dictionary<string, AssetBundleInfo> localBundleInfos = new Dictionary<string, AssetBundleInfo>(DownloadManager.Instance.localOverlapBundleInfo);
+                if (shippedUpgradeInfos != null && shippedUpgradeInfos.ContainsKey(Application.version))
                 {
-                    AssetBundleUpgradeInfo assetBundleUpgradeInfo = dictionary[Application.version];
-                    foreach (KeyValuePair<string, AssetBundleInfo> keyValuePair in assetBundleUpgradeInfo.OverlapDict)
+                    AssetBundleUpgradeInfo assetBundleUpgradeInfo = shippedUpgradeInfos[Application.version];
+                    foreach (KeyValuePair<string, AssetBundleInfo> shippedEntry in assetBundleUpgradeInfo.OverlapDict)
                     {
-                        if (!dictionary2.ContainsKey(keyValuePair.Key))
+                        if (!localBundleInfos.ContainsKey(shippedEntry.Key))
                         {
-                            dictionary2.Add(keyValuePair.Key, keyValuePair.Value);
+                            localBundleInfos.Add(shippedEntry.Key, shippedEntry.Value);
                         }
                     }
                     // Registers the shipped manifest only when none is recorded yet, so that an
                     // unchanged manifest is not queued for download again below.
-                    if (!dictionary2.ContainsKey(this._manifestName))
+                    if (!localBundleInfos.ContainsKey(this._manifestName))
                     {
-                        dictionary2.Add(this._manifestName, new AssetBundleInfo
+                        localBundleInfos.Add(this._manifestName, new AssetBundleInfo
                         {
                             Name = this._manifestName,
                             Hash = assetBundleUpgradeInfo.ManifestHash,
@@ -127,35 +127,35 @@ public class AssetBundlesManager
                         });
                     }
                 }
-                // This is always true because dictionary2 was constructed above, so the else
+                // This is always true because localBundleInfos was constructed above, so the else
                 // branch below is never reached.
-                if (dictionary2 != null)
+                if (localBundleInfos != null)
                 {
-                    Dictionary<string, AssetBundleInfo> dictionary3 = new Dictionary<string, AssetBundleInfo>();
-                    foreach (KeyValuePair<string, AssetBundleInfo> keyValuePair2 in remoteUpgradeInfo.OverlapDict)
+                    Dictionary<string, AssetBundleInfo> downloadInfos = new Dictionary<string, AssetBundleInfo>();
+                    foreach (KeyValuePair<string, AssetBundleInfo> remoteEntry in remoteUpgradeInfo.OverlapDict)
                     {
-                        if (dictionary2.ContainsKey(keyValuePair2.Key))
+                        if (localBundleInfos.ContainsKey(remoteEntry.Key))
                         {
-                            if (!dictionary2[keyValuePair2.Key].Hash.Equals(keyValuePair2.Value.Hash))
+                            if (!localBundleInfos[remoteEntry.Key].Hash.Equals(remoteEntry.Value.Hash))
                             {
-                                dictionary3.Add(keyValuePair2.Key, keyValuePair2.Value);
+                                downloadInfos.Add(remoteEntry.Key, remoteEntry.Value);
                             }
                         }
                         else
                         {
-                            dictionary3.Add(keyValuePair2.Key, keyValuePair2.Value);
+                            downloadInfos.Add(remoteEntry.Key, remoteEntry.Value);
                         }
                     }
                     AssetBundleInfo assetBundleInfo = null;
-                    if (dictionary2.ContainsKey(this._manifestName))
+                    if (localBundleInfos.ContainsKey(this._manifestName))
                     {
-                        assetBundleInfo = dictionary2[this._manifestName];
+                        assetBundleInfo = localBundleInfos[this._manifestName];
                     }
                     // A missing local manifest counts as a changed one, so the manifest is queued
                     // for download.
                     if (assetBundleInfo == null || !assetBundleInfo.Hash.Equals(remoteUpgradeInfo.ManifestHash))
                     {
-                        dictionary3.Add(this._manifestName, new AssetBundleInfo
+                        downloadInfos.Add(this._manifestName, new AssetBundleInfo
                         {
                             Name = this._manifestName,
                             Hash = remoteUpgradeInfo.ManifestHash,
@@ -164,12 +164,12 @@ public class AssetBundlesManager
                             Size = remoteUpgradeInfo.MainifestSize
                         });
                     }
-                    callback(dictionary3);
+                    callback(downloadInfos);
                 }
                 else
                 {
-                    Dictionary<string, AssetBundleInfo> dictionary4 = new Dictionary<string, AssetBundleInfo>(remoteUpgradeInfo.OverlapDict);
-                    dictionary4.Add(this._manifestName, new AssetBundleInfo
+                    Dictionary<string, AssetBundleInfo> downloadInfos = new Dictionary<string, AssetBundleInfo>(remoteUpgradeInfo.OverlapDict);
+                    downloadInfos.Add(this._manifestName, new AssetBundleInfo
                     {
                         Name = this._manifestName,
                         Hash = remoteUpgradeInfo.ManifestHash,
@@ -177,7 +177,7 @@ public class AssetBundlesManager
                         Uri = remoteUpgradeInfo.ManifestURI,
                         Size = remoteUpgradeInfo.MainifestSize
                     });
-                    callback(dictionary4);
+                    callback(downloadInfos);
                 }
             };
         }
@@ -249,7 +249,7 @@ public class AssetBundlesManager
     /// Callers that await the result must handle null. The visited set also keeps dependency cycles
     /// from recursing forever.
     /// </summary>
-    private Task<UnityEngine.AssetBundle> _innerLoadAB(string assetBundleName, Dictionary<string, bool> dict)
+    private Task<UnityEngine.AssetBundle> _innerLoadAB(string assetBundleName, Dictionary<string, bool> visited)
     {
         Task<UnityEngine.AssetBundle> result;
         if (this._assetBundlesManifest == null)
@@ -262,13 +262,13 @@ public class AssetBundlesManager
         }
         else
         {
-            if (dict.ContainsKey(assetBundleName))
+            if (visited.ContainsKey(assetBundleName))
             {
                 result = null;
             }
             else
             {
-                dict.Add(assetBundleName, true);
+                visited.Add(assetBundleName, true);
                 TaskCompletionSource<UnityEngine.AssetBundle> taskCompletionSource = new TaskCompletionSource<UnityEngine.AssetBundle>();
                 Task<UnityEngine.AssetBundle> task = taskCompletionSource.Task;
                 // The retain count goes up before the bundle is actually loaded, and it goes up
@@ -292,19 +292,19 @@ public class AssetBundlesManager
                     // GetAllDependencies returns the full transitive list. Recursing through
                     // _innerLoadAB lets the visited set stop a bundle from being retained twice
                     // within one load.
-                    string[] array = this._assetBundlesManifest.GetAllDependencies(assetBundleName);
-                    List<Task<UnityEngine.AssetBundle>> list = new List<Task<UnityEngine.AssetBundle>>();
-                    for (int i = 0; i < array.Length; i++)
+                    string[] dependencies = this._assetBundlesManifest.GetAllDependencies(assetBundleName);
+                    List<Task<UnityEngine.AssetBundle>> dependencyTasks = new List<Task<UnityEngine.AssetBundle>>();
+                    for (int i = 0; i < dependencies.Length; i++)
                     {
-                        Task<UnityEngine.AssetBundle> task2 = this._innerLoadAB(array[i], dict);
-                        if (task2 != null)
+                        Task<UnityEngine.AssetBundle> dependencyTask = this._innerLoadAB(dependencies[i], visited);
+                        if (dependencyTask != null)
                         {
-                            list.Add(task2);
+                            dependencyTasks.Add(dependencyTask);
                         }
                     }
                     // All dependencies must finish loading before this bundle is loaded. The load
                     // is started through Loom, so the coroutine runs on Unity's main thread.
-                    Task.WhenAll(list).GetAwaiter().OnCompleted(delegate ()
+                    Task.WhenAll(dependencyTasks).GetAwaiter().OnCompleted(delegate ()
                     {
                         Loom.Current.StartCoroutine(this.LoadABCoroutine(assetBundleName, callback));
                     });
@@ -364,14 +364,14 @@ public class AssetBundlesManager
     /// then unloads the bundle itself. As in a load, the visited set releases each name once per
     /// top-level unload. Names that were never loaded are ignored.
     /// </summary>
-    public void UnloadAB(string name, bool unloadAllLoadedObjects, Dictionary<string, bool> dict = null)
+    public void UnloadAB(string name, bool unloadAllLoadedObjects, Dictionary<string, bool> visited = null)
     {
         if (this._assetBundlesManifest != null)
         {
-            dict = dict ?? new Dictionary<string, bool>();
-            if (!string.IsNullOrEmpty(name) && !dict.ContainsKey(name))
+            visited = visited ?? new Dictionary<string, bool>();
+            if (!string.IsNullOrEmpty(name) && !visited.ContainsKey(name))
             {
-                dict.Add(name, true);
+                visited.Add(name, true);
                 if (this._assetBundlesRetainCount.ContainsKey(name))
                 {
                     this._assetBundlesRetainCount[name]--;
@@ -382,7 +382,7 @@ public class AssetBundlesManager
                         string[] allDependencies = this._assetBundlesManifest.GetAllDependencies(name);
                         for (int i = 0; i < allDependencies.Length; i++)
                         {
-                            this.UnloadAB(allDependencies[i], unloadAllLoadedObjects, dict);
+                            this.UnloadAB(allDependencies[i], unloadAllLoadedObjects, visited);
                         }
                         if (this._assetBundles[name] != null)
                         {
