@@ -58,7 +58,7 @@ public class ConfigManager
 
     public void InitGARRIVANConfig()
     {
-        var str = GameConst.Instance.GetBaseConfigUrl;
+        var str = GameConst.Instance.BaseConfigJson;
         _initBaseConfigComplete(str);
     }
 

@@ -81,20 +81,20 @@ public class GameConst
     
     
     /// <summary>
-    /// 获取主体文件的URL
+    /// 获取基础配置的JSON
     /// </summary>
-    public string GetBaseConfigUrl
+    public string BaseConfigJson
     {
         get
         {
             // With no GameValue, the error is logged with the current version and null is
-            // returned. Callers must treat null as "no URL" before building a request.
+            // returned. Callers must treat null as "no config".
             if (ClassifyConfManager.Instance.GameValue == null)
             {
                 Debug.LogError("GameValue配置出错，版本:" + GameConfig.Instance.Version);
                 return null;
             }
-            // The URL is whatever GameValue's ToString() yields. No check of its form is made
+            // The JSON is whatever GameValue's ToString() yields. No check of its form is made
             // here.
             return ClassifyConfManager.Instance.GameValue.ToString();
         }
