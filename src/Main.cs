@@ -97,28 +97,28 @@ public class Main : MonoBehaviour
                 _checkBundle();
             });
             
-            UnityWrapper.checkAndroidUpdate((Int32 code1, String msg1, JObject data1, String strData1) => {
-                Debug.Log("checkAndroidUpdate suc code :" + code1 + ", data:" + data1);
+            UnityWrapper.checkAndroidUpdate((Int32 updateCode, String updateMsg, JObject updateData, String updateStrData) => {
+                Debug.Log("checkAndroidUpdate suc code :" + updateCode + ", data:" + updateData);
                 string description = "有新版本，请更新！";
                 bool forceUpdate = false;
                 string url = "";
-                if (data1["description"] != null)
+                if (updateData["description"] != null)
                 {
-                    description = (string)data1["description"];
+                    description = (string)updateData["description"];
                 }
-                if (data1["force_update"] != null)
+                if (updateData["force_update"] != null)
                 {
-                    forceUpdate = ((int)data1["force_update"]) > 0;
+                    forceUpdate = ((int)updateData["force_update"]) > 0;
                 }
-                if (data1["download_url"] != null)
+                if (updateData["download_url"] != null)
                 {
-                    url = (string)data1["download_url"];
+                    url = (string)updateData["download_url"];
                 }
                 if(url != "" && url != null){
                     _displayUpgradeConfirm(description, forceUpdate, url);
                 }
-            }, (Int32 code2, String msg2) => {
-                Debug.Log("checkAndroidUpdate fail code :" + code2 + ", msg:" + msg2);
+            }, (Int32 updateCode, String updateMsg) => {
+                Debug.Log("checkAndroidUpdate fail code :" + updateCode + ", msg:" + updateMsg);
             });
 
             SDKUtils.getPhoneSize();
