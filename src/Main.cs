@@ -249,10 +249,10 @@ public class Main : MonoBehaviour
         });
     }
 
-    public void _displayUpgradeConfirm(string desc, bool fourceUpgrade, string downloadUrl) {
-        Debug.Log("_displayUpgradeConfirm " + desc + ", isForce:" + fourceUpgrade + ", url:" + downloadUrl);
+    public void _displayUpgradeConfirm(string desc, bool forceUpgrade, string downloadUrl) {
+        Debug.Log("_displayUpgradeConfirm " + desc + ", isForce:" + forceUpgrade + ", url:" + downloadUrl);
         UpgradeConfirmPanelController panel = Instantiate(UpgradePanel, GloablCanvas.transform).GetComponent<UpgradeConfirmPanelController>();
-        panel.Init(desc, fourceUpgrade);
+        panel.Init(desc, forceUpgrade);
         panel.OnComfirm += () =>
         {
             UpdateUtils.UpdateNewVersion(downloadUrl);

@@ -29,11 +29,11 @@ public class UpgradeConfirmPanelController : MonoBehaviour
         });
     }
 
-    public void Init(string desc, bool fourceUpgrade)
+    public void Init(string desc, bool forceUpgrade)
     {
         NotifyLabel.text = desc;
         // A forced update hides the close button, leaving confirm as the only choice.
-        if (fourceUpgrade)
+        if (forceUpgrade)
         {
             CloseButton.gameObject.SetActive(false);
         }

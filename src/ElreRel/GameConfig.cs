@@ -16,7 +16,7 @@ namespace ElreRel
         private string _deviceID;
         private string _token;
         private string _session;
-        private string _deviceModle;
+        private string _deviceModel;
         private string _deviceBrand;
         private string _platform;
         private string _systemLanguage;
@@ -114,7 +114,7 @@ namespace ElreRel
 
         public string DeviceModel
         {
-            get { return _deviceModle; }
+            get { return _deviceModel; }
         }
 
         public string DeviceBrand
@@ -210,7 +210,7 @@ namespace ElreRel
         public void Init(InitParam data)
         {
             _deviceID = SystemInfo.deviceUniqueIdentifier;
-            _deviceModle = GetModel();
+            _deviceModel = GetModel();
             _deviceBrand = GetBrand();
             _platform = GetPlatform();
             _systemLanguage = Application.systemLanguage.ToString();

@@ -156,10 +156,10 @@ namespace ElreRel
             return await request.GetResponseAsync();
         }
 
-        public async Task<JObject> ReadResponse(HttpWebResponse reponse, bool isCrypto)
+        public async Task<JObject> ReadResponse(HttpWebResponse response, bool isCrypto)
         {
 
-            Stream receiveStream = reponse.GetResponseStream();
+            Stream receiveStream = response.GetResponseStream();
             StreamReader readStream = new StreamReader(receiveStream);
             string strResult = await readStream.ReadToEndAsync();
 
