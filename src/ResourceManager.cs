@@ -44,12 +44,12 @@ public class ResourceManager
         // returns, null included, is cached, and later calls skip loading.
         if (!_resourceDict.ContainsKey(path))
         {
-            var obj = AssetBundlesManager.Instance.LoadAssetFormAB<GameObject>(resourcesBundleName, resourcesPath + path);
+            var asset = AssetBundlesManager.Instance.LoadAssetFormAB<GameObject>(resourcesBundleName, resourcesPath + path);
             if (_cache)
             {
-                _resourceDict[path] = obj;
+                _resourceDict[path] = asset;
             }
-            return obj;
+            return asset;
         }
         else
         {
@@ -61,12 +61,12 @@ public class ResourceManager
     {
         if (!_resourceDict.ContainsKey(path))
         {
-            var obj = AssetBundlesManager.Instance.LoadAssetFormAB<T>(resourcesBundleName, resourcesPath + path);
+            var asset = AssetBundlesManager.Instance.LoadAssetFormAB<T>(resourcesBundleName, resourcesPath + path);
             if (_cache)
             {
-                _resourceDict[path] = obj;
+                _resourceDict[path] = asset;
             }
-            return obj;
+            return asset;
         }
         else
         {

@@ -7,19 +7,19 @@ public class TaskHelper
     /// Runs action with the result at once if the task is done, otherwise on completion. A faulted
     /// task makes Result throw inside that call.
     /// </summary>
-    public static void RunOnComplete<T>(Task<T> tasks, Action<T> action)
+    public static void RunOnComplete<T>(Task<T> task, Action<T> action)
     {
-        if (tasks.IsCompleted)
+        if (task.IsCompleted)
         {
             if (action != null)
-                action(tasks.Result);
+                action(task.Result);
         }
         else
         {
-            tasks.GetAwaiter().OnCompleted(() =>
+            task.GetAwaiter().OnCompleted(() =>
             {
                 if (action != null)
-                    action(tasks.Result);
+                    action(task.Result);
             });
         }
     }

@@ -285,7 +285,7 @@ namespace GARRIVAN
         /// Start time in seconds for each action name, used by recordTimeCostStart and
         /// recordTimeCostEnd.
         /// </summary>
-        private static Hashtable _commonTimeCostDbj=new Hashtable();
+        private static Hashtable _commonTimeCostStarts=new Hashtable();
         //记录通用时间开始计时
         public static void recordTimeCostStart(string action)
         {
@@ -293,7 +293,7 @@ namespace GARRIVAN
             var timestamp = (long)(DateTime.UtcNow - dt1).TotalSeconds;
             // A later start for the same action overwrites the earlier one. Entries are never
             // removed, so an end call can reuse an old start.
-            _commonTimeCostDbj[action] = timestamp;
+            _commonTimeCostStarts[action] = timestamp;
         }
         //记录通用时间结束计时
         public static void recordTimeCostEnd(string action, int result,int cost, Success success, Fail fail){
@@ -306,8 +306,8 @@ namespace GARRIVAN
             AndroidJavaObject paramObject = new AndroidJavaObject("com.mogame.gsdk.api.StatEventParam");
             // If no start was recorded for this action, nothing is sent and neither callback is
             // ever invoked. The caller must not wait on a reply in that case.
-            if(_commonTimeCostDbj.ContainsKey(action)){
-                var startTimestamp = (long)_commonTimeCostDbj[action];
+            if(_commonTimeCostStarts.ContainsKey(action)){
+                var startTimestamp = (long)_commonTimeCostStarts[action];
                 // The cost is whole seconds between the stored start and now; the stored start also
                 // supplies the event timestamp.
                 extJObject.Add("cost", endTimestamp - startTimestamp);
