@@ -10,9 +10,9 @@ public class CameraAdjust : MonoBehaviour
     {
         // Scales FOV against a 750×1334 design. Example: a 1080×2340 screen gives 1625, so FOV is
         // multiplied by 1625/1334 ≈ 1.22. Runs only in Start.
-        var cameraWidth = Mathf.RoundToInt(Convert.ToSingle(ManualWidth) / Screen.width * Screen.height);
+        var cameraHeight = Mathf.RoundToInt(Convert.ToSingle(ManualWidth) / Screen.width * Screen.height);
         Camera camera = GetComponent<Camera>();
-        float fovAdjust = Convert.ToSingle((float)cameraWidth / ManualHeight);
+        float fovAdjust = Convert.ToSingle((float)cameraHeight / ManualHeight);
         camera.fieldOfView = camera.fieldOfView * fovAdjust;
     }
 }

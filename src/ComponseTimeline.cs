@@ -15,14 +15,14 @@ public class ComponseTimeline : MonoBehaviour
     private void Start() {
         PlayableDirector playableDirector = GetComponent<PlayableDirector>();
         playableDirector.paused += delegate(PlayableDirector playerDirector) {
-            foreach (var directory in ComponseDirectors)
+            foreach (var director in ComponseDirectors)
             {
-                directory.Pause();
+                director.Pause();
             }
         };
         playableDirector.stopped += delegate (PlayableDirector playerDirector){
-            foreach(var directory in ComponseDirectors){
-                directory.Stop();
+            foreach(var director in ComponseDirectors){
+                director.Stop();
             }
         };
         

@@ -28,7 +28,7 @@ public class EndlessLevelManager
         nextChanceTimeStamp = StorageManager.Instance.storage.EndlessInfo.NextChanceTimeStamp;
     }
     
-    public EndlessInfo SyncMonopolyInfo()
+    public EndlessInfo SyncEndlessInfo()
     {
         return new EndlessInfo
         {

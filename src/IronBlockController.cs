@@ -46,7 +46,7 @@ public class IronBlockController : MonoBehaviour
             return;
         _isDrop = true;
         // Only the hammer falls; this object stays where it is.
-        IronBlock.StartFailing();
+        IronBlock.StartFalling();
         if (IronBreakEffect)
         {
             GameObject fxObj = GameObject.Instantiate(IronBreakEffect) as GameObject;

@@ -43,7 +43,7 @@ public class IronHammerController : MonoBehaviour
         transform.rotation = _originalRoation;
     }
 
-    public void StartFailing()
+    public void StartFalling()
     {
         _isDrop = true;
         // Gravity takes over once the body is non-kinematic.

@@ -169,9 +169,9 @@ public class PlayerBulletController : BasicBulletController
             }
 
             //处理射线碰撞
-            for (int hitCount = 0; hitCount < Mathf.Min(count, hits.Length); ++hitCount)
+            for (int i = 0; i < Mathf.Min(count, hits.Length); ++i)
             {
-                OnBulletHit(hits[hitCount]);
+                OnBulletHit(hits[i]);
             }
         }
 

@@ -197,13 +197,13 @@ public class PlayerController : MonoBehaviour
         _inputUpdate();
         if (this._actionActive)
         {
-            List<LineStatus> lineStatus = _calculateRefaction();
+            List<LineStatus> lineStatus = _calculateReflection();
             if(!_aimLineRender)
             {
                 _aimLineRender = _createRayLine();
             }
             // There is one point per segment start plus the last segment's end, so N segments give
-            // N+1 line points. This relies on _calculateRefaction never returning an empty list.
+            // N+1 line points. This relies on _calculateReflection never returning an empty list.
             Vector3[] positions = new Vector3[lineStatus.Count + 1];
             for (int i = 0; i < lineStatus.Count; i++)
             {
@@ -789,7 +789,7 @@ public class PlayerController : MonoBehaviour
         if (this.AimStartTran && this.AimEndTran)
         {
             Gizmos.color = Color.red;
-            List<LineStatus> lineStatus = this._calculateRefaction();
+            List<LineStatus> lineStatus = this._calculateReflection();
             foreach (LineStatus line in lineStatus)
             {
                 Gizmos.DrawLine(line.StartPos,line.EndPos);
@@ -809,7 +809,7 @@ public class PlayerController : MonoBehaviour
     /// direction off the hit normal. For example, a distance of 50 with a mirror at 20 gives
     /// segments of 20 and then 30. The result always holds at least one segment.
     /// </summary>
-    List<LineStatus> _calculateRefaction()
+    List<LineStatus> _calculateReflection()
     {
         List<LineStatus> lineStatus = new List<LineStatus>();
         float distance = this.RayCastDistance;

@@ -53,7 +53,7 @@ public class StorageManager
             _storage.QuestInfo = QuestManager.Instance.SyncQuestInfos();
             _storage.LoginRewardTimeStamp = LoginRewardManager.Instance.SyncLoginRewardInfo();
             _storage.MonopolyInfo = MonopolyManager.Instance.SyncMonopolyInfo();
-            _storage.EndlessInfo = EndlessLevelManager.Instance.SyncMonopolyInfo();
+            _storage.EndlessInfo = EndlessLevelManager.Instance.SyncEndlessInfo();
             _storage.SaveInfo = SyncSaveInfo();
             // Restart and fire counts are held here between saves, so their setters reach the save
             // only on the next SyncData.
