@@ -212,9 +212,9 @@ public class EndlessGameController : BaseGameController
             // Resets every registered enemy, not only the new scene's.
             foreach (var item in _enemyGroupDict)
             {
-                foreach (var item2 in item.Value)
+                foreach (var enemy in item.Value)
                 {
-                    item2.Reset();
+                    enemy.Reset();
                 }
             }
         }
@@ -231,9 +231,9 @@ public class EndlessGameController : BaseGameController
 
             foreach (var item in _hostageGroupDict)
             {
-                foreach (var item2 in item.Value)
+                foreach (var hostage in item.Value)
                 {
-                    item2.Reset();
+                    hostage.Reset();
                 }
             }
         }
@@ -340,26 +340,26 @@ public class EndlessGameController : BaseGameController
         //敌人分组
         foreach (var item in _enemyGroupDict)
         {
-            foreach (var item2 in item.Value)
+            foreach (var enemy in item.Value)
             {
-                item2.Reset();
+                enemy.Reset();
             }
         }
 
         //人质分组
         foreach (var item in _hostageGroupDict)
         {
-            foreach (var item2 in item.Value)
+            foreach (var hostage in item.Value)
             {
-                item2.Reset();
+                hostage.Reset();
             }
         }
 
         foreach (var item in _rewardBalloonGroupDIct)
         {
-            foreach (var item2 in item.Value)
+            foreach (var balloon in item.Value)
             {
-                item2.Reset();
+                balloon.Reset();
             }
         }
 

@@ -13,7 +13,7 @@ public static class GeneralUtils
     /// One suffix per dropped group of three digits. Index 0 is never reached, since short numbers
     /// skip the lookup.
     /// </summary>
-    private static string[] array = { "", "K", "M", "B", "T", "C", "D", "E", "F", "G", "H", "I", "J" };
+    private static string[] unitSuffixes = { "", "K", "M", "B", "T", "C", "D", "E", "F", "G", "H", "I", "J" };
     /// <summary>
     /// Rounds to an integer, then keeps the leading 1–3 digits plus two truncated decimals.
     /// Example: 1234567 has 7 digits, so len is 2 and intLen is 1, giving "1.23M". 12345 gives
@@ -36,7 +36,7 @@ public static class GeneralUtils
             double intLen = digit - len * 3;
 
             numberString = numberIntString.Substring(0, (int)intLen) + "." +
-                           numberIntString.Substring((int)intLen, 2) + array[(int)len];
+                           numberIntString.Substring((int)intLen, 2) + unitSuffixes[(int)len];
         }
 
         return numberString;
@@ -217,7 +217,7 @@ public static class GeneralUtils
             double intLen = digit - len * 3;
 
             numberString = numberIntString.Substring(0, (int)intLen) + "." +
-                           numberIntString.Substring((int)intLen, 2) + array[(int)len];
+                           numberIntString.Substring((int)intLen, 2) + unitSuffixes[(int)len];
         }
 
         return numberString;

@@ -247,8 +247,8 @@ public class MonopolyController : MonoBehaviour
         }
 
         Director.time = MonopolyManager.Instance.CurrentPosition * timePerStage;
-        var cup = nodes[MonopolyManager.Instance.CurrentPosition].node.transform.position;
-        Player.transform.position = new Vector3(cup.x, Player.transform.position.y, cup.z);
+        var currentNodePosition = nodes[MonopolyManager.Instance.CurrentPosition].node.transform.position;
+        Player.transform.position = new Vector3(currentNodePosition.x, Player.transform.position.y, currentNodePosition.z);
         if(MonopolyManager.Instance.CurrentPosition <=3 )
             Player.transform.rotation = Quaternion.Euler(0, -90, 0); 
         else if (MonopolyManager.Instance.CurrentPosition <= 7)

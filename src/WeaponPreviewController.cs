@@ -18,8 +18,8 @@ public class WeaponPreviewController : MonoBehaviour
         }
         currentWeaponID = weaponID;
 
-        var weaPrefab = ResourceManager.Instance.LoadResource($"Gun/{ConfigManager.Instance.weaponConfig[weaponID].ScenePrefab}.prefab");
-        currentWeapon = Instantiate(weaPrefab,this.transform);
+        var weaponPrefab = ResourceManager.Instance.LoadResource($"Gun/{ConfigManager.Instance.weaponConfig[weaponID].ScenePrefab}.prefab");
+        currentWeapon = Instantiate(weaponPrefab,this.transform);
         // Moves the whole hierarchy to the WeaponPreview layer so only the preview camera renders
         // it.
         GeneralUtils.ChangeLayer(currentWeapon.transform, LayerMask.NameToLayer("WeaponPreview"), true);
