@@ -72,13 +72,13 @@ public class BaseGameController : MonoBehaviour
     }
 
     /// 奖励气球
-    protected Dictionary<string, List<RewardBalloonController>> _rewardBalloonGroupDIct = new Dictionary<string, List<RewardBalloonController>>();
+    protected Dictionary<string, List<RewardBalloonController>> _rewardBalloonGroupDict = new Dictionary<string, List<RewardBalloonController>>();
 
     public Dictionary<string, List<RewardBalloonController>> rewardBalloonGroupDict
     {
         get
         {
-            return _rewardBalloonGroupDIct;
+            return _rewardBalloonGroupDict;
         }
     }
 
@@ -227,7 +227,7 @@ public class BaseGameController : MonoBehaviour
             {
                 Transform groupTransform = RewardBalloonGroupRoot.GetChild(i);
                 List<RewardBalloonController> balloonList = new List<RewardBalloonController>(groupTransform.GetComponentsInChildren<RewardBalloonController>());
-                _rewardBalloonGroupDIct.Add(groupTransform.gameObject.name, balloonList);
+                _rewardBalloonGroupDict.Add(groupTransform.gameObject.name, balloonList);
                 foreach (var balloon in balloonList)
                 {
                     balloon.Init(this);
@@ -311,10 +311,10 @@ public class BaseGameController : MonoBehaviour
             }
             return attackableList;
         }
-        if (_rewardBalloonGroupDIct.ContainsKey(groupName))
+        if (_rewardBalloonGroupDict.ContainsKey(groupName))
         {
             List<IAttackable> attackableList = new List<IAttackable>();
-            foreach (var item in _rewardBalloonGroupDIct[groupName])
+            foreach (var item in _rewardBalloonGroupDict[groupName])
             {
                 attackableList.Add(item);
             }         

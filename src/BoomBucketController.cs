@@ -72,21 +72,21 @@ public class BoomBucketController : MonoBehaviour
         float distance;
         foreach (var pair in this._gameController.enemyGroupDict)
         {
-            foreach (var enumey in pair.Value)
+            foreach (var enemy in pair.Value)
             {
-                distance = Vector3.Distance(transform.position, enumey.gameObject.transform.position);
-                if (enumey && !enumey.death && distance <= BoomRage)
+                distance = Vector3.Distance(transform.position, enemy.gameObject.transform.position);
+                if (enemy && !enemy.death && distance <= BoomRage)
                 {
                     RaycastHit hitInfo;
-                    if (Physics.SphereCast(new Vector3(transform.position.x, transform.position.y, transform.position.z), 0.5f, (enumey.gameObject.transform.position - transform.position).normalized, out hitInfo, 40f, HitMask))
+                    if (Physics.SphereCast(new Vector3(transform.position.x, transform.position.y, transform.position.z), 0.5f, (enemy.gameObject.transform.position - transform.position).normalized, out hitInfo, 40f, HitMask))
                     {
                         // The kill is counted before Hurt, using hp at least the damage. For
                         // example, hp 2 and damage 2 counts as a kill.
-                        if (enumey.hp <= damage)
+                        if (enemy.hp <= damage)
                         {
                             QuestManager.Instance.DispatchQuestEvent(QuestManager.QuestEventType.BoomBucketKill, 1);
                         }
-                        enumey.Hurt(damage, hitInfo.collider, (enumey.gameObject.transform.position - transform.position).normalized, hitInfo.point);
+                        enemy.Hurt(damage, hitInfo.collider, (enemy.gameObject.transform.position - transform.position).normalized, hitInfo.point);
                     }
                 }
             }

@@ -157,45 +157,45 @@ public class EndlessGameController : BaseGameController
 
     public void LoadRandomScene(int targetIndex = -1)
     {
-        int radomIndex = 0;
+        int randomIndex = 0;
         if (targetIndex < 0 || targetIndex >= RandomScenes.Length)
         {
-            radomIndex = Random.Range(0, RandomScenes.Length);
+            randomIndex = Random.Range(0, RandomScenes.Length);
         }
         else
         {
-            radomIndex = targetIndex;
+            randomIndex = targetIndex;
         }
 
         // Each new scene is placed one SCENE_SIZE further on; with 240, scenes land at z 0, 240,
         // 480 and so on.
-        GameObject newScene = GameObject.Instantiate(RandomScenes[radomIndex], SceneGroup.transform);
+        GameObject newScene = GameObject.Instantiate(RandomScenes[randomIndex], SceneGroup.transform);
         newScene.transform.position = new Vector3(0, 0, loadOffset);
         loadOffset += SCENE_SIZE;
         RandomSceneContainer container = newScene.GetComponent<RandomSceneContainer>();
         container.Init(this);
         container.Index = loadIndex++;
         //Playables
-        Dictionary<string, UnityEngine.Playables.PlayableBinding> DicBingding =
+        Dictionary<string, UnityEngine.Playables.PlayableBinding> DicBinding =
             new Dictionary<string, UnityEngine.Playables.PlayableBinding>();
         // Only the first output per stream name is kept, so duplicate track names bind just once.
         foreach (var item in (container.Director.playableAsset as UnityEngine.Playables.PlayableAsset).outputs)
         {
-            if (!DicBingding.ContainsKey(item.streamName))
+            if (!DicBinding.ContainsKey(item.streamName))
             {
-                DicBingding.Add(item.streamName, item);
+                DicBinding.Add(item.streamName, item);
             }
         }
 
         // The timeline asset must expose tracks named Hero, HeroContainer, HeroGroup and Aim, or
         // the dictionary lookup throws.
-        container.Director.SetGenericBinding(DicBingding["Hero"].sourceObject,
+        container.Director.SetGenericBinding(DicBinding["Hero"].sourceObject,
             _player.GetComponent<Animator>());
-        container.Director.SetGenericBinding(DicBingding["HeroContainer"].sourceObject,
+        container.Director.SetGenericBinding(DicBinding["HeroContainer"].sourceObject,
             HeroContainer.GetComponent<Animator>());
-        container.Director.SetGenericBinding(DicBingding["HeroGroup"].sourceObject,
+        container.Director.SetGenericBinding(DicBinding["HeroGroup"].sourceObject,
             HeroGroupRoot.GetComponent<Animator>());
-        container.Director.SetGenericBinding(DicBingding["Aim"].sourceObject,
+        container.Director.SetGenericBinding(DicBinding["Aim"].sourceObject,
             _player.AimEndTran.GetComponent<Animator>());
         container.Director.stopped += _innerOnDirectorStop;
         //敌人分组
@@ -244,7 +244,7 @@ public class EndlessGameController : BaseGameController
             for (int i = 0; i < container.RewardBalloonGroupRoot.childCount; i++)
             {
                 Transform child = container.RewardBalloonGroupRoot.GetChild(i);
-                _rewardBalloonGroupDIct.Add(container.Index + child.gameObject.name,
+                _rewardBalloonGroupDict.Add(container.Index + child.gameObject.name,
                     new List<RewardBalloonController>(child.GetComponentsInChildren<RewardBalloonController>()));
             }
         }
@@ -295,7 +295,7 @@ public class EndlessGameController : BaseGameController
                 for (int i = 0; i < passedSceneContainer.RewardBalloonGroupRoot.childCount; i++)
                 {
                     Transform child = passedSceneContainer.RewardBalloonGroupRoot.GetChild(i);
-                    _rewardBalloonGroupDIct.Remove(passedSceneContainer.Index + child.gameObject.name);
+                    _rewardBalloonGroupDict.Remove(passedSceneContainer.Index + child.gameObject.name);
                 }
             }
 
@@ -305,8 +305,8 @@ public class EndlessGameController : BaseGameController
 
     public void LoadRandomBG(float offset)
     {
-        int radomIndex = Random.Range(0, RandomBGs.Length);
-        GameObject newBG = GameObject.Instantiate(RandomBGs[radomIndex], BGGroup.transform);
+        int randomIndex = Random.Range(0, RandomBGs.Length);
+        GameObject newBG = GameObject.Instantiate(RandomBGs[randomIndex], BGGroup.transform);
         // The background is set one scene behind the given offset; the first call with 0 puts it
         // at -240.
         newBG.transform.position = new Vector3(0, 0, offset - SCENE_SIZE);
@@ -355,7 +355,7 @@ public class EndlessGameController : BaseGameController
             }
         }
 
-        foreach (var item in _rewardBalloonGroupDIct)
+        foreach (var item in _rewardBalloonGroupDict)
         {
             foreach (var balloon in item.Value)
             {

@@ -49,9 +49,9 @@ public class EnemyController : MonoBehaviour, IAttackable
     private AimPoser _aimPoser;
     private AimIK _aimIK;
     private LookAtIK _lookAtIK;
-    private Animator _enemeyAnimator;
+    private Animator _enemyAnimator;
     private bool _death;
-    private Rigidbody[] _ragdogRigibody;
+    private Rigidbody[] _ragdollRigidbodies;
     private Animator _animator;
     private bool _fireUpdate;
     private Vector3 _originalPosition;
@@ -79,7 +79,7 @@ public class EnemyController : MonoBehaviour, IAttackable
 
     void Awake()
     {
-        _enemeyAnimator = GetComponent<Animator>();
+        _enemyAnimator = GetComponent<Animator>();
         var playerCharacter = GameObject.FindGameObjectWithTag("Player");
         if (playerCharacter)
         {
@@ -93,10 +93,10 @@ public class EnemyController : MonoBehaviour, IAttackable
         _aimIK = GetComponent<AimIK>();
         _lookAtIK = GetComponent<LookAtIK>();
         _aimPoser = GetComponent<AimPoser>();
-        _ragdogRigibody = GetComponentsInChildren<Rigidbody>();
+        _ragdollRigidbodies = GetComponentsInChildren<Rigidbody>();
         _animator = GetComponentInChildren<Animator>();
         // Ragdoll bodies start kinematic so the animator drives the skeleton until death.
-        foreach (var item in _ragdogRigibody)
+        foreach (var item in _ragdollRigidbodies)
         {
             item.isKinematic = true;
         }
@@ -132,9 +132,9 @@ public class EnemyController : MonoBehaviour, IAttackable
                 _lookAtIK.solver.target = null;
             }
 
-            if (_enemeyAnimator.enabled == true)
+            if (_enemyAnimator.enabled == true)
             {
-                _enemeyAnimator.enabled = false;
+                _enemyAnimator.enabled = false;
             }
         }
 
@@ -163,7 +163,7 @@ public class EnemyController : MonoBehaviour, IAttackable
         }
 
         _aimingStart = true;
-        _enemeyAnimator.SetTrigger("Aim");
+        _enemyAnimator.SetTrigger("Aim");
         if (FixAimTarget)
         {
             _aimIK.solver.target = FixAimTarget;
@@ -249,7 +249,7 @@ public class EnemyController : MonoBehaviour, IAttackable
     public void Reset()
     {
         gameObject.SetActive(true);
-        foreach (var item in _ragdogRigibody)
+        foreach (var item in _ragdollRigidbodies)
         {
             item.isKinematic = true;
         }
@@ -290,7 +290,7 @@ public class EnemyController : MonoBehaviour, IAttackable
 
         _death = true;
         _animator.enabled = false;
-        Rigidbody newRigibody = null;
+        Rigidbody newRigidbody = null;
         _aimIK.solver.target = null;
         _aimIK.solver.SetIKPositionWeight(0f);
         _aimIK.enabled = false;
@@ -299,7 +299,7 @@ public class EnemyController : MonoBehaviour, IAttackable
         _lookAtIK.enabled = false;
         _aimingStart = false;
         bool headShot = false;
-        foreach (var item in _ragdogRigibody)
+        foreach (var item in _ragdollRigidbodies)
         {
             item.isKinematic = false;
         }
@@ -308,12 +308,12 @@ public class EnemyController : MonoBehaviour, IAttackable
         // without impulse or quest dispatch.
         if (hitCollider)
         {
-            newRigibody = hitCollider.GetComponent<Rigidbody>();
+            newRigidbody = hitCollider.GetComponent<Rigidbody>();
         }
 
-        if (newRigibody)
+        if (newRigidbody)
         {
-            newRigibody.AddForce(hitVector * DeathImpluse, ForceMode.Impulse);
+            newRigidbody.AddForce(hitVector * DeathImpluse, ForceMode.Impulse);
             //任务异动派发
             QuestManager.Instance.DispatchQuestEvent(QuestManager.QuestEventType.KillEnemy, 1);
             if (Boss)
@@ -489,10 +489,10 @@ public class EnemyController : MonoBehaviour, IAttackable
         {
             // Each blend float moves at 1/crossfadeTime per second; 0.2 gives full blend in 0.2
             // seconds.
-            float f = Mathf.MoveTowards(_enemeyAnimator.GetFloat(state), target, Time.deltaTime * (1 / crossfadeTime));
-            _enemeyAnimator.SetFloat(state, f);
+            float f = Mathf.MoveTowards(_enemyAnimator.GetFloat(state), target, Time.deltaTime * (1 / crossfadeTime));
+            _enemyAnimator.SetFloat(state, f);
         }
-        else _enemeyAnimator.SetFloat(state, target);
+        else _enemyAnimator.SetFloat(state, target);
     }
 
     public bool isAlive()

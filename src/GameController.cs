@@ -150,7 +150,7 @@ public class GameController : BaseGameController
             }
         }
         //Reset Reward Ballon
-        foreach (var ballons in _rewardBalloonGroupDIct)
+        foreach (var ballons in _rewardBalloonGroupDict)
         {
             foreach (var item in ballons.Value)
             {
@@ -351,7 +351,7 @@ public class GameController : BaseGameController
             }
         }
         //Reset Reward Ballon
-        foreach (var ballons in _rewardBalloonGroupDIct)
+        foreach (var ballons in _rewardBalloonGroupDict)
         {
             foreach (var item in ballons.Value)
             {

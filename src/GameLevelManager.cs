@@ -247,7 +247,7 @@ public class GameLevelManager
     /// <summary>
     /// Loads the level bundle first, then the shared resources bundle, then the scene.
     /// </summary>
-    public void LoadCurrentLevelScene(Action<AsyncOperation> onSceneLoadStart = null, Action<AsyncOperation> onSeceneLoadComplete = null)
+    public void LoadCurrentLevelScene(Action<AsyncOperation> onSceneLoadStart = null, Action<AsyncOperation> onSceneLoadComplete = null)
     {
         Debug.Log(string.Format("chapter: {0}, level: {1}", _chapter, _level));
         GloablCanvasController.Instance.SetLoadProgressBar(1);
@@ -269,7 +269,7 @@ public class GameLevelManager
                 Instance.currentLevelAssetBundle = assetName;
                 AudioManager.Instance.PlayMusic("Music01", true, 1f);
                 GloablCanvasController.Instance.HideLoadingPage();
-                onSeceneLoadComplete?.Invoke(scene);
+                onSceneLoadComplete?.Invoke(scene);
             };
             onSceneLoadStart?.Invoke(scene);
             GARRIVAN.SDKUtils.ReportUserGuideAsync(ElreRel.UserGuideStep.EnterLevelScne);

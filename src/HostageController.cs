@@ -26,7 +26,7 @@ public class HostageController : MonoBehaviour
 
     private PlayerController _player;
 
-    private Rigidbody[] _ragdogRigibody;
+    private Rigidbody[] _ragdollRigidbodies;
 
     private Animator _animator;
 
@@ -46,13 +46,13 @@ public class HostageController : MonoBehaviour
             Debug.LogError("玩家实体丢失");
         }
 
-        _ragdogRigibody = GetComponentsInChildren<Rigidbody>();
+        _ragdollRigidbodies = GetComponentsInChildren<Rigidbody>();
         _animator = GetComponentInChildren<Animator>();
     }
 
     private void Start()
     {
-        foreach (Rigidbody item in _ragdogRigibody)
+        foreach (Rigidbody item in _ragdollRigidbodies)
         {
             // The ragdoll stays kinematic while the animator drives the body.
             item.isKinematic = true;
@@ -68,7 +68,7 @@ public class HostageController : MonoBehaviour
     {
 
         gameObject.SetActive(true);
-        foreach (Rigidbody item in _ragdogRigibody)
+        foreach (Rigidbody item in _ragdollRigidbodies)
         {
             item.isKinematic = true;
         }
@@ -113,22 +113,22 @@ public class HostageController : MonoBehaviour
         _death = true;
         _animator.enabled = false;
 
-        Rigidbody hitRigibody = null;
+        Rigidbody hitRigidbody = null;
         if (hitCollider)
         {
-            hitRigibody = hitCollider.GetComponent<Rigidbody>();
+            hitRigidbody = hitCollider.GetComponent<Rigidbody>();
         }
 
 
         // Physics is enabled only when the hit collider has a rigidbody; otherwise the animator
         // simply stops.
-        if (hitRigibody)
+        if (hitRigidbody)
         {
-            foreach (Rigidbody item in _ragdogRigibody)
+            foreach (Rigidbody item in _ragdollRigidbodies)
             {
                 item.isKinematic = false;
             }
-            hitRigibody.AddForce(hitVector * DeathImpluse, ForceMode.Impulse);
+            hitRigidbody.AddForce(hitVector * DeathImpluse, ForceMode.Impulse);
         }
         _player.OnKillHostage(this);
         Invoke("_innerDisactive", DestoryDely);

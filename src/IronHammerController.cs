@@ -14,7 +14,7 @@ public class IronHammerController : MonoBehaviour
 
     private Quaternion _originalRoation;
 
-    private Rigidbody _rigibody;
+    private Rigidbody _rigidbody;
 
     private bool _isDrop = false;
 
@@ -29,8 +29,8 @@ public class IronHammerController : MonoBehaviour
     void Start()
     {
         
-        _rigibody = GetComponent<Rigidbody>();
-        _rigibody.isKinematic = true;
+        _rigidbody = GetComponent<Rigidbody>();
+        _rigidbody.isKinematic = true;
         _originalPosition = transform.position;
         _originalRoation = transform.rotation;
     }
@@ -38,7 +38,7 @@ public class IronHammerController : MonoBehaviour
     public void Reset()
     {
         _isDrop = false;
-        _rigibody.isKinematic = true;
+        _rigidbody.isKinematic = true;
         transform.position = _originalPosition;
         transform.rotation = _originalRoation;
     }
@@ -47,7 +47,7 @@ public class IronHammerController : MonoBehaviour
     {
         _isDrop = true;
         // Gravity takes over once the body is non-kinematic.
-        _rigibody.isKinematic = false;
+        _rigidbody.isKinematic = false;
     }
 
     private void OnDrawGizmos() {

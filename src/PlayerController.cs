@@ -39,12 +39,12 @@ public class PlayerController : MonoBehaviour
 
     private WeaponController _leftWeaponController;
     private WeaponController _rightWeaponController;
-    private int _raminButtleCount = 5;
+    private int _remainBulletCount = 5;
 
     public event System.Action<PlayerController> OnShoot;
 
     private bool _death = false;
-    private Rigidbody[] _ragdogRigibody;
+    private Rigidbody[] _ragdollRigidbodies;
     private Animator _animator;
     private float _damage = 1.0f;
     private float _hp = 1.0f;
@@ -108,9 +108,9 @@ public class PlayerController : MonoBehaviour
         {
             this.MeshRenderer = this.GetComponentInChildren<SkinnedMeshRenderer>();
         }
-        this._ragdogRigibody = this.GetComponentsInChildren<Rigidbody>();
+        this._ragdollRigidbodies = this.GetComponentsInChildren<Rigidbody>();
         this._animator = this.GetComponentInChildren<Animator>();
-        foreach (Rigidbody r in this._ragdogRigibody)
+        foreach (Rigidbody r in this._ragdollRigidbodies)
         {
             r.isKinematic = true;
         }
@@ -131,7 +131,7 @@ public class PlayerController : MonoBehaviour
 
     public void Reset()
     {
-        foreach (Rigidbody r in this._ragdogRigibody)
+        foreach (Rigidbody r in this._ragdollRigidbodies)
         {
             r.isKinematic = true;
         }
@@ -145,12 +145,12 @@ public class PlayerController : MonoBehaviour
         this._battleGroup = null;
         this._currentGroup = null;
         // The magazine is refilled to the size set by the current weapon.
-        this._raminButtleCount = this._bulletCount;
+        this._remainBulletCount = this._bulletCount;
         _killEnemyCount = 0;
         _killEnemyHeadShotCount = 0;
 
         _weaponLastTriggerTime = 0.0f;
-        this._gameUIController.RefreshBulletCount(this._raminButtleCount,this._raminButtleCount);
+        this._gameUIController.RefreshBulletCount(this._remainBulletCount,this._remainBulletCount);
 
         if(this._leftWeaponController != null)
         {
@@ -274,7 +274,7 @@ public class PlayerController : MonoBehaviour
 
         // With an empty magazine the shot is refused before any counters or events run, so
         // fireCount only counts real shots.
-        if (this._raminButtleCount <= 0)
+        if (this._remainBulletCount <= 0)
         {
             if(bulletStartTrans)
             {
@@ -324,12 +324,12 @@ public class PlayerController : MonoBehaviour
                 {
                     if (i == 0)
                     {
-                        _shootOnece(weaponController,bulletStartTrans, 0, 0);
+                        _shootOnce(weaponController,bulletStartTrans, 0, 0);
                     }
                     else
                     {
-                        _shootOnece(weaponController,bulletStartTrans, 0, ((i) * weaponController.FireAngle / 2.0f), weaponController.FireArea,false);
-                        _shootOnece(weaponController,bulletStartTrans, 0, -((i) * weaponController.FireAngle / 2.0f), weaponController.FireArea,false);
+                        _shootOnce(weaponController,bulletStartTrans, 0, ((i) * weaponController.FireAngle / 2.0f), weaponController.FireArea,false);
+                        _shootOnce(weaponController,bulletStartTrans, 0, -((i) * weaponController.FireAngle / 2.0f), weaponController.FireArea,false);
                     }
                 }
             }
@@ -339,12 +339,12 @@ public class PlayerController : MonoBehaviour
                 // by i*FireDely.
                 for (int i = 0; i < weaponController.FireBuletCount; i++)
                 {
-                    _shootOnece(weaponController,bulletStartTrans, i * weaponController.FireDely, 0, weaponController.FireArea);
+                    _shootOnce(weaponController,bulletStartTrans, i * weaponController.FireDely, 0, weaponController.FireArea);
                 }
             }
             // One shot costs one round, whatever number of bullets the weapon spawns.
-            this._raminButtleCount--;
-            _gameUIController.UpdateBulletCount(this._raminButtleCount);
+            this._remainBulletCount--;
+            _gameUIController.UpdateBulletCount(this._remainBulletCount);
             _gameUIController.ShowPEWText(bulletStartTrans.position);
             if (OnShoot != null)
             {
@@ -364,7 +364,7 @@ public class PlayerController : MonoBehaviour
     /// Bullet spawning is queued with a delay, so the player may have died or been destroyed by the
     /// time it runs. Both cases are checked before anything is spawned.
     /// </summary>
-    void _shootOnece(WeaponController weaponController,Transform shootStartTrans, float delay = 0.0f,float angle = 0.0f,float area = 0.0f,bool effect =true)
+    void _shootOnce(WeaponController weaponController,Transform shootStartTrans, float delay = 0.0f,float angle = 0.0f,float area = 0.0f,bool effect =true)
     {
 
         Loom.QueueOnMainThreadWithDely(() =>
@@ -557,7 +557,7 @@ public class PlayerController : MonoBehaviour
 
     public void ReloadAction()
     {
-        this._raminButtleCount = this._bulletCount;
+        this._remainBulletCount = this._bulletCount;
         this._gameUIController.ReloadBulletCount();
         if (this._leftWeaponController != null)
         {
@@ -593,18 +593,18 @@ public class PlayerController : MonoBehaviour
         }
         this._death = true;
         this._animator.enabled = false;
-        Rigidbody hitRigibody = null;
+        Rigidbody hitRigidbody = null;
         if (hitCollider)
         {
-            hitRigibody = hitCollider.GetComponent<Rigidbody>();
+            hitRigidbody = hitCollider.GetComponent<Rigidbody>();
         }
-        foreach (Rigidbody rigidbody in this._ragdogRigibody)
+        foreach (Rigidbody rigidbody in this._ragdollRigidbodies)
         {
             rigidbody.isKinematic = false;
         }
-        if (hitRigibody)
+        if (hitRigidbody)
         {
-            hitRigibody.AddForce(hitVector * DeathImpluse, ForceMode.Impulse);
+            hitRigidbody.AddForce(hitVector * DeathImpluse, ForceMode.Impulse);
         }
         // The current group is captured before LeaveAction, because LeaveAction clears
         // _currentGroup.
@@ -641,7 +641,7 @@ public class PlayerController : MonoBehaviour
 
     public void Revive()
     {
-        foreach(Rigidbody r in this._ragdogRigibody)
+        foreach(Rigidbody r in this._ragdollRigidbodies)
         {
             r.isKinematic = true;
         }
@@ -650,8 +650,8 @@ public class PlayerController : MonoBehaviour
         _animator.CrossFade("idle", 0.0f,0,0.0f);
         this._death = false;
         this._hp = this._maxHP;
-        this._raminButtleCount = this._bulletCount;
-        this._gameUIController.UpdateBulletCount(this._raminButtleCount);
+        this._remainBulletCount = this._bulletCount;
+        this._gameUIController.UpdateBulletCount(this._remainBulletCount);
         
         
         // The director is rewound to just before the recorded group entry so the entry events play
@@ -681,7 +681,7 @@ public class PlayerController : MonoBehaviour
         invincibleTime = 0.25f;
     }
 
-    public void Hurt(float damage, Collider hitCollider, Vector3 hitVector, Vector3 hitPostion)
+    public void Hurt(float damage, Collider hitCollider, Vector3 hitVector, Vector3 hitPosition)
     {
         if (invincibleTime > 0.0f)
             return;
@@ -689,7 +689,7 @@ public class PlayerController : MonoBehaviour
         if (hitCollider != null)
         {
             GameObject effect = GameObject.Instantiate(HitEffectPrefab, _gameController.EffectContainer.transform);
-            effect.transform.position = hitPostion;
+            effect.transform.position = hitPosition;
             effect.transform.forward = hitVector;
             GameObject.Destroy(effect, 1.0f);
         }

@@ -18,8 +18,8 @@ public class RandomSceneContainer : MonoBehaviour
         // A missing or empty balloon root skips setup.
         if(RewardBalloonGroupRoot && RewardBalloonGroupRoot.childCount>0)
         {
-            RewardBalloonController[] rewardBalloonControlers = RewardBalloonGroupRoot.GetComponentsInChildren<RewardBalloonController>();
-            foreach(var rbc in rewardBalloonControlers)
+            RewardBalloonController[] rewardBalloonControllers = RewardBalloonGroupRoot.GetComponentsInChildren<RewardBalloonController>();
+            foreach(var rbc in rewardBalloonControllers)
             {
                 rbc.Init(gameController);
             }

@@ -50,11 +50,11 @@ public class WeaponController : MonoBehaviour
         }
     }
 
-    public void OnDeath(Vector3 impuseVector){
+    public void OnDeath(Vector3 impulseVector){
         if (WeaponRigidbody){
             WeaponRigidbody.isKinematic = false;
             // Impulse scales with WeaponDropImpuse, e.g. a unit vector times 10 gives 10.
-            WeaponRigidbody.AddForce(impuseVector * WeaponDropImpuse, ForceMode.Impulse);
+            WeaponRigidbody.AddForce(impulseVector * WeaponDropImpuse, ForceMode.Impulse);
         }
     }
     public void Fire()
