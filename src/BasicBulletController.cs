@@ -165,7 +165,7 @@ public class BasicBulletController : MonoBehaviour
         }
         if (BulletHitEffect)
         {
-            var explosion = Instantiate(BulletHitEffect, transform);
+            Instantiate(BulletHitEffect, transform);
         }
         Destroy(BulletContent);
         Destroy(gameObject, 1f);

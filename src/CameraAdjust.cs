@@ -12,7 +12,7 @@ public class CameraAdjust : MonoBehaviour
         // multiplied by 1625/1334 ≈ 1.22. Runs only in Start.
         var cameraHeight = Mathf.RoundToInt(Convert.ToSingle(ManualWidth) / Screen.width * Screen.height);
         Camera camera = GetComponent<Camera>();
-        float fovAdjust = Convert.ToSingle((float)cameraHeight / ManualHeight);
+        float fovAdjust = (float)cameraHeight / ManualHeight;
         camera.fieldOfView = camera.fieldOfView * fovAdjust;
     }
 }

@@ -179,7 +179,7 @@ public class EndlessGameController : BaseGameController
         Dictionary<string, UnityEngine.Playables.PlayableBinding> DicBinding =
             new Dictionary<string, UnityEngine.Playables.PlayableBinding>();
         // Only the first output per stream name is kept, so duplicate track names bind just once.
-        foreach (var item in (container.Director.playableAsset as UnityEngine.Playables.PlayableAsset).outputs)
+        foreach (var item in container.Director.playableAsset.outputs)
         {
             if (!DicBinding.ContainsKey(item.streamName))
             {

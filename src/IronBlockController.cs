@@ -49,7 +49,7 @@ public class IronBlockController : MonoBehaviour
         IronBlock.StartFalling();
         if (IronBreakEffect)
         {
-            GameObject fxObj = GameObject.Instantiate(IronBreakEffect) as GameObject;
+            GameObject fxObj = GameObject.Instantiate(IronBreakEffect);
             fxObj.transform.position = transform.position;
             GameObject.Destroy(fxObj, 1.5f);
         }
