@@ -432,15 +432,15 @@ public class EndlessGameController : BaseGameController
     public override void CollectReward(Item rewardItem)
     {
         // Type 0 adds to money, 1 to diamonds, 4 to spins; any other type is dropped.
-        if (rewardItem.ItemType == 0)
+        if (rewardItem.ItemType == (int)ItemType.Money)
         {
             getMoney += rewardItem.ItemCount;
         }
-        else if (rewardItem.ItemType == 1)
+        else if (rewardItem.ItemType == (int)ItemType.Diamond)
         {
             getDiamond += rewardItem.ItemCount;
         }
-        else if (rewardItem.ItemType == 4)
+        else if (rewardItem.ItemType == (int)ItemType.MonopolyTimes)
         {
             // Count is cast to int here, unlike the long money and diamond totals.
             getMonopolyTimes += (int)rewardItem.ItemCount;

@@ -473,15 +473,15 @@ public class GameController : BaseGameController
     public override void CollectReward(Item rewardItem)
     {
         // Money joins the level's reward, paid on success; diamonds and spins are credited at once.
-        if (rewardItem.ItemType == 0)
+        if (rewardItem.ItemType == (int)ItemType.Money)
         {
             _levelRewardCash += (int)rewardItem.ItemCount;
         }
-        else if (rewardItem.ItemType == 1)
+        else if (rewardItem.ItemType == (int)ItemType.Diamond)
         {
             InventoryManager.Instance.ChangeDiamond(rewardItem.ItemCount);
         }
-        else if (rewardItem.ItemType == 4)
+        else if (rewardItem.ItemType == (int)ItemType.MonopolyTimes)
         {
             MonopolyManager.Instance.ChangeMonopolyTimes((int)rewardItem.ItemCount);
         }

@@ -174,15 +174,15 @@ public class MonopolyManager
         List<Item> list = new List<Item>();
         foreach (var item in ConfigManager.Instance.monopolyConfig.FinalReward25)
         {
-            if (item.ItemType == 2 && !InventoryManager.Instance.Weapons.Contains(item.ItemID))
+            if (item.ItemType == (int)ItemType.Weapon && !InventoryManager.Instance.Weapons.Contains(item.ItemID))
             {
                 list.Add(item);
             }
-            else if (item.ItemType == 3 && !InventoryManager.Instance.Avatars.Contains(item.ItemID))
+            else if (item.ItemType == (int)ItemType.Avatar && !InventoryManager.Instance.Avatars.Contains(item.ItemID))
             {
                 list.Add(item);
             }
-            else if (item.ItemType == 0 || item.ItemType == 1)
+            else if (item.ItemType == (int)ItemType.Money || item.ItemType == (int)ItemType.Diamond)
             {
                 list.Add(item);
             }
@@ -207,20 +207,20 @@ public class MonopolyManager
 
     private void getReward(Item item)
     {
-        if (item.ItemType == 0)
+        if (item.ItemType == (int)ItemType.Money)
         {
             InventoryManager.Instance.ChangeMoney(item.ItemCount);
         }
-        else if (item.ItemType == 1)
+        else if (item.ItemType == (int)ItemType.Diamond)
         {
             InventoryManager.Instance.ChangeDiamond(item.ItemCount);
         }
-        else if (item.ItemType == 2)
+        else if (item.ItemType == (int)ItemType.Weapon)
         {
             InventoryManager.Instance.AddWeapon(item.ItemID);
             InventoryManager.Instance.ChangeWeapon(item.ItemID);
         }
-        else if (item.ItemType == 3)
+        else if (item.ItemType == (int)ItemType.Avatar)
         {
             InventoryManager.Instance.AddAvatar(item.ItemID);
             InventoryManager.Instance.ChangeAvatar(item.ItemID);
