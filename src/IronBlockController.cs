@@ -46,10 +46,10 @@ public class IronBlockController : MonoBehaviour
             return;
         _isDrop = true;
         // Only the hammer falls; this object stays where it is.
-        IronBlock.StartFailing();
+        IronBlock.StartFalling();
         if (IronBreakEffect)
         {
-            GameObject fxObj = GameObject.Instantiate(IronBreakEffect) as GameObject;
+            GameObject fxObj = GameObject.Instantiate(IronBreakEffect);
             fxObj.transform.position = transform.position;
             GameObject.Destroy(fxObj, 1.5f);
         }
