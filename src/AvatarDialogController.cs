@@ -125,22 +125,22 @@ public class AvatarDialogController : DialogBase
         // priority
         avatarIDs.Sort((x, y) =>
         {
-            var rsult = 0;
+            var result = 0;
             var xContain = InventoryManager.Instance.Avatars.Contains(x);
             var yContain = InventoryManager.Instance.Avatars.Contains(y);
             if (xContain && !yContain)
             {
-                rsult = -2;
+                result = -2;
             }
             if (yContain && !xContain)
             {
-                rsult = 2;
+                result = 2;
             }
 
             // Combined result: owned x against unowned y gives -2 + (-1..1), always negative, so
             // ownership outranks priority.
             var priorityVal = ConfigManager.Instance.avatarConfig[y].Priority.CompareTo(ConfigManager.Instance.avatarConfig[x].Priority);
-            return rsult + priorityVal;
+            return result + priorityVal;
         });
 
 

@@ -93,11 +93,11 @@ public class FailureDialogController : DialogBase
         // Every failure counts toward totalLevel, which drives the half-screen ad cadence below.
         GameLevelManager.Instance.totalLevel = GameLevelManager.Instance.totalLevel+1;
         int startLevel = GameConst.Instance.halfscreen_gameover_start_level;
-        int falfscreenInterval = GameConst.Instance.halfscreen_gameover_interval;
-        int totalLevle = GameLevelManager.Instance.totalLevel;
+        int halfscreenInterval = GameConst.Instance.halfscreen_gameover_interval;
+        int totalLevel = GameLevelManager.Instance.totalLevel;
         // True on the start level and every interval after, e.g. start 3, interval 2 gives 3, 5,
         // 7; an interval of zero throws here.
-        bool falfscreenBool = totalLevle>= startLevel&&(totalLevle - startLevel)% falfscreenInterval==0;
+        bool falfscreenBool = totalLevel>= startLevel&&(totalLevel - startLevel)% halfscreenInterval==0;
         float delayTime = GARRIVAN.SDKUtils.checkShowOverFeedAd();
         Debug.Log("打开原生的界面3 "+ delayTime + " "+ falfscreenBool);
 

@@ -102,13 +102,13 @@ public class ShopUIController : MonoBehaviour
                 uiControllers = new ShopItemUIController[shopItems.Length];
                 // Exactly one weapon-shop item, picked uniformly, costs money; the rest are
                 // offered for a video.
-                int ramdomIndex = Random.Range(0, shopItems.Length);
+                int randomIndex = Random.Range(0, shopItems.Length);
                 for(int i = 0; i < shopItems.Length; i++)
                 {
                     GameObject shopItem = GameObject.Instantiate(ShopItemPrefab, ShopItemPoint);
                     ShopItemUIController shopItemUIController = shopItem.GetComponent<ShopItemUIController>();
                     uiControllers[i] = shopItemUIController;
-                    if(ramdomIndex.Equals(i))
+                    if(randomIndex.Equals(i))
                     {
                         shopItemUIController.Init(this, shopItems[i], ShopItemUIController.ShopItemUIState.ButtonCostMoney);
                     }

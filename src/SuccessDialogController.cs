@@ -350,7 +350,7 @@ public class SuccessDialogController : DialogBase
             {
                 operation.allowSceneActivation = true;
             });
-        }, (operaton) =>
+        }, (operation) =>
         {
             GloablCanvasController.Instance.HideTransition(0.5f);
 
