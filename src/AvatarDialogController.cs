@@ -144,11 +144,11 @@ public class AvatarDialogController : DialogBase
         });
 
 
-        foreach (var info in avatarIDs)
+        foreach (var avatarID in avatarIDs)
         {
             var go = Instantiate(AvatarUIItemPrefab, AvatarUIItemPoint.transform);
             AvatarItemUIController avatarItemUIController = go.GetComponent<AvatarItemUIController>();
-            avatarItemUIController.Init(this, info);
+            avatarItemUIController.Init(this, avatarID);
             avatarItemUIControllers.Add(avatarItemUIController);
         }
     }

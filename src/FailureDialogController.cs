@@ -97,13 +97,13 @@ public class FailureDialogController : DialogBase
         int totalLevel = GameLevelManager.Instance.totalLevel;
         // True on the start level and every interval after, e.g. start 3, interval 2 gives 3, 5,
         // 7; an interval of zero throws here.
-        bool falfscreenBool = totalLevel>= startLevel&&(totalLevel - startLevel)% halfscreenInterval==0;
+        bool showHalfscreen = totalLevel>= startLevel&&(totalLevel - startLevel)% halfscreenInterval==0;
         float delayTime = GARRIVAN.SDKUtils.checkShowOverFeedAd();
-        Debug.Log("打开原生的界面3 "+ delayTime + " "+ falfscreenBool);
+        Debug.Log("打开原生的界面3 "+ delayTime + " "+ showHalfscreen);
 
         // A positive delay with no half-screen slot hides restart for ButtonDelayed seconds before
         // the feed ad; a delay of exactly 1 shows it immediately after.
-        if (delayTime > 0 && !falfscreenBool)
+        if (delayTime > 0 && !showHalfscreen)
         {
             
             if (delayTime > 1 && GameConst.Instance.AuditStatus == 0)
@@ -133,14 +133,14 @@ public class FailureDialogController : DialogBase
         {
             // When both ads are due, halfscreen_first_show of 1 gives the half-screen ad priority
             // over the feed ad.
-            if (falfscreenBool && delayTime <= 0)
+            if (showHalfscreen && delayTime <= 0)
             {
                 Loom.QueueOnMainThreadWithDely(() =>
                 {
                     GARRIVAN.SDKUtils.showInteraction("halfscreen_gameover", null);
                 }, GameConst.Instance.halfscreen_gameover_delayed);
             }
-            else if (delayTime > 0 && falfscreenBool)
+            else if (delayTime > 0 && showHalfscreen)
             {
                 if ( GameConst.Instance.halfscreen_first_show == 1)
                 {

@@ -54,11 +54,11 @@ public class ShopItemUIController : MonoBehaviour
 			rewardVideoComponent.OnVideoVerify += OnRewardVideoOnVideoVerify;
 			rewardVideoComponent.OnVideoClose += OnRewardVideoOnVideoClose;
 		}
-		var rewardVideoComponent2 = ButtonVideoFree.GetComponent<RewardVideoComponent>();
-		if (rewardVideoComponent2 != null)
+		var freeRewardVideoComponent = ButtonVideoFree.GetComponent<RewardVideoComponent>();
+		if (freeRewardVideoComponent != null)
 		{
-			rewardVideoComponent2.OnVideoVerify += OnRewardVideoOnVideoVerifyFree;
-			rewardVideoComponent2.OnVideoClose += OnRewardVideoOnVideoCloseFree;
+			freeRewardVideoComponent.OnVideoVerify += OnRewardVideoOnVideoVerifyFree;
+			freeRewardVideoComponent.OnVideoClose += OnRewardVideoOnVideoCloseFree;
 		}
 	}
 
@@ -74,11 +74,11 @@ public class ShopItemUIController : MonoBehaviour
 			rewardVideoComponent.OnVideoVerify -= OnRewardVideoOnVideoVerify;
 			rewardVideoComponent.OnVideoClose -= OnRewardVideoOnVideoClose;
 		}
-		var rewardVideoComponent2 = ButtonVideoFree.GetComponent<RewardVideoComponent>();
-		if (rewardVideoComponent2 != null)
+		var freeRewardVideoComponent = ButtonVideoFree.GetComponent<RewardVideoComponent>();
+		if (freeRewardVideoComponent != null)
 		{
-			rewardVideoComponent2.OnVideoVerify -= OnRewardVideoOnVideoVerifyFree;
-			rewardVideoComponent2.OnVideoClose -= OnRewardVideoOnVideoCloseFree;
+			freeRewardVideoComponent.OnVideoVerify -= OnRewardVideoOnVideoVerifyFree;
+			freeRewardVideoComponent.OnVideoClose -= OnRewardVideoOnVideoCloseFree;
 		}
 	}
 
@@ -135,16 +135,16 @@ public class ShopItemUIController : MonoBehaviour
 				rewardVideoComponent.VideoLoc = "get_item";
 			}
 		}
-		var rewardVideoComponent2 = ButtonVideoFree.GetComponent<RewardVideoComponent>();//免费文案广告入口展示逻辑不变
-		if (rewardVideoComponent2 != null)
+		var freeRewardVideoComponent = ButtonVideoFree.GetComponent<RewardVideoComponent>();//免费文案广告入口展示逻辑不变
+		if (freeRewardVideoComponent != null)
 		{
 			if (shopItem.type == ShopManager.ShopItemType.Weapon)
 			{
-				rewardVideoComponent2.VideoLoc = "get_weapon";
+				freeRewardVideoComponent.VideoLoc = "get_weapon";
 			}
 			else
 			{
-				rewardVideoComponent2.VideoLoc = "get_item";
+				freeRewardVideoComponent.VideoLoc = "get_item";
 			}
 		}
 	}

@@ -274,11 +274,11 @@ public class SuccessDialogController : DialogBase
                     BossRewardRejectButton.gameObject.SetActive(true);
                 }
           
-                CanvasGroup cgRect = BossRewardRejectButton.GetComponent<CanvasGroup>();
-                if (cgRect)
+                CanvasGroup rejectCanvasGroup = BossRewardRejectButton.GetComponent<CanvasGroup>();
+                if (rejectCanvasGroup)
                 {
-                    cgRect.alpha = 0;
-                    cgRect.DOFade(1, 1f);
+                    rejectCanvasGroup.alpha = 0;
+                    rejectCanvasGroup.DOFade(1, 1f);
                 }
             }, 2);
 

@@ -145,8 +145,8 @@ private List<WeaponItemUIController> weaponItemUIControllers = new List<WeaponIt
     {
 
         TabImage.sprite = Tabs[type - 1];
-        foreach(var i in TabPointsImages){
-            i.sprite = TabPointSprite;
+        foreach(var image in TabPointsImages){
+            image.sprite = TabPointSprite;
         }
         TabPointsImages[type - 1].sprite = TabPointActiveSprite;
         foreach (var weaponItemUIController in weaponItemUIControllers)
@@ -239,15 +239,15 @@ private List<WeaponItemUIController> weaponItemUIControllers = new List<WeaponIt
         int newIndex = currentWeaponSkinIndex;
         // True until the first larger index is found, so that candidate is taken no matter what
         // newIndex holds.
-        bool cycle = true;
+        bool noneFound = true;
         for (int i = 0, l = weaponSkins.Count; i < l; i++)
         {
             if (weaponSkins[i] > currentWeaponSkinIndex)
             {
-                if (cycle || weaponSkins[i] <= newIndex)
+                if (noneFound || weaponSkins[i] <= newIndex)
                 {
                     newIndex = weaponSkins[i];
-                    cycle = false;
+                    noneFound = false;
                 }
             }
         }
@@ -268,15 +268,15 @@ private List<WeaponItemUIController> weaponItemUIControllers = new List<WeaponIt
             return;
 
         int newIndex = currentWeaponSkinIndex;
-        bool cycle = true;
+        bool noneFound = true;
         for (int i = 0, l = weaponSkins.Count; i < l; i++)
         {
             if (weaponSkins[i] < currentWeaponSkinIndex)
             {
-                if (cycle || weaponSkins[i] >= newIndex)
+                if (noneFound || weaponSkins[i] >= newIndex)
                 {
                     newIndex = weaponSkins[i];
-                    cycle = false;
+                    noneFound = false;
                 }
             }
         }
