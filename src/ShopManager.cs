@@ -98,7 +98,7 @@ public class ShopManager
             {
                 // Money[2] is the coin fallback when no weapon can be offered, so Money needs at
                 // least three entries.
-                result[0] = GetRandomWeaponID(level, true, config.Money[2]);
+                result[0] = GetRandomWeaponItem(level, true, config.Money[2]);
             }
 
             // Slots 1 and 2 are always coins, taken from Money[0] and Money[1].
@@ -133,7 +133,7 @@ public class ShopManager
         {
             // Random slots ignore ownership and are drawn independently, so they can repeat each
             // other or a fixed id. 100 is their coin fallback.
-            result[3 - left_count] = GetRandomWeaponID(level, false, 100);
+            result[3 - left_count] = GetRandomWeaponItem(level, false, 100);
             left_count--;
         }
         return result;
@@ -143,7 +143,7 @@ public class ShopManager
     /// Walks down from level to the nearest level that has rarity weights, draws a rarity 1..n from
     /// them, then picks a weapon of that rarity.
     /// </summary>
-    private ShopItem GetRandomWeaponID(int level, bool exceptOwn, long money)
+    private ShopItem GetRandomWeaponItem(int level, bool exceptOwn, long money)
     {
         var result = new ShopItem();
         for (int true_level = level; true_level > 0;true_level--)
