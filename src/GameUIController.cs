@@ -703,7 +703,7 @@ public class GameUIController : MonoBehaviour
 
     public void ShowLoadingMask()
     {
-        var _ = Instantiate(LoadingMaskPrefab, transform);
+        Instantiate(LoadingMaskPrefab, transform);
     }
 
     /// <summary>
