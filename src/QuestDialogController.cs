@@ -54,7 +54,7 @@ public class QuestDialogController : DialogBase
         questStorage = QuestManager.Instance.QuestStorage;
         // Assumes QuestStorage holds three regular quests at 0 to 2 plus the special quest at
         // index 3.
-        for (var i = 0; i < 3; i++)
+        for (var i = 0; i < QuestManager.DailyCount; i++)
         {
             var questItemController = QuestBlocks[i].GetComponent<QuestItemController>();
             if (questItemController != null)
@@ -109,7 +109,7 @@ public class QuestDialogController : DialogBase
             }
 
             var count = 0;
-            for (var i = 0; i < 3; i++)
+            for (var i = 0; i < QuestManager.DailyCount; i++)
             {
                 if (questStorage[i].Got)
                 {
@@ -119,7 +119,7 @@ public class QuestDialogController : DialogBase
 
             // Before the special quest starts, progress counts rewards claimed among the three
             // regular quests.
-            ProgressText.text = $"{count}/{3}";
+            ProgressText.text = $"{count}/{QuestManager.DailyCount}";
         }
     }
 
@@ -128,8 +128,8 @@ public class QuestDialogController : DialogBase
     public void UpdateQuestSpState()
     {
 		// The start button hides once the special quest's reached count hits its target.
-		StartButton.gameObject.SetActive(questStorage[3].ReachedCount < questStorage[3].Count);
-		QuestSp.Init(null, QuestManager.Instance.QuestStorage[3]);
+		StartButton.gameObject.SetActive(questStorage[QuestManager.DailyCount].ReachedCount < questStorage[QuestManager.DailyCount].Count);
+		QuestSp.Init(null, QuestManager.Instance.QuestStorage[QuestManager.DailyCount]);
     }
 
     private void OnEnable()
